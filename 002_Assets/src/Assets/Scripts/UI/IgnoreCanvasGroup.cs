@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TaldeNor.UI
+{
+    public class IgnoreCanvasGroup : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TaldeNor.CodeTemplates
+{
+    public class TemplateClass
+    {
+		public TemplateClass ()
+		{
+		}
+    }
+}

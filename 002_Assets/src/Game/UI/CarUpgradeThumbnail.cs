@@ -1,0 +1,85 @@
+using Game.Behaviours;
+using Game.Controllers;
+using Game.Documents;
+using TaldeNor.DesignPatterns;
+using TaldeNor.Extensions;
+using TaldeNor.Math;
+using TaldeNor.UI;
+using TaldeNor.Utility;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.UI
+{
+    public class CarUpgradeThumbnail : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject _backgroundInactive;
+        [SerializeField]
+        private GameObject _backgroundActive;
+        [SerializeField]
+        private Image _upgradeImage;
+        [SerializeField]
+        private ControlInput _selectButton;
+        [SerializeField]
+        private NonDrawingGraphic _mobileRect;
+
+        [SerializeField]
+        private Vector3 _positionInactive;
+        [SerializeField]
+        private Vector3 _positionActive;
+
+        [SerializeField]
+        private Text _textUpgradeName;
+        [SerializeField]
+        private Text _textUpgradeLevel;
+        private int _maxLevel;
+
+        [SerializeField]
+        private float _transitionSeconds = 0.1f;
+
+        public ControlInput SelectButton
+        {
+            get
+            {
+                return _selectButton;
+            }
+        }
+
+        public void Awake()
+        {
+            _backgroundActive.SetActive(false);
+            _backgroundInactive.SetActive(true);
+        }
+
+        public void Start()
+        {
+        }
+
+        public void SetupUpgrade(Sprite upgradeSprite, string upgradeName, int currentLevel, int maxLevel, ScrollRect scrollRect = null)
+        {
+            _upgradeImage.overrideSprite = upgradeSprite;
+            _textUpgradeName.text = upgradeName;
+            _textUpgradeLevel.text = currentLevel + "/" + maxLevel;
+            _selectButton.ScrollRect = scrollRect;
+        }
+
+        public void Activate()
+        {
+            TweenManager.Instance.TryStopPositionCurve(_mobileRect);
+            TweenManager.Instance.NewPositionCurve(_mobileRect, _positionInactive, _positionActive, _transitionSeconds, TweenManager.Easing.EaseOutCubic);
+            _backgroundInactive.SetActive(false);
+            _backgroundActive.SetActive(true);
+
+        }
+
+        public void Deactivate()
+        {
+            TweenManager.Instance.TryStopPositionCurve(_mobileRect);
+            TweenManager.Instance.NewPositionCurve(_mobileRect, _positionActive, _positionInactive, _transitionSeconds, TweenManager.Easing.EaseOutCubic);
+            _backgroundInactive.SetActive(true);
+            _backgroundActive.SetActive(false);
+        }
+
+    }
+}
