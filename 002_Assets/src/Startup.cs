@@ -3,11 +3,9 @@ using TaldeNor.DesignPatterns;
 using Game.Documents;
 using TaldeNor.UI;
 using UnityEngine.SceneManagement;
-using TaldeNor.Extensions;
 using Game.Managers;
 using Game.UI;
 using TaldeNor.Audio;
-using TaldeNor.DataLoading;
 
 namespace Game {
 	public class Startup : MonoBehaviour {

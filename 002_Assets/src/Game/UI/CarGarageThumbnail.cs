@@ -1,11 +1,7 @@
 using Game.Behaviours;
-using Game.Controllers;
 using Game.Documents;
 using TaldeNor.DesignPatterns;
-using TaldeNor.Extensions;
-using TaldeNor.Math;
 using TaldeNor.UI;
-using TaldeNor.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,7 +7,6 @@ using TaldeNor.Audio;
 using TaldeNor.Utils;
 using TaldeNor;
 using Game.Behaviours;
-using TaldeNor.Debugging;
 using Game.Managers;
 using Game.Documents;
 namespace Game.UI

@@ -1,9 +1,7 @@
 using TaldeNor.Audio;
 using Game.Documents;
 using Game.UI;
-using Game.Utils;
 using TaldeNor.DesignPatterns;
-using TaldeNor.Network;
 using TaldeNor.UI;
 using System;
 using System.Collections;

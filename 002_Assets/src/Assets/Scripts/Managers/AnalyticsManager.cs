@@ -3,10 +3,7 @@ using UnityEngine;
 using TaldeNor.DesignPatterns;
 using System.Collections.Generic;
 using Game.Documents;
-using TaldeNor.Network;
 using Game.UI;
-using Game.Scenes;
-using Game.Utils;
 
 namespace Game.Managers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LabCave.Firebase;
 using TaldeNor.DesignPatterns;
 using TaldeNor.Utils;
 using UnityEngine;

@@ -42,13 +42,24 @@ namespace TaldeNor.UI
         ShowIntro,
 
         //Header actions
-        CloseApp
+        CloseApp,
+
+        // Game sounds
+        Button,
+        ButtonBack,
+        ButtonChangeScreen,
+        ButtonEnterVs,
+        ButtonSelection,
+        ButtonBuy,
+        ButtonStartRace
     }
 
     public interface IControlInput
     {
 
         GameObject GameObject { get; }
+
+        object Tag { get; set; }
 
         bool Enabled { get; set; }
 

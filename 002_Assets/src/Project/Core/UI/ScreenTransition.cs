@@ -29,6 +29,6 @@ namespace TaldeNor.UI
 
         public abstract void BeginTransition();
         
-        public abstract void DoTransition(float t, bool lastFrame);
+        public abstract void DoTransition(float t, bool isEnding);
     }
 }

@@ -13,7 +13,7 @@ namespace TaldeNor.UI
         private string _optionalText;
         private WaitControlInputClickCallback _onControlInputClicked;
 
-        public TutorialStepWaitControlInput(ControlInput controlInput, WaitControlInputClickCallback waitControlInputCallback, string optionalText = null, WaitControlInputClickCallback onControlInputClicked = null,
+        public TutorialStepWaitControlInput(ControlInput controlInput, WaitControlInputClickCallback waitControlInputCallback = null, string optionalText = null, WaitControlInputClickCallback onControlInputClicked = null,
                 object customData = null)
         {
             _controlInput = controlInput;

@@ -12,7 +12,7 @@ namespace TaldeNor.UI
         private ExecutionCallback _onBeginWait;
         private ExecutionCallback _onWaitFinished;
 
-        public TutorialStepWaitSeconds(float secondsToWait, bool realtime, ExecutionCallback onBeginWait = null, ExecutionCallback onWaitFinished = null,
+        public TutorialStepWaitSeconds(float secondsToWait, bool realtime = true, ExecutionCallback onBeginWait = null, ExecutionCallback onWaitFinished = null,
                 object customData = null)
         {
             _secondsToWait = secondsToWait;

@@ -8,7 +8,6 @@ using TaldeNor.UI;
 
 using Game.Behaviours;
 using Game.Managers;
-using Game.Menu;
 
 namespace Game.Behaviours
 {

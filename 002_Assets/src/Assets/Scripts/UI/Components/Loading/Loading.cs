@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TaldeNor.DesignPatterns;
 using TaldeNor.UI;
-using ArabicSupport;
 
 namespace Game.UI
 {

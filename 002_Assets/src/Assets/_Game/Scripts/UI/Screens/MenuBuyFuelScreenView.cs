@@ -2,7 +2,6 @@ namespace Game.UI
 {
     using TaldeNor.UI;
     using System;
-    using DG.Tweening;
     using UnityEngine.UI;
     using UnityEngine;
 

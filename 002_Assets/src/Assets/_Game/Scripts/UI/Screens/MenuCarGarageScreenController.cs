@@ -1,6 +1,5 @@
 namespace Game.UI
 {
-    using DG.Tweening;
     using Managers;
     using UnityEngine.EventSystems;
     using Behaviours;

@@ -1,6 +1,5 @@
 namespace Game.UI
 {
-    using DG.Tweening;
     using Managers;
     using Behaviours;
     using Documents;

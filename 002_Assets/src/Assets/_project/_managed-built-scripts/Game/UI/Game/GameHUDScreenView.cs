@@ -1,6 +1,5 @@
 using System;
 using Game.Managers;
-using LabCaveMediation;
 using TaldeNor.DesignPatterns;
 using TaldeNor.UI;
 using TaldeNor.Utils;

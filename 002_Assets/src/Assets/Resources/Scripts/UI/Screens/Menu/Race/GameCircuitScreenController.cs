@@ -1,7 +1,6 @@
 using System;
 using Game.Managers;
 using TaldeNor.DesignPatterns;
-using TaldeNor.System;
 using TaldeNor.UI;
 using UnityEngine;
 

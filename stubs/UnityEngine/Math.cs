@@ -1,0 +1,1849 @@
+// Stand-in for Unity's math value types (UnityEngine.Vector2/3/4, Quaternion, Mathf, Color, Color32, Rect, Bounds,
+// Ray, Plane, Matrix4x4, Random): part of the plain .NET stand-in for the Unity engine.
+// Names, semantics and conventions follow Unity's documented API: left-handed, Y up; Quaternion.Euler applies Z, then X,
+// then Y; eulerAngles are in 0..360; == on vectors and quaternions is approximate, Equals is exact.
+
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector2 : IEquatable<Vector2>
+    {
+        public const float kEpsilon = 0.00001f;
+        public const float kEpsilonNormalSqrt = 1e-15f;
+
+        public float x;
+        public float y;
+
+        public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+                }
+            }
+        }
+
+        public static Vector2 zero => new Vector2(0f, 0f);
+        public static Vector2 one => new Vector2(1f, 1f);
+        public static Vector2 up => new Vector2(0f, 1f);
+        public static Vector2 down => new Vector2(0f, -1f);
+        public static Vector2 left => new Vector2(-1f, 0f);
+        public static Vector2 right => new Vector2(1f, 0f);
+
+        public float magnitude => (float)Math.Sqrt(x * x + y * y);
+        public float sqrMagnitude => x * x + y * y;
+
+        public Vector2 normalized
+        {
+            get { Vector2 v = new Vector2(x, y); v.Normalize(); return v; }
+        }
+
+        public void Normalize()
+        {
+            float mag = magnitude;
+            if (mag > kEpsilon) this = this / mag;
+            else this = zero;
+        }
+
+        public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
+
+        public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
+
+        public static float Distance(Vector2 a, Vector2 b)
+        {
+            float dx = a.x - b.x, dy = a.y - b.y;
+            return (float)Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+        }
+
+        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) =>
+            new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+
+        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
+        {
+            float tx = target.x - current.x, ty = target.y - current.y;
+            float sqDist = tx * tx + ty * ty;
+            if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) return target;
+            float dist = (float)Math.Sqrt(sqDist);
+            return new Vector2(current.x + tx / dist * maxDistanceDelta, current.y + ty / dist * maxDistanceDelta);
+        }
+
+        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+
+        public static float Angle(Vector2 from, Vector2 to)
+        {
+            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+            if (denominator < kEpsilonNormalSqrt) return 0f;
+            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+        }
+
+        public static float SignedAngle(Vector2 from, Vector2 to)
+        {
+            float unsignedAngle = Angle(from, to);
+            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
+            return unsignedAngle * sign;
+        }
+
+        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
+        {
+            float sqrMag = vector.sqrMagnitude;
+            if (sqrMag > maxLength * maxLength)
+            {
+                float mag = (float)Math.Sqrt(sqrMag);
+                return new Vector2(vector.x / mag * maxLength, vector.y / mag * maxLength);
+            }
+            return vector;
+        }
+
+        public static Vector2 Min(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y));
+        public static Vector2 Max(Vector2 lhs, Vector2 rhs) => new Vector2(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y));
+
+        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+
+        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+
+        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+
+            float changeX = current.x - target.x;
+            float changeY = current.y - target.y;
+            Vector2 originalTo = target;
+
+            float maxChange = maxSpeed * smoothTime;
+            float maxChangeSq = maxChange * maxChange;
+            float sqrMag = changeX * changeX + changeY * changeY;
+            if (sqrMag > maxChangeSq)
+            {
+                float mag = (float)Math.Sqrt(sqrMag);
+                changeX = changeX / mag * maxChange;
+                changeY = changeY / mag * maxChange;
+            }
+
+            target.x = current.x - changeX;
+            target.y = current.y - changeY;
+
+            float tempX = (currentVelocity.x + omega * changeX) * deltaTime;
+            float tempY = (currentVelocity.y + omega * changeY) * deltaTime;
+
+            currentVelocity.x = (currentVelocity.x - omega * tempX) * exp;
+            currentVelocity.y = (currentVelocity.y - omega * tempY) * exp;
+
+            float outputX = target.x + (changeX + tempX) * exp;
+            float outputY = target.y + (changeY + tempY) * exp;
+
+            // Prevent overshooting.
+            float origMinusCurrentX = originalTo.x - current.x;
+            float origMinusCurrentY = originalTo.y - current.y;
+            float outMinusOrigX = outputX - originalTo.x;
+            float outMinusOrigY = outputY - originalTo.y;
+            if (origMinusCurrentX * outMinusOrigX + origMinusCurrentY * outMinusOrigY > 0f)
+            {
+                outputX = originalTo.x;
+                outputY = originalTo.y;
+                currentVelocity.x = (outputX - originalTo.x) / deltaTime;
+                currentVelocity.y = (outputY - originalTo.y) / deltaTime;
+            }
+            return new Vector2(outputX, outputY);
+        }
+
+        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+        public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+        public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
+        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+
+        public static bool operator ==(Vector2 lhs, Vector2 rhs)
+        {
+            float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y;
+            return dx * dx + dy * dy < kEpsilon * kEpsilon;
+        }
+
+        public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
+
+        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
+
+        public bool Equals(Vector2 other) => x == other.x && y == other.y;
+        public override bool Equals(object other) => other is Vector2 v && Equals(v);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+
+        public override string ToString() => ToString("F1");
+
+        public string ToString(string format) =>
+            "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Vector3 : IEquatable<Vector3>
+    {
+        public const float kEpsilon = 0.00001f;
+        public const float kEpsilonNormalSqrt = 1e-15f;
+
+        public float x;
+        public float y;
+        public float z;
+
+        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    case 2: return z;
+                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                }
+            }
+        }
+
+        public static Vector3 zero => new Vector3(0f, 0f, 0f);
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
+        public static Vector3 up => new Vector3(0f, 1f, 0f);
+        public static Vector3 down => new Vector3(0f, -1f, 0f);
+        public static Vector3 left => new Vector3(-1f, 0f, 0f);
+        public static Vector3 right => new Vector3(1f, 0f, 0f);
+        public static Vector3 forward => new Vector3(0f, 0f, 1f);
+        public static Vector3 back => new Vector3(0f, 0f, -1f);
+
+        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+        public float sqrMagnitude => x * x + y * y + z * z;
+        public Vector3 normalized => Normalize(this);
+
+        public void Normalize() { this = Normalize(this); }
+
+        public static Vector3 Normalize(Vector3 value)
+        {
+            float mag = value.magnitude;
+            if (mag > kEpsilon) return value / mag;
+            return zero;
+        }
+
+        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
+
+        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+
+        public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+
+        public static Vector3 Cross(Vector3 lhs, Vector3 rhs) => new Vector3(
+            lhs.y * rhs.z - lhs.z * rhs.y,
+            lhs.z * rhs.x - lhs.x * rhs.z,
+            lhs.x * rhs.y - lhs.y * rhs.x);
+
+        public static float Distance(Vector3 a, Vector3 b)
+        {
+            float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
+            return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
+        }
+
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        }
+
+        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) =>
+            new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+
+        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+        {
+            float tx = target.x - current.x, ty = target.y - current.y, tz = target.z - current.z;
+            float sqDist = tx * tx + ty * ty + tz * tz;
+            if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) return target;
+            float dist = (float)Math.Sqrt(sqDist);
+            return new Vector3(
+                current.x + tx / dist * maxDistanceDelta,
+                current.y + ty / dist * maxDistanceDelta,
+                current.z + tz / dist * maxDistanceDelta);
+        }
+
+        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+        {
+            float sqrMag = Dot(onNormal, onNormal);
+            if (sqrMag < Mathf.Epsilon) return zero;
+            float dot = Dot(vector, onNormal);
+            return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
+        }
+
+        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+        {
+            float sqrMag = Dot(planeNormal, planeNormal);
+            if (sqrMag < Mathf.Epsilon) return vector;
+            float dot = Dot(vector, planeNormal);
+            return new Vector3(
+                vector.x - planeNormal.x * dot / sqrMag,
+                vector.y - planeNormal.y * dot / sqrMag,
+                vector.z - planeNormal.z * dot / sqrMag);
+        }
+
+        public static float Angle(Vector3 from, Vector3 to)
+        {
+            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+            if (denominator < kEpsilonNormalSqrt) return 0f;
+            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+        }
+
+        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
+        {
+            float unsignedAngle = Angle(from, to);
+            float crossX = from.y * to.z - from.z * to.y;
+            float crossY = from.z * to.x - from.x * to.z;
+            float crossZ = from.x * to.y - from.y * to.x;
+            float sign = Mathf.Sign(axis.x * crossX + axis.y * crossY + axis.z * crossZ);
+            return unsignedAngle * sign;
+        }
+
+        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+        {
+            float sqrMag = vector.sqrMagnitude;
+            if (sqrMag > maxLength * maxLength)
+            {
+                float mag = (float)Math.Sqrt(sqrMag);
+                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
+            }
+            return vector;
+        }
+
+        public static Vector3 Min(Vector3 lhs, Vector3 rhs) =>
+            new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
+
+        public static Vector3 Max(Vector3 lhs, Vector3 rhs) =>
+            new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
+
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
+
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+
+            float changeX = current.x - target.x;
+            float changeY = current.y - target.y;
+            float changeZ = current.z - target.z;
+            Vector3 originalTo = target;
+
+            float maxChange = maxSpeed * smoothTime;
+            float maxChangeSq = maxChange * maxChange;
+            float sqrMag = changeX * changeX + changeY * changeY + changeZ * changeZ;
+            if (sqrMag > maxChangeSq)
+            {
+                float mag = (float)Math.Sqrt(sqrMag);
+                changeX = changeX / mag * maxChange;
+                changeY = changeY / mag * maxChange;
+                changeZ = changeZ / mag * maxChange;
+            }
+
+            target.x = current.x - changeX;
+            target.y = current.y - changeY;
+            target.z = current.z - changeZ;
+
+            float tempX = (currentVelocity.x + omega * changeX) * deltaTime;
+            float tempY = (currentVelocity.y + omega * changeY) * deltaTime;
+            float tempZ = (currentVelocity.z + omega * changeZ) * deltaTime;
+
+            currentVelocity.x = (currentVelocity.x - omega * tempX) * exp;
+            currentVelocity.y = (currentVelocity.y - omega * tempY) * exp;
+            currentVelocity.z = (currentVelocity.z - omega * tempZ) * exp;
+
+            float outputX = target.x + (changeX + tempX) * exp;
+            float outputY = target.y + (changeY + tempY) * exp;
+            float outputZ = target.z + (changeZ + tempZ) * exp;
+
+            // Prevent overshooting.
+            float origMinusCurrentX = originalTo.x - current.x;
+            float origMinusCurrentY = originalTo.y - current.y;
+            float origMinusCurrentZ = originalTo.z - current.z;
+            float outMinusOrigX = outputX - originalTo.x;
+            float outMinusOrigY = outputY - originalTo.y;
+            float outMinusOrigZ = outputZ - originalTo.z;
+            if (origMinusCurrentX * outMinusOrigX + origMinusCurrentY * outMinusOrigY + origMinusCurrentZ * outMinusOrigZ > 0f)
+            {
+                outputX = originalTo.x;
+                outputY = originalTo.y;
+                outputZ = originalTo.z;
+                currentVelocity.x = (outputX - originalTo.x) / deltaTime;
+                currentVelocity.y = (outputY - originalTo.y) / deltaTime;
+                currentVelocity.z = (outputZ - originalTo.z) / deltaTime;
+            }
+            return new Vector3(outputX, outputY, outputZ);
+        }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+
+        public static bool operator ==(Vector3 lhs, Vector3 rhs)
+        {
+            float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z;
+            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+        }
+
+        public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
+
+        public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
+        public override bool Equals(object other) => other is Vector3 v && Equals(v);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+
+        public override string ToString() => ToString("F1");
+
+        public string ToString(string format) =>
+            "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) +
+            ", " + z.ToString(format, CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Vector4 : IEquatable<Vector4>
+    {
+        public const float kEpsilon = 0.00001f;
+
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
+        public Vector4(float x, float y) { this.x = x; this.y = y; z = 0f; w = 0f; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    case 2: return z;
+                    case 3: return w;
+                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    case 3: w = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+                }
+            }
+        }
+
+        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
+        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
+
+        public float magnitude => (float)Math.Sqrt(Dot(this, this));
+        public float sqrMagnitude => Dot(this, this);
+        public Vector4 normalized => Normalize(this);
+
+        public void Normalize() { this = Normalize(this); }
+
+        public static Vector4 Normalize(Vector4 a)
+        {
+            float mag = a.magnitude;
+            if (mag > kEpsilon) return a / mag;
+            return zero;
+        }
+
+        public void Scale(Vector4 scale) { x *= scale.x; y *= scale.y; z *= scale.z; w *= scale.w; }
+
+        public static Vector4 Scale(Vector4 a, Vector4 b) => new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
+
+        public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        public static float Distance(Vector4 a, Vector4 b) => (a - b).magnitude;
+
+        public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return LerpUnclamped(a, b, t);
+        }
+
+        public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t) => new Vector4(
+            a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
+
+        public static Vector4 MoveTowards(Vector4 current, Vector4 target, float maxDistanceDelta)
+        {
+            Vector4 toVector = target - current;
+            float sqDist = toVector.sqrMagnitude;
+            if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta)) return target;
+            float dist = (float)Math.Sqrt(sqDist);
+            return current + toVector / dist * maxDistanceDelta;
+        }
+
+        public static Vector4 Project(Vector4 a, Vector4 b) => b * (Dot(a, b) / Dot(b, b));
+
+        public static Vector4 Min(Vector4 lhs, Vector4 rhs) => new Vector4(
+            Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z), Mathf.Min(lhs.w, rhs.w));
+
+        public static Vector4 Max(Vector4 lhs, Vector4 rhs) => new Vector4(
+            Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z), Mathf.Max(lhs.w, rhs.w));
+
+        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
+        public static Vector4 operator -(Vector4 a) => new Vector4(-a.x, -a.y, -a.z, -a.w);
+        public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+        public static Vector4 operator *(float d, Vector4 a) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+        public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
+
+        public static bool operator ==(Vector4 lhs, Vector4 rhs)
+        {
+            float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z, dw = lhs.w - rhs.w;
+            return dx * dx + dy * dy + dz * dz + dw * dw < kEpsilon * kEpsilon;
+        }
+
+        public static bool operator !=(Vector4 lhs, Vector4 rhs) => !(lhs == rhs);
+
+        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
+        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
+        public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
+        public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
+
+        public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
+        public override bool Equals(object other) => other is Vector4 v && Equals(v);
+        public override int GetHashCode() =>
+            x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+
+        public override string ToString() => ToString("F1");
+
+        public string ToString(string format) =>
+            "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) +
+            ", " + z.ToString(format, CultureInfo.InvariantCulture) + ", " + w.ToString(format, CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Quaternion : IEquatable<Quaternion>
+    {
+        public const float kEpsilon = 0.000001f;
+
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    case 2: return z;
+                    case 3: return w;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    case 3: w = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+        }
+
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+
+        public Quaternion normalized => Normalize(this);
+
+        private static Quaternion Normalize(Quaternion q)
+        {
+            float mag = (float)Math.Sqrt(Dot(q, q));
+            if (mag < Mathf.Epsilon) return identity;
+            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+        }
+
+        /// <summary>Euler angles in degrees, each in 0..360; the rotation is Z, then X, then Y.</summary>
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                double qx = x, qy = y, qz = z, qw = w;
+                double n = qx * qx + qy * qy + qz * qz + qw * qw;
+                if (n > 0.0 && Math.Abs(n - 1.0) > 1e-12)
+                {
+                    double inv = 1.0 / Math.Sqrt(n);
+                    qx *= inv; qy *= inv; qz *= inv; qw *= inv;
+                }
+
+                // Rotation matrix entries (row, column) of the unit quaternion. R = Ry * Rx * Rz, so
+                // m12 = -sin(ex), m02 = sin(ey)cos(ex), m22 = cos(ey)cos(ex), m10 = cos(ex)sin(ez), m11 = cos(ex)cos(ez).
+                double m00 = 1.0 - 2.0 * (qy * qy + qz * qz);
+                double m02 = 2.0 * (qx * qz + qw * qy);
+                double m10 = 2.0 * (qx * qy + qw * qz);
+                double m11 = 1.0 - 2.0 * (qx * qx + qz * qz);
+                double m12 = 2.0 * (qy * qz - qw * qx);
+                double m20 = 2.0 * (qx * qz - qw * qy);
+                double m22 = 1.0 - 2.0 * (qx * qx + qy * qy);
+
+                double cosX = Math.Sqrt(m10 * m10 + m11 * m11);
+                double ex = Math.Atan2(-m12, cosX);
+                double ey, ez;
+                if (cosX > 1e-6)
+                {
+                    ey = Math.Atan2(m02, m22);
+                    ez = Math.Atan2(m10, m11);
+                }
+                else
+                {
+                    // Gimbal lock (X at +-90): put the whole remaining rotation into Y.
+                    ey = Math.Atan2(-m20, m00);
+                    ez = 0.0;
+                }
+
+                const double toDeg = 180.0 / Math.PI;
+                return MakePositive(new Vector3((float)(ex * toDeg), (float)(ey * toDeg), (float)(ez * toDeg)));
+            }
+            set { this = Euler(value); }
+        }
+
+        private static Vector3 MakePositive(Vector3 euler)
+        {
+            const float negativeFlip = -0.0001f * Mathf.Rad2Deg;
+            const float positiveFlip = 360f + negativeFlip;
+            for (int i = 0; i < 3; i++)
+            {
+                float a = euler[i];
+                if (a < negativeFlip) a += 360f;
+                else if (a > positiveFlip) a -= 360f;
+                euler[i] = a;
+            }
+            return euler;
+        }
+
+        /// <summary>Rotation of z degrees around Z, then x degrees around X, then y degrees around Y.</summary>
+        public static Quaternion Euler(float x, float y, float z)
+        {
+            const double halfToRad = Math.PI / 360.0;
+            double hx = x * halfToRad, hy = y * halfToRad, hz = z * halfToRad;
+            double sx = Math.Sin(hx), cx = Math.Cos(hx);
+            double sy = Math.Sin(hy), cy = Math.Cos(hy);
+            double sz = Math.Sin(hz), cz = Math.Cos(hz);
+            // qY * qX * qZ
+            return new Quaternion(
+                (float)(cy * sx * cz + sy * cx * sz),
+                (float)(sy * cx * cz - cy * sx * sz),
+                (float)(cy * cx * sz - sy * sx * cz),
+                (float)(cy * cx * cz + sy * sx * sz));
+        }
+
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            double ax = axis.x, ay = axis.y, az = axis.z;
+            double mag = Math.Sqrt(ax * ax + ay * ay + az * az);
+            if (mag < 1e-6) return identity;
+            double half = angle * (Math.PI / 360.0);
+            double s = Math.Sin(half) / mag;
+            return new Quaternion((float)(ax * s), (float)(ay * s), (float)(az * s), (float)Math.Cos(half));
+        }
+
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            double fx = forward.x, fy = forward.y, fz = forward.z;
+            double fMag = Math.Sqrt(fx * fx + fy * fy + fz * fz);
+            if (fMag < Vector3.kEpsilon) return identity; // Unity logs "Look rotation viewing vector is zero".
+            fx /= fMag; fy /= fMag; fz /= fMag;
+
+            // right = normalize(cross(up, forward))
+            double ux = upwards.x, uy = upwards.y, uz = upwards.z;
+            double rx = uy * fz - uz * fy;
+            double ry = uz * fx - ux * fz;
+            double rz = ux * fy - uy * fx;
+            double rMag = Math.Sqrt(rx * rx + ry * ry + rz * rz);
+            if (rMag < Vector3.kEpsilon)
+            {
+                // Up is parallel to forward: like Unity, fall back to the rotation from +Z to forward.
+                return FromToRotation(Vector3.forward, forward);
+            }
+            rx /= rMag; ry /= rMag; rz /= rMag;
+
+            // up' = cross(forward, right)
+            double vx = fy * rz - fz * ry;
+            double vy = fz * rx - fx * rz;
+            double vz = fx * ry - fy * rx;
+
+            // Columns: right, up', forward.
+            return FromBasis(rx, vx, fx, ry, vy, fy, rz, vz, fz);
+        }
+
+        private static Quaternion FromBasis(double m00, double m01, double m02, double m10, double m11, double m12,
+            double m20, double m21, double m22)
+        {
+            double qx, qy, qz, qw;
+            double trace = m00 + m11 + m22;
+            if (trace > 0.0)
+            {
+                double s = Math.Sqrt(trace + 1.0) * 2.0;
+                qw = 0.25 * s;
+                qx = (m21 - m12) / s;
+                qy = (m02 - m20) / s;
+                qz = (m10 - m01) / s;
+            }
+            else if (m00 > m11 && m00 > m22)
+            {
+                double s = Math.Sqrt(1.0 + m00 - m11 - m22) * 2.0;
+                qw = (m21 - m12) / s;
+                qx = 0.25 * s;
+                qy = (m01 + m10) / s;
+                qz = (m02 + m20) / s;
+            }
+            else if (m11 > m22)
+            {
+                double s = Math.Sqrt(1.0 + m11 - m00 - m22) * 2.0;
+                qw = (m02 - m20) / s;
+                qx = (m01 + m10) / s;
+                qy = 0.25 * s;
+                qz = (m12 + m21) / s;
+            }
+            else
+            {
+                double s = Math.Sqrt(1.0 + m22 - m00 - m11) * 2.0;
+                qw = (m10 - m01) / s;
+                qx = (m02 + m20) / s;
+                qy = (m12 + m21) / s;
+                qz = 0.25 * s;
+            }
+            double n = Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
+            return new Quaternion((float)(qx / n), (float)(qy / n), (float)(qz / n), (float)(qw / n));
+        }
+
+        public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+        {
+            double fx = fromDirection.x, fy = fromDirection.y, fz = fromDirection.z;
+            double tx = toDirection.x, ty = toDirection.y, tz = toDirection.z;
+            double fMag = Math.Sqrt(fx * fx + fy * fy + fz * fz);
+            double tMag = Math.Sqrt(tx * tx + ty * ty + tz * tz);
+            if (fMag < 1e-12 || tMag < 1e-12) return identity;
+            fx /= fMag; fy /= fMag; fz /= fMag;
+            tx /= tMag; ty /= tMag; tz /= tMag;
+
+            double dot = fx * tx + fy * ty + fz * tz;
+            if (dot >= 1.0 - 1e-9) return identity;
+            if (dot <= -1.0 + 1e-9)
+            {
+                // Opposite directions: half a turn about an axis perpendicular to 'from', picked from the
+                // coordinate axis least aligned with 'from' (as Unity's from-to matrix does).
+                double ax = Math.Abs(fx), ay = Math.Abs(fy), az = Math.Abs(fz);
+                double px, py, pz;
+                if (ax < ay) { if (ax < az) { px = 1; py = 0; pz = 0; } else { px = 0; py = 0; pz = 1; } }
+                else { if (ay < az) { px = 0; py = 1; pz = 0; } else { px = 0; py = 0; pz = 1; } }
+                double cx = py * fz - pz * fy;
+                double cy = pz * fx - px * fz;
+                double cz = px * fy - py * fx;
+                double cMag = Math.Sqrt(cx * cx + cy * cy + cz * cz);
+                return new Quaternion((float)(cx / cMag), (float)(cy / cMag), (float)(cz / cMag), 0f);
+            }
+
+            double crx = fy * tz - fz * ty;
+            double cry = fz * tx - fx * tz;
+            double crz = fx * ty - fy * tx;
+            double qw = 1.0 + dot;
+            double n = Math.Sqrt(crx * crx + cry * cry + crz * crz + qw * qw);
+            return new Quaternion((float)(crx / n), (float)(cry / n), (float)(crz / n), (float)(qw / n));
+        }
+
+        public static Quaternion Inverse(Quaternion rotation)
+        {
+            float sqrNorm = Dot(rotation, rotation);
+            if (sqrNorm < Mathf.Epsilon) return identity;
+            float inv = 1f / sqrNorm;
+            return new Quaternion(-rotation.x * inv, -rotation.y * inv, -rotation.z * inv, rotation.w * inv);
+        }
+
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        private static bool IsEqualUsingDot(float dot) => dot > 1.0f - kEpsilon;
+
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1.0f);
+            return IsEqualUsingDot(dot) ? 0.0f : (float)Math.Acos(dot) * 2.0f * Mathf.Rad2Deg;
+        }
+
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclampedInternal(a, b, Mathf.Clamp01(t));
+
+        private static Quaternion LerpUnclampedInternal(Quaternion a, Quaternion b, float t)
+        {
+            Quaternion r;
+            if (Dot(a, b) < 0f)
+                r = new Quaternion(a.x + t * (-b.x - a.x), a.y + t * (-b.y - a.y), a.z + t * (-b.z - a.z), a.w + t * (-b.w - a.w));
+            else
+                r = new Quaternion(a.x + t * (b.x - a.x), a.y + t * (b.y - a.y), a.z + t * (b.z - a.z), a.w + t * (b.w - a.w));
+            return Normalize(r);
+        }
+
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+
+        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            double dot = (double)a.x * b.x + (double)a.y * b.y + (double)a.z * b.z + (double)a.w * b.w;
+            double bx = b.x, by = b.y, bz = b.z, bw = b.w;
+            if (dot < 0.0)
+            {
+                dot = -dot;
+                bx = -bx; by = -by; bz = -bz; bw = -bw;
+            }
+
+            if (dot < 0.95)
+            {
+                double angle = Math.Acos(dot);
+                double invSin = 1.0 / Math.Sin(angle);
+                double wa = Math.Sin(angle * (1.0 - t)) * invSin;
+                double wb = Math.Sin(angle * t) * invSin;
+                return new Quaternion(
+                    (float)(a.x * wa + bx * wb), (float)(a.y * wa + by * wb),
+                    (float)(a.z * wa + bz * wb), (float)(a.w * wa + bw * wb));
+            }
+
+            // Nearly the same orientation: normalized linear interpolation.
+            return LerpUnclampedInternal(a, new Quaternion((float)bx, (float)by, (float)bz, (float)bw), t);
+        }
+
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            if (angle == 0.0f) return to;
+            return SlerpUnclamped(from, to, Mathf.Min(1.0f, maxDegreesDelta / angle));
+        }
+
+        public static Quaternion operator *(Quaternion lhs, Quaternion rhs) => new Quaternion(
+            lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,
+            lhs.w * rhs.y + lhs.y * rhs.w + lhs.z * rhs.x - lhs.x * rhs.z,
+            lhs.w * rhs.z + lhs.z * rhs.w + lhs.x * rhs.y - lhs.y * rhs.x,
+            lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
+
+        public static Vector3 operator *(Quaternion rotation, Vector3 point)
+        {
+            float x = rotation.x * 2f;
+            float y = rotation.y * 2f;
+            float z = rotation.z * 2f;
+            float xx = rotation.x * x;
+            float yy = rotation.y * y;
+            float zz = rotation.z * z;
+            float xy = rotation.x * y;
+            float xz = rotation.x * z;
+            float yz = rotation.y * z;
+            float wx = rotation.w * x;
+            float wy = rotation.w * y;
+            float wz = rotation.w * z;
+
+            Vector3 res;
+            res.x = (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z;
+            res.y = (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z;
+            res.z = (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z;
+            return res;
+        }
+
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
+        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
+
+        public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
+        public override bool Equals(object other) => other is Quaternion q && Equals(q);
+        public override int GetHashCode() =>
+            x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+
+        public override string ToString() => ToString("F1");
+
+        public string ToString(string format) =>
+            "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " + y.ToString(format, CultureInfo.InvariantCulture) +
+            ", " + z.ToString(format, CultureInfo.InvariantCulture) + ", " + w.ToString(format, CultureInfo.InvariantCulture) + ")";
+    }
+
+    public struct Mathf
+    {
+        public const float PI = (float)Math.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float NegativeInfinity = float.NegativeInfinity;
+        public const float Deg2Rad = PI * 2f / 360f;
+        public const float Rad2Deg = 1f / Deg2Rad;
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Asin(float f) => (float)Math.Asin(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Abs(float f) => Math.Abs(f);
+        public static int Abs(int value) => Math.Abs(value);
+
+        public static float Min(float a, float b) => a < b ? a : b;
+
+        public static float Min(params float[] values)
+        {
+            int len = values.Length;
+            if (len == 0) return 0f;
+            float m = values[0];
+            for (int i = 1; i < len; i++) if (values[i] < m) m = values[i];
+            return m;
+        }
+
+        public static int Min(int a, int b) => a < b ? a : b;
+
+        public static int Min(params int[] values)
+        {
+            int len = values.Length;
+            if (len == 0) return 0;
+            int m = values[0];
+            for (int i = 1; i < len; i++) if (values[i] < m) m = values[i];
+            return m;
+        }
+
+        public static float Max(float a, float b) => a > b ? a : b;
+
+        public static float Max(params float[] values)
+        {
+            int len = values.Length;
+            if (len == 0) return 0f;
+            float m = values[0];
+            for (int i = 1; i < len; i++) if (values[i] > m) m = values[i];
+            return m;
+        }
+
+        public static int Max(int a, int b) => a > b ? a : b;
+
+        public static int Max(params int[] values)
+        {
+            int len = values.Length;
+            if (len == 0) return 0;
+            int m = values[0];
+            for (int i = 1; i < len; i++) if (values[i] > m) m = values[i];
+            return m;
+        }
+
+        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+        public static float Exp(float power) => (float)Math.Exp(power);
+        public static float Log(float f, float p) => (float)Math.Log(f, p);
+        public static float Log(float f) => (float)Math.Log(f);
+        public static float Log10(float f) => (float)Math.Log10(f);
+        public static float Ceil(float f) => (float)Math.Ceiling(f);
+        public static float Floor(float f) => (float)Math.Floor(f);
+        public static float Round(float f) => (float)Math.Round(f);
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+        public static float Clamp(float value, float min, float max)
+        {
+            if (value < min) value = min;
+            else if (value > max) value = max;
+            return value;
+        }
+
+        public static int Clamp(int value, int min, int max)
+        {
+            if (value < min) value = min;
+            else if (value > max) value = max;
+            return value;
+        }
+
+        public static float Clamp01(float value)
+        {
+            if (value < 0f) return 0f;
+            if (value > 1f) return 1f;
+            return value;
+        }
+
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+
+        public static float LerpAngle(float a, float b, float t)
+        {
+            float delta = Repeat(b - a, 360f);
+            if (delta > 180f) delta -= 360f;
+            return a + delta * Clamp01(t);
+        }
+
+        public static float MoveTowards(float current, float target, float maxDelta)
+        {
+            if (Abs(target - current) <= maxDelta) return target;
+            return current + Sign(target - current) * maxDelta;
+        }
+
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float deltaAngle = DeltaAngle(current, target);
+            if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
+            target = current + deltaAngle;
+            return MoveTowards(current, target, maxDelta);
+        }
+
+        public static float SmoothStep(float from, float to, float t)
+        {
+            t = Clamp01(t);
+            t = -2f * t * t * t + 3f * t * t;
+            return to * t + from * (1f - t);
+        }
+
+        public static float InverseLerp(float a, float b, float value)
+        {
+            if (a != b) return Clamp01((value - a) / (b - a));
+            return 0f;
+        }
+
+        /// <summary>Unity's rule: equal within a millionth of the larger magnitude, or within 8 * Epsilon.</summary>
+        public static bool Approximately(float a, float b) =>
+            Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+
+        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+
+        public static float PingPong(float t, float length)
+        {
+            t = Repeat(t, length * 2f);
+            return length - Abs(t - length);
+        }
+
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            if (delta > 180f) delta -= 360f;
+            return delta;
+        }
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float change = current - target;
+            float originalTo = target;
+
+            float maxChange = maxSpeed * smoothTime;
+            change = Clamp(change, -maxChange, maxChange);
+            target = current - change;
+
+            float temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            float output = target + (change + temp) * exp;
+
+            // Prevent overshooting.
+            if (originalTo - current > 0f == output > originalTo)
+            {
+                output = originalTo;
+                currentVelocity = (output - originalTo) / deltaTime;
+            }
+            return output;
+        }
+
+        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>
+            SmoothDampAngle(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+
+        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
+            SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+
+        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            target = current + DeltaAngle(current, target);
+            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
+        }
+
+        public static bool IsPowerOfTwo(int value) => (value & (value - 1)) == 0;
+
+        public static int NextPowerOfTwo(int value)
+        {
+            value -= 1;
+            value |= value >> 16;
+            value |= value >> 8;
+            value |= value >> 4;
+            value |= value >> 2;
+            value |= value >> 1;
+            return value + 1;
+        }
+
+        // ---- 2D gradient (Perlin) noise ----
+
+        private static readonly int[] s_Perm = BuildPermutation();
+
+        private static int[] BuildPermutation()
+        {
+            // A fixed shuffle of 0..255 (xorshift32 with a constant seed), repeated so lookups need no wrap.
+            int[] p = new int[256];
+            for (int i = 0; i < 256; i++) p[i] = i;
+            uint s = 0x9E3779B9u;
+            for (int i = 255; i > 0; i--)
+            {
+                s ^= s << 13; s ^= s >> 17; s ^= s << 5;
+                int j = (int)(s % (uint)(i + 1));
+                int t = p[i]; p[i] = p[j]; p[j] = t;
+            }
+            int[] perm = new int[512];
+            for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
+            return perm;
+        }
+
+        private static float NoiseFade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
+
+        private static float NoiseGrad(int hash, float dx, float dy)
+        {
+            const float d = 0.70710678f; // eight unit-length gradient directions
+            switch (hash & 7)
+            {
+                case 0: return dx;
+                case 1: return -dx;
+                case 2: return dy;
+                case 3: return -dy;
+                case 4: return (dx + dy) * d;
+                case 5: return (-dx + dy) * d;
+                case 6: return (dx - dy) * d;
+                default: return (-dx - dy) * d;
+            }
+        }
+
+        /// <summary>2D Perlin noise in 0..1 (0.5 at whole-number coordinates); the pattern repeats every 256 units.</summary>
+        public static float PerlinNoise(float x, float y)
+        {
+            if (float.IsNaN(x) || float.IsNaN(y) || float.IsInfinity(x) || float.IsInfinity(y)) return 0.5f;
+            double fx = Math.Floor(x), fy = Math.Floor(y);
+            int xi = (int)((long)fx & 255);
+            int yi = (int)((long)fy & 255);
+            float xf = (float)(x - fx);
+            float yf = (float)(y - fy);
+            float u = NoiseFade(xf);
+            float v = NoiseFade(yf);
+
+            int[] p = s_Perm;
+            int aa = p[p[xi] + yi];
+            int ab = p[p[xi] + yi + 1];
+            int ba = p[p[xi + 1] + yi];
+            int bb = p[p[xi + 1] + yi + 1];
+
+            float x1 = LerpUnclamped(NoiseGrad(aa, xf, yf), NoiseGrad(ba, xf - 1f, yf), u);
+            float x2 = LerpUnclamped(NoiseGrad(ab, xf, yf - 1f), NoiseGrad(bb, xf - 1f, yf - 1f), u);
+            float n = LerpUnclamped(x1, x2, v); // within +-sqrt(1/2) for unit gradients
+
+            return Clamp01(0.5f + n * 0.70710678f);
+        }
+    }
+
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+        public static Color red => new Color(1f, 0f, 0f, 1f);
+        public static Color green => new Color(0f, 1f, 0f, 1f);
+        public static Color blue => new Color(0f, 0f, 1f, 1f);
+        public static Color white => new Color(1f, 1f, 1f, 1f);
+        public static Color black => new Color(0f, 0f, 0f, 1f);
+        public static Color yellow => new Color(1f, 235f / 255f, 4f / 255f, 1f);
+        public static Color cyan => new Color(0f, 1f, 1f, 1f);
+        public static Color magenta => new Color(1f, 0f, 1f, 1f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
+        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
+        public static Color clear => new Color(0f, 0f, 0f, 0f);
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return r;
+                    case 1: return g;
+                    case 2: return b;
+                    case 3: return a;
+                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: r = value; break;
+                    case 1: g = value; break;
+                    case 2: b = value; break;
+                    case 3: a = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
+                }
+            }
+        }
+
+        public static Color Lerp(Color a, Color b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return LerpUnclamped(a, b, t);
+        }
+
+        public static Color LerpUnclamped(Color a, Color b, float t) => new Color(
+            a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+
+        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
+        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
+        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+        public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
+        public static Color operator *(float b, Color a) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
+        public static Color operator /(Color a, float b) => new Color(a.r / b, a.g / b, a.b / b, a.a / b);
+
+        public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
+        public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
+
+        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
+
+        public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
+        public override bool Equals(object other) => other is Color c && Equals(c);
+        public override int GetHashCode() => ((Vector4)this).GetHashCode();
+
+        public override string ToString() => ToString("F3");
+
+        public string ToString(string format) =>
+            "RGBA(" + r.ToString(format, CultureInfo.InvariantCulture) + ", " + g.ToString(format, CultureInfo.InvariantCulture) +
+            ", " + b.ToString(format, CultureInfo.InvariantCulture) + ", " + a.ToString(format, CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        public static implicit operator Color32(Color c) => new Color32(
+            (byte)Math.Round(Mathf.Clamp01(c.r) * 255f), (byte)Math.Round(Mathf.Clamp01(c.g) * 255f),
+            (byte)Math.Round(Mathf.Clamp01(c.b) * 255f), (byte)Math.Round(Mathf.Clamp01(c.a) * 255f));
+
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+
+        public static Color32 Lerp(Color32 a, Color32 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color32(
+                (byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t),
+                (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
+        }
+
+        public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+    }
+
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        private float m_XMin;
+        private float m_YMin;
+        private float m_Width;
+        private float m_Height;
+
+        public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
+        public Rect(Vector2 position, Vector2 size) { m_XMin = position.x; m_YMin = position.y; m_Width = size.x; m_Height = size.y; }
+        public Rect(Rect source) { m_XMin = source.m_XMin; m_YMin = source.m_YMin; m_Width = source.m_Width; m_Height = source.m_Height; }
+
+        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
+
+        public float x { get => m_XMin; set => m_XMin = value; }
+        public float y { get => m_YMin; set => m_YMin = value; }
+        public float width { get => m_Width; set => m_Width = value; }
+        public float height { get => m_Height; set => m_Height = value; }
+
+        public Vector2 position
+        {
+            get => new Vector2(m_XMin, m_YMin);
+            set { m_XMin = value.x; m_YMin = value.y; }
+        }
+
+        public Vector2 size
+        {
+            get => new Vector2(m_Width, m_Height);
+            set { m_Width = value.x; m_Height = value.y; }
+        }
+
+        public Vector2 center
+        {
+            get => new Vector2(x + m_Width / 2f, y + m_Height / 2f);
+            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+        }
+
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set { xMin = value.x; yMin = value.y; }
+        }
+
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set { xMax = value.x; yMax = value.y; }
+        }
+
+        /// <summary>Setting xMin keeps xMax where it is (the width changes).</summary>
+        public float xMin
+        {
+            get => m_XMin;
+            set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
+        }
+
+        public float yMin
+        {
+            get => m_YMin;
+            set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; }
+        }
+
+        public float xMax
+        {
+            get => m_Width + m_XMin;
+            set => m_Width = value - m_XMin;
+        }
+
+        public float yMax
+        {
+            get => m_Height + m_YMin;
+            set => m_Height = value - m_YMin;
+        }
+
+        public bool Contains(Vector2 point) =>
+            point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+
+        public bool Contains(Vector3 point) =>
+            point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+
+        public bool Overlaps(Rect other) =>
+            other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+
+        public static bool operator ==(Rect lhs, Rect rhs) =>
+            lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
+
+        public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
+
+        public bool Equals(Rect other) =>
+            x.Equals(other.x) && y.Equals(other.y) && width.Equals(other.width) && height.Equals(other.height);
+
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+
+        public override int GetHashCode() =>
+            x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+
+        public override string ToString() =>
+            "(x:" + x.ToString("F2", CultureInfo.InvariantCulture) + ", y:" + y.ToString("F2", CultureInfo.InvariantCulture) +
+            ", width:" + width.ToString("F2", CultureInfo.InvariantCulture) + ", height:" + height.ToString("F2", CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Bounds : IEquatable<Bounds>
+    {
+        private Vector3 m_Center;
+        private Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+        public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            extents = (max - min) * 0.5f;
+            center = min + extents;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min, hi = max;
+            return lo.x <= point.x && point.x <= hi.x && lo.y <= point.y && point.y <= hi.y && lo.z <= point.z && point.z <= hi.z;
+        }
+
+        public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
+
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.center - bounds.extents);
+            Encapsulate(bounds.center + bounds.extents);
+        }
+
+        public bool Intersects(Bounds bounds)
+        {
+            Vector3 lo = min, hi = max, bLo = bounds.min, bHi = bounds.max;
+            return lo.x <= bHi.x && hi.x >= bLo.x && lo.y <= bHi.y && hi.y >= bLo.y && lo.z <= bHi.z && hi.z >= bLo.z;
+        }
+
+        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
+        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
+
+        public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
+        public override bool Equals(object other) => other is Bounds b && Equals(b);
+        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
+
+        public override string ToString() => "Center: " + m_Center.ToString() + ", Extents: " + m_Extents.ToString();
+    }
+
+    public struct Ray
+    {
+        private Vector3 m_Origin;
+        private Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
+        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+
+        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+
+        public override string ToString() => "Origin: " + m_Origin.ToString() + ", Dir: " + m_Direction.ToString();
+    }
+
+    public struct Plane
+    {
+        private Vector3 m_Normal;
+        private float m_Distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+        }
+
+        public Plane(Vector3 inNormal, float d)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = d;
+        }
+
+        public Plane(Vector3 a, Vector3 b, Vector3 c)
+        {
+            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
+            m_Distance = -Vector3.Dot(m_Normal, a);
+        }
+
+        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
+        public float distance { get => m_Distance; set => m_Distance = value; }
+
+        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
+
+        /// <summary>True when the point is on the side the normal points to.</summary>
+        public bool GetSide(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance > 0f;
+
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_Normal);
+            float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(vdot, 0f))
+            {
+                enter = 0f;
+                return false;
+            }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+
+        public override string ToString() =>
+            "(normal:" + m_Normal.ToString() + ", distance:" + m_Distance.ToString("F1", CultureInfo.InvariantCulture) + ")";
+    }
+
+    [Serializable]
+    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    {
+        // Fields are named m<row><column>; the single index is column-major (row + column * 4), as in Unity.
+        public float m00, m10, m20, m30;
+        public float m01, m11, m21, m31;
+        public float m02, m12, m22, m32;
+        public float m03, m13, m23, m33;
+
+        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        {
+            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
+            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
+            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
+            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
+        }
+
+        public static Matrix4x4 zero => new Matrix4x4(Vector4.zero, Vector4.zero, Vector4.zero, Vector4.zero);
+
+        public static Matrix4x4 identity => new Matrix4x4(
+            new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f));
+
+        public float this[int row, int column]
+        {
+            get => this[row + column * 4];
+            set => this[row + column * 4] = value;
+        }
+
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return m00;
+                    case 1: return m10;
+                    case 2: return m20;
+                    case 3: return m30;
+                    case 4: return m01;
+                    case 5: return m11;
+                    case 6: return m21;
+                    case 7: return m31;
+                    case 8: return m02;
+                    case 9: return m12;
+                    case 10: return m22;
+                    case 11: return m32;
+                    case 12: return m03;
+                    case 13: return m13;
+                    case 14: return m23;
+                    case 15: return m33;
+                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: m00 = value; break;
+                    case 1: m10 = value; break;
+                    case 2: m20 = value; break;
+                    case 3: m30 = value; break;
+                    case 4: m01 = value; break;
+                    case 5: m11 = value; break;
+                    case 6: m21 = value; break;
+                    case 7: m31 = value; break;
+                    case 8: m02 = value; break;
+                    case 9: m12 = value; break;
+                    case 10: m22 = value; break;
+                    case 11: m32 = value; break;
+                    case 12: m03 = value; break;
+                    case 13: m13 = value; break;
+                    case 14: m23 = value; break;
+                    case 15: m33 = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+        }
+
+        public Vector4 GetColumn(int index)
+        {
+            switch (index)
+            {
+                case 0: return new Vector4(m00, m10, m20, m30);
+                case 1: return new Vector4(m01, m11, m21, m31);
+                case 2: return new Vector4(m02, m12, m22, m32);
+                case 3: return new Vector4(m03, m13, m23, m33);
+                default: throw new IndexOutOfRangeException("Invalid column index!");
+            }
+        }
+
+        public Vector4 GetRow(int index)
+        {
+            switch (index)
+            {
+                case 0: return new Vector4(m00, m01, m02, m03);
+                case 1: return new Vector4(m10, m11, m12, m13);
+                case 2: return new Vector4(m20, m21, m22, m23);
+                case 3: return new Vector4(m30, m31, m32, m33);
+                default: throw new IndexOutOfRangeException("Invalid row index!");
+            }
+        }
+
+        /// <summary>Translation * Rotation * Scale.</summary>
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
+            float xx = q.x * x, yy = q.y * y, zz = q.z * z;
+            float xy = q.x * y, xz = q.x * z, yz = q.y * z;
+            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
+
+            Matrix4x4 m;
+            m.m00 = (1f - (yy + zz)) * s.x; m.m01 = (xy - wz) * s.y; m.m02 = (xz + wy) * s.z; m.m03 = pos.x;
+            m.m10 = (xy + wz) * s.x; m.m11 = (1f - (xx + zz)) * s.y; m.m12 = (yz - wx) * s.z; m.m13 = pos.y;
+            m.m20 = (xz - wy) * s.x; m.m21 = (yz + wx) * s.y; m.m22 = (1f - (xx + yy)) * s.z; m.m23 = pos.z;
+            m.m30 = 0f; m.m31 = 0f; m.m32 = 0f; m.m33 = 1f;
+            return m;
+        }
+
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+        public Vector3 MultiplyPoint(Vector3 point)
+        {
+            Vector3 res;
+            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
+            w = 1f / w;
+            res.x *= w;
+            res.y *= w;
+            res.z *= w;
+            return res;
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 point)
+        {
+            Vector3 res;
+            res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+            res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+            res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+            return res;
+        }
+
+        public Vector3 MultiplyVector(Vector3 vector)
+        {
+            Vector3 res;
+            res.x = m00 * vector.x + m01 * vector.y + m02 * vector.z;
+            res.y = m10 * vector.x + m11 * vector.y + m12 * vector.z;
+            res.z = m20 * vector.x + m21 * vector.y + m22 * vector.z;
+            return res;
+        }
+
+        public Matrix4x4 inverse => Inverse(this);
+
+        /// <summary>The inverse matrix; a singular matrix gives Matrix4x4.zero.</summary>
+        public static Matrix4x4 Inverse(Matrix4x4 m)
+        {
+            double[] a = new double[16];
+            for (int i = 0; i < 16; i++) a[i] = m[i]; // column-major
+            double[] inv = new double[16];
+
+            inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
+            inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
+            inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
+            inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
+            inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
+            inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
+            inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
+            inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
+            inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
+            inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
+            inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
+            inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
+            inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
+            inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
+            inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
+            inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
+
+            double det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
+            if (det == 0.0 || double.IsNaN(det)) return zero;
+
+            double invDet = 1.0 / det;
+            Matrix4x4 r = zero;
+            for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] * invDet);
+            return r;
+        }
+
+        public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
+        {
+            Matrix4x4 res;
+            res.m00 = lhs.m00 * rhs.m00 + lhs.m01 * rhs.m10 + lhs.m02 * rhs.m20 + lhs.m03 * rhs.m30;
+            res.m01 = lhs.m00 * rhs.m01 + lhs.m01 * rhs.m11 + lhs.m02 * rhs.m21 + lhs.m03 * rhs.m31;
+            res.m02 = lhs.m00 * rhs.m02 + lhs.m01 * rhs.m12 + lhs.m02 * rhs.m22 + lhs.m03 * rhs.m32;
+            res.m03 = lhs.m00 * rhs.m03 + lhs.m01 * rhs.m13 + lhs.m02 * rhs.m23 + lhs.m03 * rhs.m33;
+
+            res.m10 = lhs.m10 * rhs.m00 + lhs.m11 * rhs.m10 + lhs.m12 * rhs.m20 + lhs.m13 * rhs.m30;
+            res.m11 = lhs.m10 * rhs.m01 + lhs.m11 * rhs.m11 + lhs.m12 * rhs.m21 + lhs.m13 * rhs.m31;
+            res.m12 = lhs.m10 * rhs.m02 + lhs.m11 * rhs.m12 + lhs.m12 * rhs.m22 + lhs.m13 * rhs.m32;
+            res.m13 = lhs.m10 * rhs.m03 + lhs.m11 * rhs.m13 + lhs.m12 * rhs.m23 + lhs.m13 * rhs.m33;
+
+            res.m20 = lhs.m20 * rhs.m00 + lhs.m21 * rhs.m10 + lhs.m22 * rhs.m20 + lhs.m23 * rhs.m30;
+            res.m21 = lhs.m20 * rhs.m01 + lhs.m21 * rhs.m11 + lhs.m22 * rhs.m21 + lhs.m23 * rhs.m31;
+            res.m22 = lhs.m20 * rhs.m02 + lhs.m21 * rhs.m12 + lhs.m22 * rhs.m22 + lhs.m23 * rhs.m32;
+            res.m23 = lhs.m20 * rhs.m03 + lhs.m21 * rhs.m13 + lhs.m22 * rhs.m23 + lhs.m23 * rhs.m33;
+
+            res.m30 = lhs.m30 * rhs.m00 + lhs.m31 * rhs.m10 + lhs.m32 * rhs.m20 + lhs.m33 * rhs.m30;
+            res.m31 = lhs.m30 * rhs.m01 + lhs.m31 * rhs.m11 + lhs.m32 * rhs.m21 + lhs.m33 * rhs.m31;
+            res.m32 = lhs.m30 * rhs.m02 + lhs.m31 * rhs.m12 + lhs.m32 * rhs.m22 + lhs.m33 * rhs.m32;
+            res.m33 = lhs.m30 * rhs.m03 + lhs.m31 * rhs.m13 + lhs.m32 * rhs.m23 + lhs.m33 * rhs.m33;
+            return res;
+        }
+
+        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
+        {
+            Vector4 res;
+            res.x = lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w;
+            res.y = lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w;
+            res.z = lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w;
+            res.w = lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w;
+            return res;
+        }
+
+        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) =>
+            lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) &&
+            lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
+
+        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
+
+        public bool Equals(Matrix4x4 other) =>
+            GetColumn(0).Equals(other.GetColumn(0)) && GetColumn(1).Equals(other.GetColumn(1)) &&
+            GetColumn(2).Equals(other.GetColumn(2)) && GetColumn(3).Equals(other.GetColumn(3));
+
+        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
+
+        public override int GetHashCode() =>
+            GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+
+        public override string ToString()
+        {
+            CultureInfo c = CultureInfo.InvariantCulture;
+            string s = "";
+            for (int row = 0; row < 4; row++)
+            {
+                s += this[row, 0].ToString("F5", c) + "\t" + this[row, 1].ToString("F5", c) + "\t" +
+                     this[row, 2].ToString("F5", c) + "\t" + this[row, 3].ToString("F5", c) + "\n";
+            }
+            return s;
+        }
+    }
+
+    /// <summary>Unity's random number generator: one System.Random, seeded by InitState or, by default, from the clock.</summary>
+    public static class Random
+    {
+        private static readonly object s_Lock = new object();
+        private static int s_Seed = Environment.TickCount;
+        private static System.Random s_Rng = new System.Random(s_Seed);
+
+        public static void InitState(int seed)
+        {
+            lock (s_Lock)
+            {
+                s_Seed = seed;
+                s_Rng = new System.Random(seed);
+            }
+        }
+
+        public static int seed
+        {
+            get { lock (s_Lock) return s_Seed; }
+            set { InitState(value); }
+        }
+
+        /// <summary>A random float in 0..1, both ends included.</summary>
+        public static float value
+        {
+            get
+            {
+                lock (s_Lock) return (float)(s_Rng.NextInt64(0, (1L << 24) + 1) / (double)(1 << 24));
+            }
+        }
+
+        /// <summary>A random float in [minInclusive, maxInclusive].</summary>
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+
+        /// <summary>A random int in [minInclusive, maxExclusive); min itself when the two are equal; (max, min] when max is smaller.</summary>
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            lock (s_Lock)
+            {
+                if (minInclusive < maxExclusive) return (int)(minInclusive + s_Rng.NextInt64((long)maxExclusive - minInclusive));
+                if (minInclusive > maxExclusive) return (int)(minInclusive - s_Rng.NextInt64((long)minInclusive - maxExclusive));
+                return minInclusive;
+            }
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float angle = value * 2f * Mathf.PI;
+                float radius = Mathf.Sqrt(value);
+                return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
+            }
+        }
+
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                float z = value * 2f - 1f;
+                float angle = value * 2f * Mathf.PI;
+                float r = Mathf.Sqrt(Mathf.Max(0f, 1f - z * z));
+                return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
+            }
+        }
+
+        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
+
+        /// <summary>A uniformly distributed random rotation.</summary>
+        public static Quaternion rotation
+        {
+            get
+            {
+                double u1 = value, u2 = value * 2.0 * Math.PI, u3 = value * 2.0 * Math.PI;
+                double a = Math.Sqrt(1.0 - u1), b = Math.Sqrt(u1);
+                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
+            }
+        }
+    }
+}

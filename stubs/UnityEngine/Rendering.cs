@@ -1,0 +1,512 @@
+// Stand-in for the Unity engine's rendering, audio and physics components: cameras, renderers, meshes, materials,
+// particles, audio sources and colliders hold the values the game's code sets and reads back; nothing is drawn,
+// heard or simulated. Physics.Raycast tests the colliders' boxes (a mesh collider's box is its mesh's bounds).
+// Part of the plain .NET stand-in for Unity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    #region Rendering
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        public float farClipPlane { get; set; } = 1000f;
+
+        public float depth { get; set; }
+
+        public int cullingMask { get; set; } = -1;
+
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
+
+        public static Camera main
+        {
+            get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * local.z;
+            float halfWidth = halfHeight * aspect;
+            if (Mathf.Approximately(halfHeight, 0f))
+                return new Vector3(0.5f, 0.5f, local.z);
+            return new Vector3(0.5f + 0.5f * local.x / halfWidth, 0.5f + 0.5f * local.y / halfHeight, local.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 viewport = WorldToViewportPoint(position);
+            return new Vector3(viewport.x * Screen.width, viewport.y * Screen.height, viewport.z);
+        }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
+
+        public Material() { }
+
+        public Material(Shader shader) { this.shader = shader; }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            foreach (var property in source._properties)
+                _properties[property.Key] = property.Value;
+        }
+
+        public Shader shader { get; set; }
+
+        public int renderQueue { get; set; }
+
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+        private T Get<T>(string name)
+        {
+            object value;
+            return _properties.TryGetValue(name, out value) && value is T ? (T)value : default(T);
+        }
+
+        public bool HasProperty(string name) { return _properties.ContainsKey(name); }
+
+        public void SetFloat(string name, float value) { _properties[name] = value; }
+
+        public float GetFloat(string name) { return Get<float>(name); }
+
+        public void SetInt(string name, int value) { _properties[name] = (float)value; }
+
+        public int GetInt(string name) { return (int)Get<float>(name); }
+
+        public void SetColor(string name, Color value) { _properties[name] = value; }
+
+        public Color GetColor(string name) { return _properties.ContainsKey(name) ? Get<Color>(name) : Color.white; }
+
+        public void SetVector(string name, Vector4 value) { _properties[name] = value; }
+
+        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
+
+        public void SetTexture(string name, Texture value) { _properties[name] = value; }
+
+        public Texture GetTexture(string name) { return Get<Texture>(name); }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+
+        public int[] triangles { get; set; } = new int[0];
+
+        public Vector2[] uv { get; set; } = new Vector2[0];
+
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+
+        public Vector3[] normals { get; set; } = new Vector3[0];
+
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+
+        public Color[] colors { get; set; } = new Color[0];
+
+        public Color32[] colors32 { get; set; } = new Color32[0];
+
+        public Bounds bounds { get; set; }
+
+        public int vertexCount { get { return vertices.Length; } }
+
+        public void Clear()
+        {
+            vertices = new Vector3[0];
+            triangles = new int[0];
+            uv = uv2 = new Vector2[0];
+            normals = new Vector3[0];
+            colors = new Color[0];
+            colors32 = new Color32[0];
+        }
+
+        public void MarkDynamic() { }
+
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0)
+            {
+                bounds = new Bounds();
+                return;
+            }
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (Vector3 v in vertices)
+                b.Encapsulate(v);
+            bounds = b;
+        }
+
+        public void RecalculateNormals()
+        {
+            var result = new Vector3[vertices.Length];
+            for (int i = 0; i + 2 < triangles.Length; i += 3)
+            {
+                Vector3 n = Vector3.Cross(vertices[triangles[i + 1]] - vertices[triangles[i]], vertices[triangles[i + 2]] - vertices[triangles[i]]);
+                result[triangles[i]] += n;
+                result[triangles[i + 1]] += n;
+                result[triangles[i + 2]] += n;
+            }
+            normals = result.Select(n => n.normalized).ToArray();
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        private Mesh _sharedMesh;
+        private bool _instanced;
+
+        public Mesh sharedMesh
+        {
+            get { return _sharedMesh; }
+            set
+            {
+                _sharedMesh = value;
+                _instanced = false;
+            }
+        }
+
+        /// <summary>The filter's own copy of its shared mesh, made on first use, as in Unity.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (!_instanced)
+                {
+                    _sharedMesh = _sharedMesh == null ? new Mesh() : Instantiate(_sharedMesh);
+                    _instanced = true;
+                }
+                return _sharedMesh;
+            }
+            set { sharedMesh = value; }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        private Material[] _sharedMaterials = new Material[0];
+        private bool _instanced;
+
+        public bool enabled { get; set; } = true;
+
+        public int sortingOrder { get; set; }
+
+        public Material sharedMaterial
+        {
+            get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
+            set { sharedMaterials = new[] { value }; }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return _sharedMaterials; }
+            set
+            {
+                _sharedMaterials = value;
+                _instanced = false;
+            }
+        }
+
+        /// <summary>The renderer's own copies of its shared materials, made on first use, as in Unity.</summary>
+        public Material[] materials
+        {
+            get
+            {
+                if (!_instanced)
+                {
+                    _sharedMaterials = _sharedMaterials.Select(m => m == null ? new Material() : new Material(m)).ToArray();
+                    _instanced = true;
+                }
+                return _sharedMaterials;
+            }
+            set { sharedMaterials = value; }
+        }
+
+        public Material material
+        {
+            get
+            {
+                if (_sharedMaterials.Length == 0)
+                    _sharedMaterials = new Material[] { null };
+                return materials[0];
+            }
+            set { sharedMaterial = value; }
+        }
+
+        public Bounds bounds
+        {
+            get
+            {
+                var filter = GetComponent<MeshFilter>();
+                Bounds local = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds();
+                return new Bounds(transform.TransformPoint(local.center), Vector3.Scale(local.size, transform.lossyScale));
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class ParticleSystem : Component
+    {
+        private bool _playing;
+        private bool _emissionEnabled = true;
+
+        public bool isPlaying { get { return _playing; } }
+
+        public bool isEmitting { get { return _playing && _emissionEnabled; } }
+
+        public int particleCount { get; private set; }
+
+        public void Play() { Play(true); }
+
+        public void Play(bool withChildren)
+        {
+            _playing = true;
+            if (withChildren)
+                ForChildren(p => p.Play(false));
+        }
+
+        public void Stop() { Stop(true); }
+
+        public void Stop(bool withChildren)
+        {
+            _playing = false;
+            if (withChildren)
+                ForChildren(p => p.Stop(false));
+        }
+
+        public void Clear() { particleCount = 0; }
+
+        public void Emit(int count) { particleCount += count; }
+
+        private void ForChildren(Action<ParticleSystem> action)
+        {
+            foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>(true).Where(p => p != this))
+                action(child);
+        }
+
+        public EmissionModule emission { get { return new EmissionModule(this); } }
+
+        /// <summary>A view of the system's emission settings: setting it through a copy changes the system.</summary>
+        public struct EmissionModule
+        {
+            private readonly ParticleSystem _system;
+
+            internal EmissionModule(ParticleSystem system) { _system = system; }
+
+            public bool enabled
+            {
+                get { return _system._emissionEnabled; }
+                set { _system._emissionEnabled = value; }
+            }
+        }
+    }
+
+    #endregion
+
+    #region Audio
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+
+        public float volume { get; set; } = 1f;
+
+        public float pitch { get; set; } = 1f;
+
+        public bool loop { get; set; }
+
+        public bool mute { get; set; }
+
+        public bool playOnAwake { get; set; } = true;
+
+        public float spatialBlend { get; set; }
+
+        public float time { get; set; }
+
+        public bool isPlaying { get; private set; }
+
+        public void Play() { isPlaying = true; }
+
+        public void PlayDelayed(float delay) { isPlaying = true; }
+
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) { }
+
+        public void Stop() { isPlaying = false; }
+
+        public void Pause() { isPlaying = false; }
+
+        public void UnPause() { isPlaying = true; }
+    }
+
+    public static class AudioListener
+    {
+        public static bool pause { get; set; }
+
+        public static float volume { get; set; } = 1f;
+    }
+
+    #endregion
+
+    #region Physics
+
+    public struct LayerMask
+    {
+        private static readonly string[] s_builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public int value { get; set; }
+
+        public static implicit operator int(LayerMask mask) { return mask.value; }
+
+        public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
+
+        public static int NameToLayer(string layerName) { return Array.IndexOf(s_builtIn, layerName); }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, layer) => mask | (1 << layer));
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        public bool isTrigger { get; set; }
+
+        /// <summary>The collider's box in its own space.</summary>
+        internal virtual Bounds LocalBox { get { return new Bounds(); } }
+
+        public Bounds bounds
+        {
+            get { return new Bounds(transform.TransformPoint(LocalBox.center), Vector3.Scale(LocalBox.size, transform.lossyScale)); }
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Bounds LocalBox { get { return new Bounds(center, size); } }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+
+        public bool convex { get; set; }
+
+        internal override Bounds LocalBox
+        {
+            get
+            {
+                Mesh mesh = sharedMesh;
+                if (mesh == null)
+                {
+                    var filter = GetComponent<MeshFilter>();
+                    mesh = filter != null ? filter.sharedMesh : null;
+                }
+                return mesh != null ? mesh.bounds : new Bounds();
+            }
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+
+        public bool isKinematic { get; set; }
+    }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+
+        public Vector3 point { get; internal set; }
+
+        public float distance { get; internal set; }
+
+        public Transform transform { get { return collider != null ? collider.transform : null; } }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+        }
+
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit hit;
+            return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
+        }
+
+        /// <summary>The nearest enabled collider of an active object on a layer of the mask whose box the ray crosses.</summary>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            hitInfo = new RaycastHit();
+            direction = direction.normalized;
+            float nearest = maxDistance;
+            bool found = false;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                if (!collider.enabled || (layerMask & (1 << collider.gameObject.layer)) == 0)
+                    continue;
+                float distance;
+                Vector3 point;
+                if (HitBox(collider, origin, direction, out distance, out point) && distance <= nearest)
+                {
+                    nearest = distance;
+                    hitInfo = new RaycastHit { collider = collider, point = point, distance = distance };
+                    found = true;
+                }
+            }
+            return found;
+        }
+
+        private static bool HitBox(Collider collider, Vector3 origin, Vector3 direction, out float distance, out Vector3 point)
+        {
+            Transform t = collider.transform;
+            Bounds box = collider.LocalBox;
+            Vector3 o = t.InverseTransformPoint(origin);
+            Vector3 d = t.InverseTransformPoint(origin + direction) - o;
+            float enter = 0f, exit = float.MaxValue;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                float min = box.min[axis], max = box.max[axis];
+                if (Mathf.Abs(d[axis]) < 1e-8f)
+                {
+                    if (o[axis] < min || o[axis] > max)
+                    {
+                        distance = 0f;
+                        point = Vector3.zero;
+                        return false;
+                    }
+                    continue;
+                }
+                float t1 = (min - o[axis]) / d[axis], t2 = (max - o[axis]) / d[axis];
+                enter = Mathf.Max(enter, Mathf.Min(t1, t2));
+                exit = Mathf.Min(exit, Mathf.Max(t1, t2));
+            }
+            point = t.TransformPoint(o + d * enter);
+            distance = Vector3.Distance(origin, point);
+            return enter <= exit;
+        }
+    }
+
+    #endregion
+}

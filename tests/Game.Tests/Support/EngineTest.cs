@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TaldeNor.DesignPatterns;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A new player for each test: the engine stand-in reset, a fresh persistentDataPath, the singletons forgotten
+    /// (the game never destroys them, so their "destroyed" flag is never cleared), and the log kept for checks.
+    /// </summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        protected readonly List<string> Log = new List<string>();
+
+        protected EngineTest()
+        {
+            Host.Reset();
+            ForgetSingletons();
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            Application.logMessageReceived += OnLog;
+        }
+
+        public virtual void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            Host.Reset();
+            ForgetSingletons();
+            if (Directory.Exists(DataPath))
+                Directory.Delete(DataPath, true);
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type) { Log.Add(type + ": " + condition); }
+
+        /// <summary>A new object with one component, as the start scene would hold it.</summary>
+        protected static T Create<T>() where T : Component { return new GameObject(typeof(T).Name).AddComponent<T>(); }
+
+        protected static void SetField(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        protected static T GetField<T>(object target, string field)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                    return (T)info.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        private static void ForgetSingletons()
+        {
+            foreach (Type type in typeof(TaldeNor.UI.ScreenManager).Assembly.GetTypes().Where(IsSingleton))
+            {
+                Type closed = typeof(Singleton<>).MakeGenericType(type);
+                closed.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                closed.GetField("s_isDestroyed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+        }
+
+        private static bool IsSingleton(Type type)
+        {
+            return !type.IsAbstract && !type.IsGenericType && type.BaseType != null && type.BaseType.IsGenericType
+                && type.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>);
+        }
+
+    }
+}
