@@ -28,7 +28,7 @@ namespace UnityEngine
 
         private static bool IsSerialized(FieldInfo field)
         {
-            if (field.IsNotSerialized || field.IsInitOnly || field.IsLiteral)
+            if ((field.Attributes & FieldAttributes.NotSerialized) != 0 || field.IsInitOnly || field.IsLiteral)
                 return false;
             Type type = field.FieldType;
             if (type == typeof(object) || type.IsInterface || typeof(Delegate).IsAssignableFrom(type))
@@ -40,7 +40,7 @@ namespace UnityEngine
 
         private static bool IsSerializableClass(Type type)
         {
-            return type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Object).IsAssignableFrom(type)
+            return type.IsClass && !type.IsAbstract && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Object).IsAssignableFrom(type)
                 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
         }
 

@@ -82,7 +82,7 @@ namespace Game.Documents
 
 		}
 
-		public static CarClass GetOpponent(CarGameValues baseCarGameValues, int difficulty, string carClassId = null) //-1 si es tutorial
+		public static CarClass GetOpponent(CarGameValues baseCarGameValues, int difficulty = -1, string carClassId = null) //-1 si es tutorial
 		{
 			float[] mat = { DocumentManager.GlobalParameters.ScoreDifferenceEasy, DocumentManager.GlobalParameters.ScoreDifferenceMedium, DocumentManager.GlobalParameters.ScoreDifferenceHard };
 

@@ -59,7 +59,7 @@ namespace Game.Documents
 		}
 
 
-		public string ToString()
+		public override string ToString()
 		{
 			string r = string.Empty;
 			foreach (var level in Levels)

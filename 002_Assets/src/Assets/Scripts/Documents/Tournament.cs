@@ -58,7 +58,7 @@ namespace Game.Documents
         {
         }
 
-        public TournamentRace(Race race, int reward, int fuelCost, CarClass opponentCar, bool isTournament = false, int randomIndex = -1)
+        public TournamentRace(Race race, int reward, int fuelCost = 0, CarClass opponentCar = null, bool isTournament = false, int randomIndex = -1)
         {
             Race = race;
             Reward = reward;

@@ -201,11 +201,13 @@ namespace Game.Managers
 		private void LogEventGoogleAnalytics(string category, string action, string label)
 		{
 			UpdateCustomDimensions();
+			GoogleAnalytics.LogEvent(category, action, label, _customDimensions);
 		}
 		
 		private void LogScreenGoogleAnalytics(string screen)
 		{
 			UpdateCustomDimensions();
+			GoogleAnalytics.LogScreen(screen, _customDimensions);
 		}
 		#endregion public methods to define events
 

@@ -10,8 +10,9 @@ namespace Game.Managers
     {
         List<LocalNotificationInfo> _relevantNotifications;
 
-        void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             _relevantNotifications = new List<LocalNotificationInfo>();
         }
 
@@ -128,12 +129,12 @@ namespace Game.Managers
 
         public void ScheduleLocalNotification(int notificationTime, string notificationText)
         {
-
+            LocalNotifications.Schedule(notificationTime, notificationText);
         }
 
         public void CancelAllScheduledLocalNotifications()
         {
-            
+            LocalNotifications.CancelAll();
         }
 
         private class LocalNotificationInfo

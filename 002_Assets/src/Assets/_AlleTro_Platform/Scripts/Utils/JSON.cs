@@ -1,0 +1,38 @@
+namespace TaldeNor.Utils
+{
+	using Newtonsoft.Json;
+
+	/// <summary>
+	///   Serializacion de objetos a JSON y de vuelta (con Newtonsoft.Json)
+	/// </summary>
+	public static class JSON
+	{
+		#region Public members
+
+		/// <summary>
+		///   Convierte el objeto en texto JSON
+		/// </summary>
+		/// <param name="obj">Objeto a serializar</param>
+		/// <param name="indented">Texto con saltos de linea e indentacion</param>
+		/// <param name="typeNames">Incluir los nombres de los tipos para deserializar objetos derivados</param>
+		public static string Serialize(object obj, bool indented, bool typeNames)
+		{
+			var settings = new JsonSerializerSettings
+			{
+				TypeNameHandling = typeNames ? TypeNameHandling.Auto : TypeNameHandling.None
+			};
+
+			return JsonConvert.SerializeObject(obj, indented ? Formatting.Indented : Formatting.None, settings);
+		}
+
+		/// <summary>
+		///   Crea un objeto T a partir de su texto JSON
+		/// </summary>
+		public static T Deserialize<T>(string json)
+		{
+			return JsonConvert.DeserializeObject<T>(json);
+		}
+
+		#endregion
+	}
+}
