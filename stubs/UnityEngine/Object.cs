@@ -153,6 +153,8 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
+        public bool isStatic { get; set; }
+
         public string tag { get; set; } = "Untagged";
 
         public bool CompareTag(string t) { return tag == t; }

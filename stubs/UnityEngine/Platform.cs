@@ -94,6 +94,8 @@ namespace UnityEngine
 
         public static string productName { get { return "Drift Racing"; } }
 
+        public static string identifier { get { return "com." + companyName + ".DriftRacing"; } }
+
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         public static int targetFrameRate { get; set; } = -1;
@@ -458,6 +460,8 @@ namespace UnityEngine
     #endregion
 
     #region Android and iOS bridges
+
+    public delegate void AndroidJavaRunnable();
 
     /// <summary>Java objects exist only on Android: never reached on this platform.</summary>
     public class AndroidJavaObject : IDisposable

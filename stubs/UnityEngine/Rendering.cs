@@ -99,6 +99,8 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return Get<Texture>(name); }
     }
 
+    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
@@ -120,6 +122,14 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
 
         public int vertexCount { get { return vertices.Length; } }
+
+        public MeshTopology topology { get; private set; }
+
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+        {
+            triangles = indices;
+            this.topology = topology;
+        }
 
         public void Clear()
         {
@@ -200,6 +210,10 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
+        public bool receiveShadows { get; set; } = true;
+
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+
         public Material sharedMaterial
         {
             get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
@@ -261,6 +275,8 @@ namespace UnityEngine
         private bool _emissionEnabled = true;
 
         public bool isPlaying { get { return _playing; } }
+
+        public Color startColor { get; set; } = Color.white;
 
         public bool isEmitting { get { return _playing && _emissionEnabled; } }
 
@@ -509,4 +525,9 @@ namespace UnityEngine
     }
 
     #endregion
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }

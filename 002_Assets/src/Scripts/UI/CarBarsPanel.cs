@@ -82,11 +82,11 @@ namespace Game.UI
             MakePanelTransition(_carBarsValues, carBarsValuesWithUpgradeNextLevel);
         }
 
-        public void ActivateCompareIcons(bool turnOn)
+        public void ActivateCompareIcons(bool activate)
         {
             for (int i = 0; i < _bars.Length; i++)
             {
-                _bars[i]._compareIconBackground.gameObject.SetActive(turnOn);
+                _bars[i]._compareIconBackground.gameObject.SetActive(activate);
             }
         }
 

@@ -16,6 +16,7 @@ using Game.Documents;
 using Game.Behaviours;
 using Game.UI;
 using Game.AI;
+using Game.Managers;
 
 namespace Game {
     public class RaceManager : Singleton<RaceManager> {
@@ -26,7 +27,8 @@ namespace Game {
             Straight,
             BrakingZone,
             Turn,
-            Finished
+            Finished,
+            Counting
         };
 
 
@@ -766,13 +768,17 @@ namespace Game {
                     _players[i].RaceState = RaceState.None;
                     _players[i].Car.BrakeLightsEnabled = false;
                     _players[i].Car.SkidVisualFXEnabled = false;
-                    _players[i].TrackPos = _circuitBehaviour.Length * _circuitBehaviour.SplineStartPercentage;
+                    _players[i].TrackPos = _circuitBehaviour.Length * (_circuitBehaviour.SplineStartPercentage / 100.0f);
 
                     if (i == UserPlayerIndex) {
                         _camera.transform.position = _players[i].Car.Camera01.position;
                         _camera.transform.rotation = _players[i].Car.Camera01.rotation;
                     }
                 }
+            }
+
+            for (int i = 0; i < _players.Count; ++i) {
+                _carFlares.AddRange(_players[i].Car.GetComponentsInChildren<Flare>());
             }
 
             Flare.MainCamera = _circuitBehaviour.CircuitCamera.Camera;
@@ -1233,16 +1239,16 @@ namespace Game {
             pattern.name = name;
 
             string lockArrowFilePath = (UserPlayerIndex == playerIndex) ? "Pattern/DriftLaneLock" : null;
-            pattern.CreatePattern(display: GameCircuitScreenController.ScreenController, 
-                track: _circuitBehaviour, 
-                serializeData: patternData, 
-                nitroTokenFilePath: "Pattern/NitroToken", 
-                lockArrowFilePath: lockArrowFilePath,
-                heightOverRoad: Managers.DocumentManager.GlobalParameters.PatternHeightOverRoad,
-                width: Managers.DocumentManager.GlobalParameters.PatternLaneWidth, 
-                offsetX: _players[playerIndex].OffsetX, 
+            pattern.CreatePattern(screenController: GameCircuitScreenController.ScreenController, 
+                circuit: _circuitBehaviour, 
+                trackElements: patternData, 
+                nitroTokenPrefab: "Pattern/NitroToken", 
+                driftLaneLockPrefab: lockArrowFilePath,
+                yPos: Managers.DocumentManager.GlobalParameters.PatternHeightOverRoad,
+                laneWidth: Managers.DocumentManager.GlobalParameters.PatternLaneWidth, 
+                laneOffsetX: _players[playerIndex].OffsetX, 
                 vertexSpacing: Managers.DocumentManager.GlobalParameters.PatternVertexSpacing, 
-                blockLength: Managers.DocumentManager.GlobalParameters.PatternBlockLength, 
+                blockSize: Managers.DocumentManager.GlobalParameters.PatternBlockLength, 
                 color: Color.white
             );
 

@@ -11,8 +11,14 @@ using UnityEngine.SceneManagement;
 
 namespace Game.Managers
 {
-	public class AdsManager : MonoBehaviour
+	public class AdsManager : Singleton<AdsManager>, JallaToDelegate
 	{	
+		[SerializeField]
+		private string _appId;
+
+		public bool test;
+
+
 		private System.Action<bool> _fuelVideoResultAction = null;
 		private System.Action<bool> _retryVideoResultAction = null;
 		
@@ -37,12 +43,34 @@ namespace Game.Managers
 		void Start ()
 		{	
 			Singleton<ScreenManager>.Instance.OnScreenTransitionEnd += OnScreenTransitionEnd;
+			JallaTo.InitWithAppId(_appId, this);
+		}
+
+		public void ShowBanner(string zone)
+		{
+			JallaTo.ShowBannerWithZone(zone);
+		}
+
+		public void HideBanner()
+		{
+			JallaTo.HideBanner();
+		}
+
+		public void ShowInterstitial(string zone)
+		{
+			JallaTo.ShowInterstitialWithZone(zone);
+		}
+
+		public void InitMediationTest()
+		{
+			JallaTo.InitTest(_appId);
 		}
 
 		public void ShowFuelVideo(System.Action<bool> successAction)
 		{
 			if (!_showingAd) {
 				_fuelVideoResultAction = successAction;
+				JallaTo.ShowVideoRewardedWithZone(TAG_FUEL);
 			}		
 		}
 
@@ -50,8 +78,50 @@ namespace Game.Managers
 		{
 			if (!_showingAd) {
 				_retryVideoResultAction = successAction;
+				JallaTo.ShowVideoRewardedWithZone(TAG_RETRY);
 			}			
 		}
+
+		#region JallaToDelegate
+		public void OnMediationLoaded(JallaTo.AdTypes adType)
+		{
+			AdDisplayListener(adType, "available", string.Empty);
+		}
+
+		public void OnError(string description, JallaTo.AdTypes type, string zoneId)
+		{
+			AdDisplayListener(type, "failed", zoneId);
+		}
+
+		public void OnClick(JallaTo.AdTypes adType, string provider, string zoneId)
+		{
+		}
+
+		public void OnClose(JallaTo.AdTypes adType, string provider, string zoneId)
+		{
+			AdDisplayListener(adType, "hide", zoneId);
+		}
+
+		public void OnShow(JallaTo.AdTypes adType, string provider, string zoneId)
+		{
+			AdDisplayListener(adType, "show", zoneId);
+		}
+
+		public void OnReward(JallaTo.AdTypes adType, string provider, string zoneId)
+		{
+			AdDisplayListener(adType, "incentivized_result_complete", zoneId);
+		}
+
+		private void AdDisplayListener(JallaTo.AdTypes adType, string state, string tag)
+		{
+			if (adType == JallaTo.AdTypes.INTERSTITIAL)
+				InterstitialAdDisplayListener(state, tag);
+			else if (adType == JallaTo.AdTypes.VIDEOINTERSTITIAL)
+				VideoAdDisplayListener(state, tag);
+			else if (adType == JallaTo.AdTypes.VIDEOREWARDED)
+				IncentivizedAdDisplayListener(state, tag);
+		}
+		#endregion
 
 		private void InterstitialAdDisplayListener(string state, string tag)
 		{

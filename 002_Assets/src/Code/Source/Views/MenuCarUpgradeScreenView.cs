@@ -102,6 +102,7 @@ namespace Game.UI
 		void Start ()
 		{
 			_upgradesContentOriginalPosition = _rectTransformPanelUpgradesContent.anchoredPosition;
+			_positionPanelUpgrades = _imagePanelUpgrades.rectTransform.anchoredPosition;
 
 
 		}

@@ -78,9 +78,9 @@ namespace Game.UI
 			if (!ScreenManager.Instance.IsInTransitionOrLoadingState ())
 			{
 				ScreenController extScreen = ScreenManager.Instance.LoadAsyncOrGetScreen <MenuSelectGameModeScreenController> (false);
-				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(gameObjectLayer: 5, showMode: ScreenManager.ShowMode.Push, timeToTransition: 0.3f,
-					screenTransitionForIn: new ScreenTransitionAlpha (),
-					screenTransitionForOut: new ScreenTransitionAlpha ()));
+				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(channel: 5, mode: ScreenManager.ShowMode.Push, transitionDuration: 0.3f,
+					transitionIn: new ScreenTransitionAlpha (),
+					transitionOut: new ScreenTransitionAlpha ()));
 				
 				MenuBackground3DScreenController.ScreenController.ShowCarNamePanel (false, true);
 			}
@@ -93,9 +93,9 @@ namespace Game.UI
 			if (!ScreenManager.Instance.IsInTransitionOrLoadingState ())
 			{
 				ScreenController extScreen = ScreenManager.Instance.LoadAsyncOrGetScreen <MenuCarGarageScreenController> (false);
-				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(gameObjectLayer: 5, showMode: ScreenManager.ShowMode.Push, timeToTransition: 0.3f,
-					screenTransitionForIn: new ScreenTransitionAlpha (),
-					screenTransitionForOut: new ScreenTransitionAlpha ()));
+				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(channel: 5, mode: ScreenManager.ShowMode.Push, transitionDuration: 0.3f,
+					transitionIn: new ScreenTransitionAlpha (),
+					transitionOut: new ScreenTransitionAlpha ()));
 			}
 		}
 
@@ -106,9 +106,9 @@ namespace Game.UI
 			if (!ScreenManager.Instance.IsInTransitionOrLoadingState ())
 			{
 				ScreenController extScreen = ScreenManager.Instance.LoadAsyncOrGetScreen <MenuCarUpgradeScreenController> (false);
-				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(gameObjectLayer: 5, showMode: ScreenManager.ShowMode.Push, timeToTransition: 0.3f,
-					screenTransitionForIn: new ScreenTransitionAlpha (),
-					screenTransitionForOut: new ScreenTransitionAlpha ()));
+				ScreenManager.Instance.ShowScreen (extScreen, new ScreenManager.ShowParameters(channel: 5, mode: ScreenManager.ShowMode.Push, transitionDuration: 0.3f,
+					transitionIn: new ScreenTransitionAlpha (),
+					transitionOut: new ScreenTransitionAlpha ()));
 			}
 		}
 

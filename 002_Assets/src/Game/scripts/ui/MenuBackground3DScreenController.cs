@@ -141,7 +141,7 @@ namespace Game.UI
             _menuBackground3DScreenView.SwitchUpgrade(car, upgradeName);
         }
 
-        public void EnableCarRotationDragInput(bool enable, float rotationSpeed)
+        public void EnableCarRotationDragInput(bool enable, float rotationSpeed = 0f)
         {
             _menuBackground3DScreenView.EnableCarRotationDragInput(enable, rotationSpeed);
         }

@@ -147,7 +147,7 @@ namespace Game.UI
         /// Shows tutorial text in the game
         /// </summary>
         /// <param name="textToShow">Optional text to show</param>
-        public void ShowTextInGame(string textToShow, bool showBackground, bool useTween)
+        public void ShowTextInGame(string textToShow, bool showBackground, bool useTween = false)
         {
             _objectMessageInGame.SetActive(true);
             _objectBackgroundInGame.SetActive(showBackground);
@@ -302,7 +302,7 @@ namespace Game.UI
             _pointerCenter.gameObject.SetActive(false);
         }
 
-        public void EnableInGameDriftPointer(bool enable, bool isDrift)
+        public void EnableInGameDriftPointer(bool enable, bool isDrift = true)
         {
             _pointerDriftInGame.gameObject.SetActive(enable);
             if (enable)

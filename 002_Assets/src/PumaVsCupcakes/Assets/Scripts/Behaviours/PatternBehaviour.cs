@@ -281,7 +281,7 @@ namespace Game.Behaviours
             while (true)
             {
                 // stop if on the early finish line and beyond
-                if (!circuit.IsLoop && circuit.HasTrackPosSurpassed(trackPosIncSpacing, circuit.SplineFinishPercentage))
+                if (!circuit.IsLoop && circuit.HasTrackPosSurpassed(trackPosIncSpacing, circuit.SplineFinishPercentage / 100.0f))
                 {
                     break;
                 }

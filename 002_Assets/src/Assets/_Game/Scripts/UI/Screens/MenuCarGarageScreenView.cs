@@ -203,7 +203,7 @@ namespace Game.UI
                 TweenManager.Instance.NewPositionCurve(_imagePanelCarModels, 
                     _positionPanelCarModels + new Vector3(0f, -250f, 0f), 
                     _positionPanelCarModels, 
-                    0.4f);
+                    0.4f, TweenManager.Easing.EaseOutCubic);
             }
             else
             {
@@ -212,7 +212,7 @@ namespace Game.UI
                 TweenManager.Instance.NewPositionCurve(_imagePanelCarModels,
                     _positionPanelCarModels,
                     _positionPanelCarModels + new Vector3(0f, -250f, 0f),
-                    0.4f);
+                    0.4f, TweenManager.Easing.EaseOutCubic);
             }
         }
 

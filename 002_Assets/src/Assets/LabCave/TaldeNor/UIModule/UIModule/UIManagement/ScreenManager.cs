@@ -422,6 +422,11 @@ namespace TaldeNor.UI
             return true;
         }
 
+        public bool ShowScreen(ScreenController screenController, int channel = 0)
+        {
+            return ShowScreen(screenController, new ShowParameters(channel));
+        }
+
         public bool ShowScreenPopup(ScreenController screenController, ShowParametersPopup parameters)
         {
             var popupChannel = _popupChannels.Count == 0 ? FirstPopupChannel : _popupChannels.Peek() + 1;

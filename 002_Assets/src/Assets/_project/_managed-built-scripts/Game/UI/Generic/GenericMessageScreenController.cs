@@ -117,7 +117,7 @@ namespace Game.UI
             return _globalGenericMessageScreenController.gameObject.activeSelf;
         }
 
-        public void Configure0Buttons(string text, bool hasBlackBackground, OnButtonClick onCloseClick, bool showCharacter = true)
+        public void Configure0Buttons(string text, bool hasBlackBackground, OnButtonClick onCloseClick = null, bool showCharacter = true)
         {
             _enabledButtons = 0;
             _text = text;
@@ -173,6 +173,10 @@ namespace Game.UI
             if (!Singleton<ScreenManager>.Instance.IsInTransitionOrLoadingState())
             {
                 Singleton<ScreenManager>.Instance.CloseScreen(Singleton<ScreenManager>.Instance.GetScreenChannel(this), null, 0f);
+                if (_onButton1Click != null)
+                {
+                    _onButton1Click();
+                }
             }
         }
 
@@ -181,6 +185,10 @@ namespace Game.UI
             if (!Singleton<ScreenManager>.Instance.IsInTransitionOrLoadingState())
             {
                 Singleton<ScreenManager>.Instance.CloseScreen(Singleton<ScreenManager>.Instance.GetScreenChannel(this), null, 0f);
+                if (_onButton2Click != null)
+                {
+                    _onButton2Click();
+                }
             }
         }
 
@@ -189,6 +197,10 @@ namespace Game.UI
             if (!Singleton<ScreenManager>.Instance.IsInTransitionOrLoadingState())
             {
                 Singleton<ScreenManager>.Instance.CloseScreen(Singleton<ScreenManager>.Instance.GetScreenChannel(this), null, 0f);
+                if (_onCloseClick != null)
+                {
+                    _onCloseClick();
+                }
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Game.UI
 		{
 			base.OnScreenActivate();
 			
-			Singleton<ScreenManager>.Instance.CloseScreen();
+			Singleton<ScreenManager>.Instance.CloseScreen(0);
 			
 			Singleton<RaceManager>.Instance.OnStateChange -= this.OnStateChange;
 			Singleton<RaceManager>.Instance.OnStateChange += this.OnStateChange;
