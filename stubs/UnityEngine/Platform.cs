@@ -47,7 +47,9 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+            string stackTrace = exception.StackTrace ?? "";
+            string firstFrame = stackTrace.Split('\n')[0].Trim();
+            Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message + (firstFrame.Length > 0 ? " (" + firstFrame + ")" : ""), stackTrace);
         }
 
         public static void LogException(Exception exception, Object context) { LogException(exception); }

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's serialization as the game's code can see it: Instantiate copies the serialized
 // fields of a hierarchy (public or [SerializeField], not [NonSerialized]), pointing references inside the copy at
 // the copies; and the scenes and prefabs the host registers get the references the editor would have wired: each
-// serialized reference still null after building becomes a blank object of its type, strings become "" and lists
-// empty, as Unity's serializer leaves them. Part of the plain .NET stand-in for Unity.
+// serialized reference still null after building becomes a blank object of its type (a blank of one of the game's
+// own components is wired the same way, a few levels deep), strings become "" and lists empty, as Unity's
+// serializer leaves them. Part of the plain .NET stand-in for Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -185,7 +186,7 @@ namespace UnityEngine
             if (IsList(type))
                 return Activator.CreateInstance(type);
             if (typeof(Object).IsAssignableFrom(type))
-                return BlankObject(type, name, holder);
+                return BlankObject(type, name, holder, depth);
             if (IsSerializableClass(type) && depth < 4)
             {
                 object value = Activator.CreateInstance(type, true);
@@ -205,7 +206,7 @@ namespace UnityEngine
             { typeof(UI.Selectable), typeof(UI.Button) },
         };
 
-        private static Object BlankObject(Type type, string name, GameObject holder)
+        private static Object BlankObject(Type type, string name, GameObject holder, int depth)
         {
             Type concrete;
             if (type.IsAbstract && !s_concrete.TryGetValue(type, out concrete))
@@ -217,7 +218,10 @@ namespace UnityEngine
                 child.transform.SetParent(holder.transform, false);
                 if (concrete == typeof(GameObject))
                     return child;
-                return child.AddComponent(concrete);
+                Component component = child.AddComponent(concrete);
+                if (concrete.Assembly != s_engine && depth < 3)
+                    FillFields(component, concrete, child, typeof(MonoBehaviour), depth + 1);
+                return component;
             }
             var asset = (Object)Activator.CreateInstance(concrete, true);
             asset.name = name.TrimStart('_');
