@@ -284,7 +284,7 @@ namespace TaldeNor.Debug
 			}
 
 			int index = 0;
-			for (int i = indexStart; i < s_logEntries.Count && i <= indexEnd; ++i)
+			for (int i = 0; i < s_logEntries.Count && i <= indexEnd; ++i)
 			{
 				if ((s_logEntries[i].LogType == LogType.Log && includeNormal) ||
 					(s_logEntries[i].LogType == LogType.Warning && includeWarnings) ||
