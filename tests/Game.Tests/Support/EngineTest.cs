@@ -13,7 +13,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// A new player for each test: the engine stand-in reset, a fresh persistentDataPath, the singletons forgotten
-    /// (the game never destroys them, so their "destroyed" flag is never cleared), and the log kept for checks.
+    /// (the game never destroys them, so their "destroyed" flag is never cleared), the static events emptied (a
+    /// destroyed behaviour's handlers would otherwise still run), and the log kept for checks.
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -24,6 +25,7 @@ namespace Game.Tests
         {
             Host.Reset();
             ForgetSingletons();
+            ForgetStaticEvents();
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             Application.logMessageReceived += OnLog;
         }
@@ -74,6 +76,16 @@ namespace Game.Tests
                 Type closed = typeof(Singleton<>).MakeGenericType(type);
                 closed.GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 closed.GetField("s_isDestroyed", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+        }
+
+        private static void ForgetStaticEvents()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (Type type in typeof(TaldeNor.UI.ScreenManager).Assembly.GetTypes().Append(typeof(Application)))
+            {
+                foreach (EventInfo e in type.GetEvents(statics).Where(e => !type.ContainsGenericParameters))
+                    type.GetField(e.Name, statics).SetValue(null, null);
             }
         }
 
