@@ -2,6 +2,8 @@
 // sheets): parsing is handed on to Newtonsoft.Json; a node casts leniently to text and numbers, a number giving
 // invariant text and numeric text giving a number.
 using System.Globalization;
+using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace NiceJson
@@ -23,7 +25,19 @@ namespace NiceJson
             return new JsonNode(token);
         }
 
-        public static JsonNode ParseJsonString(string json) { return Wrap(JToken.Parse(json)); }
+        /// <summary>Parses as JToken.Parse does, but text that looks like a date stays text.</summary>
+        public static JsonNode ParseJsonString(string json)
+        {
+            using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
+            {
+                JToken token = JToken.ReadFrom(reader);
+                while (reader.Read())
+                {
+                    // anything but a comment after the value throws, as in JToken.Parse
+                }
+                return Wrap(token);
+            }
+        }
 
         public string ToJsonString() { return Token.ToString(Newtonsoft.Json.Formatting.None); }
 

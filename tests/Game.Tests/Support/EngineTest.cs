@@ -67,7 +67,7 @@ namespace Game.Tests
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
-        private static void ForgetSingletons()
+        protected static void ForgetSingletons()
         {
             foreach (Type type in typeof(TaldeNor.UI.ScreenManager).Assembly.GetTypes().Where(IsSingleton))
             {

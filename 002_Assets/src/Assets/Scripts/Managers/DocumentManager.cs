@@ -279,7 +279,7 @@ namespace Game.Managers
                         else
                         {
                             float parsedFloat;
-                            if (float.TryParse(valueStr, out parsedFloat))
+                            if (float.TryParse(valueStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsedFloat))
                             {
                                 fieldInfo.SetValue(_globalParameters, parsedFloat);
                             }
@@ -401,6 +401,8 @@ namespace Game.Managers
 
         void LoadTournamentRaces(JsonArray jsonArray, object data = null)
         {
+            _tournaments.ForEach(t => t.RacesList.Clear());
+
             for (int i = 0; i < jsonArray.Count; ++i)
             {
                 JsonObject entry = (JsonObject)jsonArray[i];
