@@ -545,7 +545,9 @@ namespace UnityEngine
             if (s_sceneLoads.Count == 0)
                 return;
             var load = s_sceneLoads.Dequeue();
-            List<GameObject> built = BuildAssets(() => { s_sceneBuilders[load.Key](); return null; });
+            // a prefab that the scene's building loads (a reference the scene holds) stays an asset, out of the scene
+            List<GameObject> built = BuildAssets(() => { s_sceneBuilders[load.Key](); return null; })
+                .Where(g => !s_prefabs.ContainsValue(g.transform.root.gameObject)).ToList();
             var roots = built.Where(g => g.transform.parent == null).ToList();
             s_sceneRoots[load.Key] = roots;
             foreach (GameObject go in built)
