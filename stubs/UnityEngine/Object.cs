@@ -118,7 +118,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            return Host.LiveGameObjects().Where(g => g.activeInHierarchy)
+            return Host.LiveGameObjects().Where(g => g.LiveInScene)
                 .SelectMany(g => g.AllComponents).OfType<T>().ToArray();
         }
 

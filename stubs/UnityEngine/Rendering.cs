@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's rendering, audio and physics components: cameras, renderers, meshes, materials,
 // particles, audio sources and colliders hold the values the game's code sets and reads back; nothing is drawn,
-// heard or simulated. Physics.Raycast tests the colliders' boxes (a mesh collider's box is its mesh's bounds).
+// heard or simulated. Physics.Raycast tests the colliders' boxes, and a mesh collider's triangles as Unity does.
 // Part of the plain .NET stand-in for Unity.
 using System;
 using System.Collections.Generic;
@@ -427,13 +427,19 @@ namespace UnityEngine
         {
             get
             {
-                Mesh mesh = sharedMesh;
-                if (mesh == null)
-                {
-                    var filter = GetComponent<MeshFilter>();
-                    mesh = filter != null ? filter.sharedMesh : null;
-                }
+                Mesh mesh = Mesh;
                 return mesh != null ? mesh.bounds : new Bounds();
+            }
+        }
+
+        internal Mesh Mesh
+        {
+            get
+            {
+                if (sharedMesh != null)
+                    return sharedMesh;
+                var filter = GetComponent<MeshFilter>();
+                return filter != null ? filter.sharedMesh : null;
             }
         }
     }
@@ -471,7 +477,7 @@ namespace UnityEngine
             return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
         }
 
-        /// <summary>The nearest enabled collider of an active object on a layer of the mask whose box the ray crosses.</summary>
+        /// <summary>The nearest enabled collider of an active object on a layer of the mask whose box (a mesh collider: a triangle) the ray crosses.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = new RaycastHit();
@@ -484,7 +490,12 @@ namespace UnityEngine
                     continue;
                 float distance;
                 Vector3 point;
-                if (HitBox(collider, origin, direction, out distance, out point) && distance <= nearest)
+                var meshCollider = collider as MeshCollider;
+                Mesh mesh = meshCollider != null ? meshCollider.Mesh : null;
+                bool hit = mesh != null && mesh.triangles.Length > 0
+                    ? HitMesh(collider.transform, mesh, origin, direction, out distance, out point)
+                    : HitBox(collider, origin, direction, out distance, out point);
+                if (hit && distance <= nearest)
                 {
                     nearest = distance;
                     hitInfo = new RaycastHit { collider = collider, point = point, distance = distance };
@@ -492,6 +503,31 @@ namespace UnityEngine
                 }
             }
             return found;
+        }
+
+        /// <summary>The nearest of the mesh's triangles that the ray crosses from the front (as queriesHitBackfaces is off by default), in world space.</summary>
+        private static bool HitMesh(Transform t, Mesh mesh, Vector3 origin, Vector3 direction, out float distance, out Vector3 point)
+        {
+            distance = float.MaxValue;
+            Vector3[] vertices = mesh.vertices.Select(v => t.TransformPoint(v)).ToArray();
+            int[] triangles = mesh.triangles;
+            for (int i = 0; i + 2 < triangles.Length; i += 3)
+            {
+                Vector3 v0 = vertices[triangles[i]], e1 = vertices[triangles[i + 1]] - v0, e2 = vertices[triangles[i + 2]] - v0;
+                Vector3 p = Vector3.Cross(direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (det < 1e-8f)
+                    continue;
+                Vector3 s = origin - v0;
+                float u = Vector3.Dot(s, p) / det;
+                Vector3 q = Vector3.Cross(s, e1);
+                float v = Vector3.Dot(direction, q) / det;
+                float along = Vector3.Dot(e2, q) / det;
+                if (u >= 0f && v >= 0f && u + v <= 1f && along >= 0f && along < distance)
+                    distance = along;
+            }
+            point = origin + direction * distance;
+            return distance < float.MaxValue;
         }
 
         private static bool HitBox(Collider collider, Vector3 origin, Vector3 direction, out float distance, out Vector3 point)
