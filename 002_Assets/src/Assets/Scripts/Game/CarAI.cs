@@ -22,6 +22,7 @@ namespace Game.AI {
         private readonly CarAIParameters _parameters;
         private bool _tokenDown;
         private bool _driftDown;
+        private bool _driftStarted;
 
         //  METHODS -----------------------------------------------------------
         public CarAI(int playerIndex, CarAIParameters parameters, int difficulty) {
@@ -69,6 +70,12 @@ namespace Game.AI {
 
             if (isStart && Succeeds(_parameters.DriftSuccessPercent)) {
                 _driftDown = true;
+                _driftStarted = false;
+                Touch(true, false);
+            }
+            else if (isContinue && _driftDown && !_driftStarted) {
+                //  The race takes a press in a lane as the drift's start only on the step after the finger went down there
+                _driftStarted = true;
                 Touch(true, false);
             }
             else if (isFinish && _driftDown) {

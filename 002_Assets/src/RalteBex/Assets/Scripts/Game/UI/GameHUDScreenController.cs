@@ -128,7 +128,7 @@ namespace Game.UI
             if (_gameHUDScreenView != null)
             {
                 _gameHUDScreenView.UpdateTimeAndSpeed(Singleton<RaceManager>.Instance.UserProgressSeconds, Singleton<RaceManager>.Instance.UserSpeedKmh);
-                if (Singleton<UserManager>.Instance.CurrentTutorial != Documents.User.TutorialStep.NONE)
+                if (Singleton<UserManager>.Instance.CurrentTutorial != Documents.User.TutorialStep.INGAME1)
                 {
                     _gameHUDScreenView.UpdateProgressBars(Singleton<RaceManager>.Instance.OpponentProgressPercentage, Singleton<RaceManager>.Instance.UserProgressPercentage);
                 }
