@@ -27,8 +27,6 @@ namespace Game.Tests
         protected static void StartMenus(int coins = 400, int fuel = 5)
         {
             StartScene.RegisterPlaceholders();
-            foreach (string id in new[] { "CarA", "CarB" })
-                Host.RegisterPrefab("Cars/" + id, () => new GameObject(id, typeof(CarBehaviour)));
             StartScene.CreateManagers();
             User.CurrentTutorial = Documents.User.TutorialStep.NONE;
             User.TryToBuyCar(new CarInstance(DocumentManager.Instance.CarClassesList[0], Guid.Empty));

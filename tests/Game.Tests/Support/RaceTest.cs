@@ -31,14 +31,8 @@ namespace Game.Tests
         {
             StartScene.Load();
             UserManager.Instance.CurrentTutorial = User.TutorialStep.NONE;
-            // Placeholders of the menus' (start/MenuScenes.cs) that a race reaches and that are not there yet: the menu
-            // HUD's fuel effect (fuel spent on a retry) and the showroom's camera angles (the end result switches to one).
-            Host.RegisterPrefab("UI/fuelEffectPrefab", () => new GameObject("fuelEffectPrefab", typeof(UnityEngine.UI.Image), typeof(FuelEffect)));
             Assert.True(Host.RunUntil(() => ScreenManager.Instance.IsScreenVisible<MenuMainScreenController>() && !ScreenManager.Instance.IsInTransitionOrLoadingState(), 100));
-            SetField(MenuBackground3DScreenController.ScreenController.View, "_cameraAngles", new[] { Point(), Point(), Point(), Point(), Point(), Point() });
         }
-
-        private static Transform Point() { return new GameObject("CameraAngle").transform; }
 
         /// <summary>
         /// The player's current tournament race, its opponent made as the mode menu makes it (stronger or weaker by
