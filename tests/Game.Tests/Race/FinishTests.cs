@@ -54,7 +54,8 @@ namespace Game.Tests.Race
         [Theory]
         [InlineData("ButtonOK", typeof(MenuMainScreenController))]
         [InlineData("ButtonRetryFuel", typeof(GameCircuitScreenController))]
-        public void TheEndResultOfALostRaceOffersOkAndRetry(string button, Type screen)
+        [InlineData("ButtonUpgrade", typeof(MenuCarUpgradeScreenController))]
+        public void TheEndResultOfALostRaceOffersOkUpgradeAndRetry(string button, Type screen)
         {
             int fuel = UserManager.Instance.UserFuel;
             GoToGame(StrongerOpponent());
