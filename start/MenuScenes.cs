@@ -10,7 +10,8 @@ namespace Game.Start
     /// <summary>
     /// The menu screens' scenes, as blank placeholders: each holds its view on a canvas, the rest wired blank by the
     /// engine stand-in; wired here is only what the code looks up or needs non-blank: the arrays and lists the editor
-    /// filled, the images the options' toggles carry, and the HUD's fuel effect prefab ("UI/FuelEffect").
+    /// filled, the images the options' toggles and the buttons the tutorial points at carry, and the HUD's fuel effect
+    /// prefab ("UI/FuelEffect").
     /// </summary>
     public static class MenuScenes
     {
@@ -18,14 +19,14 @@ namespace Game.Start
         {
             Host.RegisterPrefab("UI/FuelEffect", FuelEffect);
             Host.RegisterScene("SCR_MenuBackground3D", Background3D);
-            Host.RegisterScreenScene("SCR_MenuMain", typeof(MenuMainScreenView), typeof(Canvas));
+            Host.RegisterScene("SCR_MenuMain", () => Buttons(Screen<MenuMainScreenView>("SCR_MenuMain"), "_buttonRace"));
             Host.RegisterScene("SCR_MenuHUD", Hud);
             Host.RegisterScreenScene("SCR_MenuBuyFuel", typeof(MenuBuyFuelScreenView), typeof(Canvas));
             Host.RegisterScreenScene("SCR_MenuCarGarage", typeof(MenuCarGarageScreenView), typeof(Canvas));
-            Host.RegisterScene("SCR_MenuCarUpgrade", () => Fill(Screen<MenuCarUpgradeScreenView>("SCR_MenuCarUpgrade"), "_listDummyUpgrades", "BRAKES", "ENGINE", "TURBO", "TRANSMISSION", "WHEELS", "NITRO"));
-            Host.RegisterScene("SCR_MenuSelectGameMode", () => Fill(Screen<MenuSelectGameModeScreenView>("SCR_MenuSelectGameMode"), "_difficulties", "Easy", "Normal", "Hard"));
+            Host.RegisterScene("SCR_MenuCarUpgrade", () => Fill(Buttons(Screen<MenuCarUpgradeScreenView>("SCR_MenuCarUpgrade"), "_buttonBuyUpgrade", "_buttonClose"), "_listDummyUpgrades", "BRAKES", "ENGINE", "TURBO", "TRANSMISSION", "WHEELS", "NITRO"));
+            Host.RegisterScene("SCR_MenuSelectGameMode", SelectGameMode);
             Host.RegisterScene("SCR_MenuOptions", Options);
-            Host.RegisterScreenScene("SCR_MenuRaceVersus", typeof(MenuRaceVersusScreenView), typeof(Canvas));
+            Host.RegisterScene("SCR_MenuRaceVersus", () => Buttons(Screen<MenuRaceVersusScreenView>("SCR_MenuRaceVersus"), "_buttonOK", "_buttonUpgrade"));
             Host.RegisterScreenScene("SCR_GenericMessage", typeof(GenericMessageScreenView), typeof(Canvas));
             Host.RegisterScreenScene("SCR_Tutorial", typeof(TutorialScreenView), typeof(Canvas));
         }
@@ -49,6 +50,14 @@ namespace Game.Start
             }
         }
 
+        /// <summary>The game modes: the regular race's button, a name per difficulty, and the tournament panel prefab with its button.</summary>
+        private static void SelectGameMode()
+        {
+            var view = Screen<MenuSelectGameModeScreenView>("SCR_MenuSelectGameMode");
+            Fill(Buttons(view, "_buttonRegularRace"), "_difficulties", "Easy", "Normal", "Hard");
+            StartScene.Wire(view, "_tournamentPanelPrefab", Buttons(Child(view, "_tournamentPanelPrefab", typeof(SelectModeTournamentPanel)), "_buttonEnterTournament"));
+        }
+
         /// <summary>The HUD: the fuel effect prefab, whose name the view reads to take its instances from "UI/".</summary>
         private static void Hud()
         {
@@ -58,9 +67,15 @@ namespace Game.Start
         /// <summary>The options: the toggles show their state on their own image.</summary>
         private static void Options()
         {
-            var view = Screen<MenuOptionsScreenView>("SCR_MenuOptions");
-            foreach (string toggle in new[] { "_toggleSound", "_toggleMusic", "_toggleNotifications" })
-                StartScene.Wire(view, toggle, Child(view, toggle, typeof(ControlInput), typeof(Image)));
+            Buttons(Screen<MenuOptionsScreenView>("SCR_MenuOptions"), "_toggleSound", "_toggleMusic", "_toggleNotifications");
+        }
+
+        /// <summary>Wires the owner's controls each with the image it is shown and tapped through, as a button's; returns the owner.</summary>
+        public static Component Buttons(Component owner, params string[] fields)
+        {
+            foreach (string field in fields)
+                StartScene.Wire(owner, field, Child(owner, field, typeof(ControlInput), typeof(Image)));
+            return owner;
         }
 
         /// <summary>The HUD's fuel unit effect: it grows and fades.</summary>

@@ -20,7 +20,7 @@ namespace Game.Start
         public static void Register()
         {
             Host.RegisterScene("SCR_GameHUD", GameHUD);
-            Host.RegisterScreenScene("SCR_GameEndResult", typeof(GameEndResultScreenView), typeof(Canvas));
+            Host.RegisterScene("SCR_GameEndResult", EndResult);
 
             Host.RegisterPrefab("Pattern/Pattern", () => new GameObject("Pattern", typeof(PatternBehaviour)) { layer = StartScene.PatternLayer });
             Host.RegisterPrefab("Pattern/Cursor", Cursor);
@@ -63,6 +63,14 @@ namespace Game.Start
                 conversion[i] = Child<ImageLooper>(view.transform, "NitroConversionFX" + i, Vector3.zero);
             StartScene.Wire(view.GetComponent<GameHUDScreenView>(), "_nitroConversionFX", conversion);
             StartScene.Wire(view.GetComponent<GameHUDScreenView>(), "_uberNitroComboFX", new Graphic[] { Child<Image>(view.transform, "UberNitroComboFX", Vector3.zero) });
+        }
+
+        /// <summary>The end result, with the buttons the tutorial points at.</summary>
+        private static void EndResult()
+        {
+            var view = new GameObject("SCR_GameEndResult", typeof(GameEndResultScreenView), typeof(Canvas));
+            view.transform.SetParent(new GameObject("ScreenObjects").transform, false);
+            MenuScenes.Buttons(view.GetComponent<GameEndResultScreenView>(), "_buttonOK", "_buttonRetryFuel");
         }
 
         /// <summary>A car: root, drift pivot, chassis; the wheels on the pivot; the front point and chase camera anchor on the root.</summary>

@@ -82,7 +82,7 @@ namespace Game.Tests
         }
 
         /// <summary>The player's finger on the HUD's touch panel: down or up.</summary>
-        protected static void Touch(bool down)
+        public static void Touch(bool down)
         {
             if (down)
                 ExecuteEvents.Execute(HUD.TouchPanel.gameObject, new PointerEventData(null), ExecuteEvents.pointerDownHandler);

@@ -9,7 +9,8 @@ namespace Game.Tests
     /// A small circuit level, registered as the scene of a race: 150 m straight along +z, a 90-degree right turn of
     /// radius 60 m (its Begin box where it starts, its End box where it ends), then 525 m straight along +x, with the
     /// finish FinishMeters from the start. The scene holds the circuit's view, the CircuitBehaviour named as the race's
-    /// circuit with its spline, the race camera and the turn.
+    /// circuit with its spline, the race camera and the turn. As a loop, the spline closes back to the start and the
+    /// race has no finish: it goes on until something else ends it.
     /// </summary>
     public static class TestCircuit
     {
@@ -17,12 +18,12 @@ namespace Game.Tests
         public const float ReferenceSpeedKmh = 90f;
         public const float ReferenceDriftAngle = 30f;
 
-        public static void Register(Documents.Race race)
+        public static void Register(Documents.Race race, bool loop = false)
         {
-            Host.RegisterScene(race.Scene, () => Build(race.Circuit));
+            Host.RegisterScene(race.Scene, () => Build(race.Circuit, loop));
         }
 
-        private static void Build(string name)
+        private static void Build(string name, bool loop)
         {
             var root = new GameObject("ScreenObjects");
             Add<GameCircuitScreenView>(root, "View");
@@ -33,6 +34,7 @@ namespace Game.Tests
                 spline.knots.Add(new MegaKnot(knot));
             for (int x = 135; x <= 585; x += 75)
                 spline.knots.Add(new MegaKnot(new Vector3(x, 0, 210)));
+            spline.closed = loop;
             float length = spline.CalcLength(10000);
             MegaShapeArc shape = Add<MegaShapeArc>(root, "Shape");
             shape.splines.Add(spline);
@@ -51,6 +53,7 @@ namespace Game.Tests
             StartScene.Wire(circuit, "_camera", camera);
             StartScene.Wire(circuit, "_shape", shape);
             StartScene.Wire(circuit, "_splineFinishPercentage", 100f * FinishMeters / length);
+            StartScene.Wire(circuit, "_isLoop", loop);
             StartScene.Wire(circuit, "_turns", new[] { turn });
         }
 
