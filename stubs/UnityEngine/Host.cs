@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnDisable, OnDestroy, OnApplicationPause/Focus/Quit), coroutines, Invoke, Time, deferred Destroy,
+// LateUpdate, OnDisable, OnDestroy, OnApplicationPause/Quit), coroutines, Invoke, Time, deferred Destroy,
 // Instantiate's copy, and the scenes and prefabs that the start or a test registers in place of the ones the Unity
 // editor would have built. Part of the plain .NET stand-in for Unity: nothing is drawn, no physics is simulated.
 using System;
@@ -113,8 +113,6 @@ namespace UnityEngine
 
         /// <summary>The device sends the application to the background (true) or brings it back (false).</summary>
         public static void SendApplicationPause(bool paused) { SendToAll("OnApplicationPause", paused); }
-
-        public static void SendApplicationFocus(bool focused) { SendToAll("OnApplicationFocus", focused); }
 
         /// <summary>The application quits: OnApplicationQuit is sent and PlayerPrefs are written.</summary>
         public static void Quit()
@@ -251,14 +249,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void SendMessage(MonoBehaviour mb, string message)
-        {
-            if (FindMessage(mb.GetType(), message, 0) == null)
-                Debug.LogError("SendMessage " + message + " has no receiver!");
-            else
-                Send(mb, message);
-        }
-
         /// <summary>Finds the method a message calls: declared on the class or a base class, public or not.</summary>
         internal static MethodInfo FindMessage(Type type, string message, int parameterCount)
         {
@@ -384,11 +374,6 @@ namespace UnityEngine
         internal static void CancelInvokes(MonoBehaviour owner, string method)
         {
             s_invokes.RemoveAll(i => i.Owner == (object)owner && (method == null || i.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Any(i => i.Owner == (object)owner && i.Method == method);
         }
 
         private static void ProcessInvokes()
@@ -696,15 +681,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < _start + waitTime; } }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
-
     #endregion
 
     /// <summary>Game time, advanced by the host's frames and scaled by timeScale.</summary>
@@ -720,17 +696,11 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
 
-        public static float smoothDeltaTime { get { return deltaTime; } }
-
         public static float time { get { return Host.InFixedUpdate ? s_fixedTime : s_time; } }
-
-        public static float fixedTime { get { return s_fixedTime; } }
 
         public static float unscaledTime { get { return s_unscaledTime; } }
 
         public static float realtimeSinceStartup { get { return s_unscaledTime; } }
-
-        public static float timeSinceLevelLoad { get { return s_time; } }
 
         public static int frameCount { get; private set; }
 

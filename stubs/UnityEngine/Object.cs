@@ -1,32 +1,18 @@
 // Stand-in for the Unity engine's object model (UnityEngine.Object, GameObject, Component, Transform, Behaviour,
-// MonoBehaviour and the serialization attributes): part of the plain .NET stand-in for Unity that lets the game's
+// MonoBehaviour and the SerializeField attribute): part of the plain .NET stand-in for Unity that lets the game's
 // scripts build and run without the engine. Lifecycle and frame loop: Host.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
     #region Attributes
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 
     #endregion
-
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 
     /// <summary>Base of everything the engine owns, with Unity's null: a destroyed object compares equal to null.</summary>
     public class Object
@@ -41,10 +27,6 @@ namespace UnityEngine
             get { return _name; }
             set { _name = value; }
         }
-
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() { return _instanceId; }
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -63,8 +45,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-
-        public static implicit operator bool(Object o) { return !IsNull(o); }
 
         #region Creation and destruction
 
@@ -86,26 +66,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
-
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
-
         public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Instantiate(original, position, rotation, null); }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            Object copy = Instantiate(original, parent, true);
-            Transform t = copy is GameObject go ? go.transform : ((Component)copy).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return copy;
-        }
 
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
@@ -157,8 +120,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool CompareTag(string t) { return tag == t; }
-
         public bool activeSelf { get { return _activeSelf; } }
 
         public bool activeInHierarchy
@@ -202,8 +163,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return _components.OfType<T>().ToArray(); }
 
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(_components.OfType<T>()); }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
@@ -226,27 +185,9 @@ namespace UnityEngine
                 child.gameObject.GetComponentsInChildren(includeInactive, results);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = _transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName) { foreach (var mb in _components.OfType<MonoBehaviour>()) Host.SendMessage(mb, methodName); }
-
         public static GameObject Find(string name)
         {
             return Host.LiveGameObjects().FirstOrDefault(g => g.name == name && g.LiveInScene);
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Host.LiveGameObjects().Where(g => g.tag == tag && g.LiveInScene).ToArray();
         }
     }
 
@@ -265,19 +206,7 @@ namespace UnityEngine
             set { if (_gameObject != null) _gameObject.name = value; else base.name = value; }
         }
 
-        public string tag
-        {
-            get { return _gameObject.tag; }
-            set { _gameObject.tag = value; }
-        }
-
-        public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
-
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
 
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 
@@ -286,12 +215,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { _gameObject.GetComponentsInChildren(includeInactive, results); }
-
-        public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
     }
 
     /// <summary>A component that can be enabled and disabled.</summary>
@@ -323,29 +246,15 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo method = Host.FindMessage(GetType(), methodName, 0);
-            return StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, c => c == routine); }
-
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, c => c.Root == routine); }
 
         public void StopAllCoroutines() { Host.StopCoroutines(this, c => true); }
 
         public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1f); }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.AddInvoke(this, methodName, time, repeatRate); }
-
         public void CancelInvoke() { Host.CancelInvokes(this, null); }
 
         public void CancelInvoke(string methodName) { Host.CancelInvokes(this, methodName); }
-
-        public bool IsInvoking(string methodName) { return Host.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     /// <summary>Position, rotation, scale and place in the hierarchy of a GameObject.</summary>
@@ -370,26 +279,6 @@ namespace UnityEngine
         public Transform GetChild(int index) { return Children[index]; }
 
         public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
-
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                current = current.Children.FirstOrDefault(c => c.name == part);
-                if (current == null)
-                    return null;
-            }
-            return current;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == other)
-                    return true;
-            return false;
-        }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
@@ -417,24 +306,12 @@ namespace UnityEngine
 
         public void SetAsLastSibling() { MoveSibling(int.MaxValue); }
 
-        public void SetAsFirstSibling() { MoveSibling(0); }
-
-        public void SetSiblingIndex(int index) { MoveSibling(index); }
-
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent.Children.IndexOf(this); }
-
         private void MoveSibling(int index)
         {
             if (_parent == null)
                 return;
             _parent.Children.Remove(this);
             _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in Children.ToList())
-                child.SetParent(null, true);
         }
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
@@ -457,8 +334,6 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
         public Vector3 lossyScale
         {
             get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
@@ -470,24 +345,11 @@ namespace UnityEngine
 
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 local = Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
-                return _parent == null ? local : _parent.localToWorldMatrix * local;
-            }
-        }
-
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = _localRotation * Vector3.Scale(_localScale, p) + _localPosition;
             return _parent == null ? local : _parent.TransformPoint(local);
         }
-
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -495,21 +357,6 @@ namespace UnityEngine
             Vector3 unrotated = Quaternion.Inverse(_localRotation) * (inParent - _localPosition);
             return new Vector3(Div(unrotated.x, _localScale.x), Div(unrotated.y, _localScale.y), Div(unrotated.z, _localScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
-
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
 
@@ -521,17 +368,6 @@ namespace UnityEngine
             else
                 rotation = q * rotation;
         }
-
-        public void Rotate(Vector3 axis, float angle) { _localRotation = _localRotation * Quaternion.AngleAxis(angle, axis); }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
@@ -559,42 +395,9 @@ namespace UnityEngine
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
-        }
-
-        public Vector2 offsetMin
-        {
-            get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMin;
-                sizeDelta -= offset;
-                anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-            set
-            {
-                Vector2 offset = value - offsetMax;
-                sizeDelta += offset;
-                anchoredPosition += Vector2.Scale(offset, pivot);
-            }
-        }
-
         public Rect rect
         {
             get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
         }
 
         public void GetWorldCorners(Vector3[] fourCornersArray)
@@ -605,7 +408,5 @@ namespace UnityEngine
             fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
             fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

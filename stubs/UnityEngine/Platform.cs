@@ -29,21 +29,9 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(LogType.Log, message + ""); }
 
-        public static void Log(object message, Object context) { Log(message); }
-
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-
         public static void LogWarning(object message) { Write(LogType.Warning, message + ""); }
 
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
-
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-
         public static void LogError(object message) { Write(LogType.Error, message + ""); }
-
-        public static void LogError(object message, Object context) { LogError(message); }
-
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
         public static void LogException(Exception exception)
         {
@@ -51,25 +39,15 @@ namespace UnityEngine
             string firstFrame = stackTrace.Split('\n')[0].Trim();
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message + (firstFrame.Length > 0 ? " (" + firstFrame + ")" : ""), stackTrace);
         }
-
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
     }
 
     #endregion
 
     #region Application
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum RuntimePlatform { OSXEditor = 0, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Low = 0, Normal = 2 }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -86,10 +64,6 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
-        public static bool isEditor { get { return false; } }
-
-        public static bool isMobilePlatform { get { return false; } }
-
         public static string version { get { return "1.0"; } }
 
         public static string companyName { get { return "DefaultCompany"; } }
@@ -99,8 +73,6 @@ namespace UnityEngine
         public static string identifier { get { return "com." + companyName + ".DriftRacing"; } }
 
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-
-        public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
@@ -123,8 +95,6 @@ namespace UnityEngine
 
         /// <summary>There is no browser or mail client here: the address is written to the log.</summary>
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
-
-        public static void Quit() { Host.Quit(); }
     }
 
     public static class Screen
@@ -132,30 +102,14 @@ namespace UnityEngine
         public static int width { get { return 1280; } }
 
         public static int height { get { return 720; } }
-
-        public static float dpi { get { return 96f; } }
     }
 
-    public enum KeyCode { None = 0, Space = 32, Escape = 27, Return = 13 }
+    public enum KeyCode { None = 0, Space = 32 }
 
     /// <summary>No keyboard, mouse or touch screen here: nothing is ever pressed.</summary>
     public static class Input
     {
         public static bool GetKey(KeyCode key) { return false; }
-
-        public static bool GetKeyDown(KeyCode key) { return false; }
-
-        public static bool GetKeyUp(KeyCode key) { return false; }
-
-        public static bool GetMouseButton(int button) { return false; }
-
-        public static bool GetMouseButtonDown(int button) { return false; }
-
-        public static bool GetMouseButtonUp(int button) { return false; }
-
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-
-        public static int touchCount { get { return 0; } }
     }
 
     #endregion
@@ -189,10 +143,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { Set(key, value); }
 
-        public static void SetInt(string key, int value) { Set(key, value); }
-
-        public static void SetFloat(string key, float value) { Set(key, value); }
-
         public static string GetString(string key) { return GetString(key, ""); }
 
         public static string GetString(string key, string defaultValue)
@@ -200,24 +150,6 @@ namespace UnityEngine
             JsonElement value;
             return Values.TryGetValue(key, out value) && value.ValueKind == JsonValueKind.String ? value.GetString() : defaultValue;
         }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            JsonElement value;
-            return Values.TryGetValue(key, out value) && value.ValueKind == JsonValueKind.Number ? value.GetInt32() : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            JsonElement value;
-            return Values.TryGetValue(key, out value) && value.ValueKind == JsonValueKind.Number ? value.GetSingle() : defaultValue;
-        }
-
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key) { Values.Remove(key); }
-
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -241,8 +173,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes); } }
-
-        public byte[] bytes { get { return _bytes; } }
     }
 
     /// <summary>A sound: no file is decoded here, so a clip is a blank placeholder that lasts no time.</summary>
@@ -252,11 +182,6 @@ namespace UnityEngine
     }
 
     public class Font : Object { }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
 
     public abstract class Texture : Object
     {
@@ -285,19 +210,15 @@ namespace UnityEngine
         public float pixelsPerUnit { get; set; } = 100f;
 
         public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
     }
 
     public static class Resources
     {
-        private static readonly Type[] s_art = { typeof(AudioClip), typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(Material), typeof(Font), typeof(Mesh), typeof(Shader) };
+        private static readonly Type[] s_art = { typeof(AudioClip), typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(Material), typeof(Font), typeof(Mesh) };
 
         internal static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -349,10 +270,6 @@ namespace UnityEngine
 
         public float progress { get; private set; }
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
         internal void Complete()
         {
             progress = 1f;
@@ -369,10 +286,6 @@ namespace UnityEngine
         private readonly string _value;
 
         public Hash128(string value) { _value = value; }
-
-        public static Hash128 Parse(string hashString) { return new Hash128(hashString); }
-
-        public bool isValid { get { return !string.IsNullOrEmpty(_value); } }
 
         public override string ToString() { return _value ?? ""; }
     }
@@ -468,13 +381,9 @@ namespace UnityEngine
     /// <summary>Java objects exist only on Android: never reached on this platform.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { throw new PlatformNotSupportedException("AndroidJavaObject " + className); }
-
         protected AndroidJavaObject() { }
 
         public void Call(string methodName, params object[] args) { throw new PlatformNotSupportedException(methodName); }
-
-        public T Call<T>(string methodName, params object[] args) { throw new PlatformNotSupportedException(methodName); }
 
         public void CallStatic(string methodName, params object[] args) { throw new PlatformNotSupportedException(methodName); }
 
@@ -502,11 +411,6 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
         /// <summary>Builds the scene the host registered under that name, in a coming frame; null, with an error, if none.</summary>
@@ -528,7 +432,7 @@ namespace UnityEngine.Networking
         private static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private Task _task;
 
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         private UnityWebRequest(string url) { this.url = url; }
 

@@ -14,20 +14,7 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
-
-        public float farClipPlane { get; set; } = 1000f;
-
-        public float depth { get; set; }
-
-        public int cullingMask { get; set; } = -1;
-
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-
-        public static Camera main
-        {
-            get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
-        }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -38,12 +25,6 @@ namespace UnityEngine
                 return new Vector3(0.5f, 0.5f, local.z);
             return new Vector3(0.5f + 0.5f * local.x / halfWidth, 0.5f + 0.5f * local.y / halfHeight, local.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 viewport = WorldToViewportPoint(position);
-            return new Vector3(viewport.x * Screen.width, viewport.y * Screen.height, viewport.z);
-        }
     }
 
     public class Material : Object
@@ -52,54 +33,12 @@ namespace UnityEngine
 
         public Material() { }
 
-        public Material(Shader shader) { this.shader = shader; }
-
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            foreach (var property in source._properties)
-                _properties[property.Key] = property.Value;
-        }
-
-        public Shader shader { get; set; }
-
-        public int renderQueue { get; set; }
-
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-        private T Get<T>(string name)
-        {
-            object value;
-            return _properties.TryGetValue(name, out value) && value is T ? (T)value : default(T);
-        }
-
-        public bool HasProperty(string name) { return _properties.ContainsKey(name); }
-
         public void SetFloat(string name, float value) { _properties[name] = value; }
 
-        public float GetFloat(string name) { return Get<float>(name); }
-
-        public void SetInt(string name, int value) { _properties[name] = (float)value; }
-
-        public int GetInt(string name) { return (int)Get<float>(name); }
-
-        public void SetColor(string name, Color value) { _properties[name] = value; }
-
-        public Color GetColor(string name) { return _properties.ContainsKey(name) ? Get<Color>(name) : Color.white; }
-
         public void SetVector(string name, Vector4 value) { _properties[name] = value; }
-
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-
-        public void SetTexture(string name, Texture value) { _properties[name] = value; }
-
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
     }
 
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0, Quads = 2 }
 
     public class Mesh : Object
     {
@@ -108,14 +47,6 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
 
         public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
-
-        public Vector3[] normals { get; set; } = new Vector3[0];
-
-        public Vector4[] tangents { get; set; } = new Vector4[0];
-
-        public Color[] colors { get; set; } = new Color[0];
 
         public Color32[] colors32 { get; set; } = new Color32[0];
 
@@ -131,18 +62,6 @@ namespace UnityEngine
             this.topology = topology;
         }
 
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            triangles = new int[0];
-            uv = uv2 = new Vector2[0];
-            normals = new Vector3[0];
-            colors = new Color[0];
-            colors32 = new Color32[0];
-        }
-
-        public void MarkDynamic() { }
-
         public void RecalculateBounds()
         {
             if (vertices.Length == 0)
@@ -154,19 +73,6 @@ namespace UnityEngine
             foreach (Vector3 v in vertices)
                 b.Encapsulate(v);
             bounds = b;
-        }
-
-        public void RecalculateNormals()
-        {
-            var result = new Vector3[vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                Vector3 n = Vector3.Cross(vertices[triangles[i + 1]] - vertices[triangles[i]], vertices[triangles[i + 2]] - vertices[triangles[i]]);
-                result[triangles[i]] += n;
-                result[triangles[i + 1]] += n;
-                result[triangles[i + 2]] += n;
-            }
-            normals = result.Select(n => n.normalized).ToArray();
         }
     }
 
@@ -208,8 +114,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public int sortingOrder { get; set; }
-
         public bool receiveShadows { get; set; } = true;
 
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
@@ -229,42 +133,6 @@ namespace UnityEngine
                 _instanced = false;
             }
         }
-
-        /// <summary>The renderer's own copies of its shared materials, made on first use, as in Unity.</summary>
-        public Material[] materials
-        {
-            get
-            {
-                if (!_instanced)
-                {
-                    _sharedMaterials = _sharedMaterials.Select(m => m == null ? new Material() : new Material(m)).ToArray();
-                    _instanced = true;
-                }
-                return _sharedMaterials;
-            }
-            set { sharedMaterials = value; }
-        }
-
-        public Material material
-        {
-            get
-            {
-                if (_sharedMaterials.Length == 0)
-                    _sharedMaterials = new Material[] { null };
-                return materials[0];
-            }
-            set { sharedMaterial = value; }
-        }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var filter = GetComponent<MeshFilter>();
-                Bounds local = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds();
-                return new Bounds(transform.TransformPoint(local.center), Vector3.Scale(local.size, transform.lossyScale));
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -277,8 +145,6 @@ namespace UnityEngine
         public bool isPlaying { get { return _playing; } }
 
         public Color startColor { get; set; } = Color.white;
-
-        public bool isEmitting { get { return _playing && _emissionEnabled; } }
 
         public int particleCount { get; private set; }
 
@@ -299,8 +165,6 @@ namespace UnityEngine
             if (withChildren)
                 ForChildren(p => p.Stop(false));
         }
-
-        public void Clear() { particleCount = 0; }
 
         public void Emit(int count) { particleCount += count; }
 
@@ -337,25 +201,17 @@ namespace UnityEngine
 
         public float volume { get; set; } = 1f;
 
-        public float pitch { get; set; } = 1f;
-
         public bool loop { get; set; }
-
-        public bool mute { get; set; }
 
         public bool playOnAwake { get; set; } = true;
 
         public float spatialBlend { get; set; }
-
-        public float time { get; set; }
 
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }
 
         public void PlayDelayed(float delay) { isPlaying = true; }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) { }
 
         public void Stop() { isPlaying = false; }
 
@@ -367,8 +223,6 @@ namespace UnityEngine
     public static class AudioListener
     {
         public static bool pause { get; set; }
-
-        public static float volume { get; set; } = 1f;
     }
 
     #endregion
@@ -377,35 +231,19 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        private static readonly string[] s_builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-
         public int value { get; set; }
 
         public static implicit operator int(LayerMask mask) { return mask.value; }
 
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
-
-        public static int NameToLayer(string layerName) { return Array.IndexOf(s_builtIn, layerName); }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, layer) => mask | (1 << layer));
-        }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         /// <summary>The collider's box in its own space.</summary>
         internal virtual Bounds LocalBox { get { return new Bounds(); } }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(transform.TransformPoint(LocalBox.center), Vector3.Scale(LocalBox.size, transform.lossyScale)); }
-        }
     }
 
     public class BoxCollider : Collider
@@ -420,8 +258,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-
-        public bool convex { get; set; }
 
         internal override Bounds LocalBox
         {
@@ -446,9 +282,6 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
-
-        public bool isKinematic { get; set; }
     }
 
     public struct RaycastHit
@@ -458,8 +291,6 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
 
         public float distance { get; internal set; }
-
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public static class Physics
@@ -469,12 +300,6 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
         }
 
         /// <summary>The nearest enabled collider of an active object on a layer of the mask whose box (a mesh collider: a triangle) the ray crosses.</summary>
@@ -565,5 +390,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

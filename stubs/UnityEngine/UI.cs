@@ -8,19 +8,13 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
 
     public class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
 
         public float scaleFactor { get; set; } = 1f;
-
-        public RenderMode renderMode { get; set; }
 
         public Camera worldCamera { get; set; }
 
@@ -30,12 +24,6 @@ namespace UnityEngine
     public class CanvasGroup : Component
     {
         public float alpha { get; set; } = 1f;
-
-        public bool interactable { get; set; } = true;
-
-        public bool blocksRaycasts { get; set; } = true;
-
-        public bool ignoreParentGroups { get; set; }
     }
 }
 
@@ -49,12 +37,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
-        public void AddListener(UnityAction call) { _listeners.Add(call); }
-
-        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
-
-        public void RemoveAllListeners() { _listeners.Clear(); }
-
         public void Invoke()
         {
             foreach (UnityAction listener in _listeners.ToArray())
@@ -65,12 +47,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0>
     {
         [NonSerialized] private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-
-        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-
-        public void RemoveAllListeners() { _listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -92,38 +68,18 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-
-        public bool used { get; private set; }
-
-        public void Use() { used = true; }
     }
 
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 moveVector { get; set; }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public Vector2 position { get; set; }
-
         public Vector2 delta { get; set; }
-
-        public Vector2 pressPosition { get; set; }
-
-        public int pointerId { get; set; }
-
-        public int clickCount { get; set; }
-
-        public InputButton button { get; set; }
-
-        public GameObject pointerPress { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -154,9 +110,6 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, e) => h.OnPointerDown((PointerEventData)e);
         public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, e) => h.OnPointerUp((PointerEventData)e);
         public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, e) => h.OnPointerClick((PointerEventData)e);
-        public static readonly EventFunction<IBeginDragHandler> beginDragHandler = (h, e) => h.OnBeginDrag((PointerEventData)e);
-        public static readonly EventFunction<IDragHandler> dragHandler = (h, e) => h.OnDrag((PointerEventData)e);
-        public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, e) => h.OnEndDrag((PointerEventData)e);
 
         /// <summary>Calls every enabled handler of that kind on the active object; false if there is none.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -230,39 +183,16 @@ namespace UnityEngine.UI
 
         public bool raycastTarget { get; set; } = true;
 
-        public virtual Material material { get; set; }
-
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-        {
-            Color c = _color;
-            c.a = alpha;
-            _color = c;
-        }
     }
 
     public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         private float _fillAmount = 1f;
 
-        public Sprite sprite { get; set; }
-
         public Sprite overrideSprite { get; set; }
-
-        public Type type { get; set; }
-
-        public FillMethod fillMethod { get; set; }
-
-        public bool preserveAspect { get; set; }
 
         public float fillAmount
         {
@@ -271,20 +201,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-    }
-
     public class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-
-        public Font font { get; set; }
-
-        public int fontSize { get; set; } = 14;
-
-        public FontStyle fontStyle { get; set; }
 
         public TextAnchor alignment { get; set; }
     }
@@ -292,8 +211,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-
-        public Graphic targetGraphic { get; set; }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -316,8 +233,6 @@ namespace UnityEngine.UI
         private bool _isOn;
 
         public ToggleEvent onValueChanged { get; } = new ToggleEvent();
-
-        public Graphic graphic { get; set; }
 
         public bool isOn
         {
@@ -342,13 +257,9 @@ namespace UnityEngine.UI
     {
         private float _horizontal, _vertical;
 
-        public RectTransform content { get; set; }
-
         public bool horizontal { get; set; } = true;
 
         public bool vertical { get; set; } = true;
-
-        public Vector2 velocity { get; set; }
 
         public float horizontalNormalizedPosition
         {
@@ -361,8 +272,6 @@ namespace UnityEngine.UI
             get { return _vertical; }
             set { _vertical = Mathf.Clamp01(value); }
         }
-
-        public void StopMovement() { velocity = Vector2.zero; }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }
 
@@ -381,8 +290,5 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-
-        public float matchWidthOrHeight { get; set; }
     }
 }
