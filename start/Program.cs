@@ -9,8 +9,9 @@ namespace Game.Start
 {
     /// <summary>
     /// Starts the game as the Unity player would: the first scene's objects, then frames; the device sends the
-    /// application to the background and back once; then the player quits (PlayerPrefs are written). What the
-    /// game logged is on standard output; at the end, what stands on the screen.
+    /// application to the background and back once (focus lost and paused, then resumed and focused); then the
+    /// player quits (PlayerPrefs are written). What the game logged is on standard output; at the end, what stands
+    /// on the screen.
     /// </summary>
     public static class Program
     {
@@ -19,9 +20,11 @@ namespace Game.Start
             StartScene.Load();
             Host.RunSeconds(5f);
 
+            Host.SendApplicationFocus(false);
             Host.SendApplicationPause(true);
             Host.RunFrame();
             Host.SendApplicationPause(false);
+            Host.SendApplicationFocus(true);
             Host.RunSeconds(1f);
 
             Report();

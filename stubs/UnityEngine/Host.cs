@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: the lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnDisable, OnDestroy, OnApplicationPause/Quit), coroutines, Invoke, Time, deferred Destroy,
+// LateUpdate, OnDisable, OnDestroy, OnApplicationPause/Focus/Quit), coroutines, Invoke, Time, deferred Destroy,
 // Instantiate's copy, and the scenes and prefabs that the start or a test registers in place of the ones the Unity
 // editor would have built. Part of the plain .NET stand-in for Unity: nothing is drawn, no physics is simulated.
 using System;
@@ -113,6 +113,9 @@ namespace UnityEngine
 
         /// <summary>The device sends the application to the background (true) or brings it back (false).</summary>
         public static void SendApplicationPause(bool paused) { SendToAll("OnApplicationPause", paused); }
+
+        /// <summary>The application loses (false) or gets back (true) the device's focus.</summary>
+        public static void SendApplicationFocus(bool focused) { SendToAll("OnApplicationFocus", focused); }
 
         /// <summary>The application quits: OnApplicationQuit is sent and PlayerPrefs are written.</summary>
         public static void Quit()

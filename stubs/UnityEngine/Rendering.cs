@@ -110,7 +110,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] _sharedMaterials = new Material[0];
-        private bool _instanced;
 
         public bool enabled { get; set; } = true;
 
@@ -127,11 +126,7 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get { return _sharedMaterials; }
-            set
-            {
-                _sharedMaterials = value;
-                _instanced = false;
-            }
+            set { _sharedMaterials = value; }
         }
     }
 
