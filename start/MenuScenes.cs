@@ -19,14 +19,14 @@ namespace Game.Start
         {
             Host.RegisterPrefab("UI/FuelEffect", FuelEffect);
             Host.RegisterScene("SCR_MenuBackground3D", Background3D);
-            Host.RegisterScene("SCR_MenuMain", () => Buttons(Screen<MenuMainScreenView>("SCR_MenuMain"), "_buttonRace"));
+            Host.RegisterScene("SCR_MenuMain", () => Buttons(StartScene.Screen<MenuMainScreenView>("SCR_MenuMain"), "_buttonRace"));
             Host.RegisterScene("SCR_MenuHUD", Hud);
             Host.RegisterScreenScene("SCR_MenuBuyFuel", typeof(MenuBuyFuelScreenView), typeof(Canvas));
             Host.RegisterScreenScene("SCR_MenuCarGarage", typeof(MenuCarGarageScreenView), typeof(Canvas));
-            Host.RegisterScene("SCR_MenuCarUpgrade", () => Fill(Buttons(Screen<MenuCarUpgradeScreenView>("SCR_MenuCarUpgrade"), "_buttonBuyUpgrade", "_buttonClose"), "_listDummyUpgrades", "BRAKES", "ENGINE", "TURBO", "TRANSMISSION", "WHEELS", "NITRO"));
+            Host.RegisterScene("SCR_MenuCarUpgrade", () => Fill(Buttons(StartScene.Screen<MenuCarUpgradeScreenView>("SCR_MenuCarUpgrade"), "_buttonBuyUpgrade", "_buttonClose"), "_listDummyUpgrades", "BRAKES", "ENGINE", "TURBO", "TRANSMISSION", "WHEELS", "NITRO"));
             Host.RegisterScene("SCR_MenuSelectGameMode", SelectGameMode);
             Host.RegisterScene("SCR_MenuOptions", Options);
-            Host.RegisterScene("SCR_MenuRaceVersus", () => Buttons(Screen<MenuRaceVersusScreenView>("SCR_MenuRaceVersus"), "_buttonOK", "_buttonUpgrade"));
+            Host.RegisterScene("SCR_MenuRaceVersus", () => Buttons(StartScene.Screen<MenuRaceVersusScreenView>("SCR_MenuRaceVersus"), "_buttonOK", "_buttonUpgrade"));
             Host.RegisterScreenScene("SCR_GenericMessage", typeof(GenericMessageScreenView), typeof(Canvas));
             Host.RegisterScreenScene("SCR_Tutorial", typeof(TutorialScreenView), typeof(Canvas));
         }
@@ -34,7 +34,7 @@ namespace Game.Start
         /// <summary>The showroom: a camera pose per angle, a name per race difficulty, and five bars per bars panel.</summary>
         private static void Background3D()
         {
-            var view = Screen<MenuBackground3DScreenView>("SCR_MenuBackground3D");
+            var view = StartScene.Screen<MenuBackground3DScreenView>("SCR_MenuBackground3D");
             Transform[] angles = (Transform[])Fill(view, "_cameraAngles", Enum.GetNames(typeof(MenuBackground3DScreenController.CameraAngle)));
             for (int i = 0; i < angles.Length; i++)
             {
@@ -53,7 +53,7 @@ namespace Game.Start
         /// <summary>The game modes: the regular race's button, a name per difficulty, and the tournament panel prefab with its button.</summary>
         private static void SelectGameMode()
         {
-            var view = Screen<MenuSelectGameModeScreenView>("SCR_MenuSelectGameMode");
+            var view = StartScene.Screen<MenuSelectGameModeScreenView>("SCR_MenuSelectGameMode");
             Fill(Buttons(view, "_buttonRegularRace"), "_difficulties", "Easy", "Normal", "Hard");
             StartScene.Wire(view, "_tournamentPanelPrefab", Buttons(Child(view, "_tournamentPanelPrefab", typeof(SelectModeTournamentPanel)), "_buttonEnterTournament"));
         }
@@ -61,13 +61,13 @@ namespace Game.Start
         /// <summary>The HUD: the fuel effect prefab, whose name the view reads to take its instances from "UI/".</summary>
         private static void Hud()
         {
-            StartScene.Wire(Screen<MenuHUDScreenView>("SCR_MenuHUD"), "_fuelEffectPrefab", Resources.Load<GameObject>("UI/FuelEffect"));
+            StartScene.Wire(StartScene.Screen<MenuHUDScreenView>("SCR_MenuHUD"), "_fuelEffectPrefab", Resources.Load<GameObject>("UI/FuelEffect"));
         }
 
         /// <summary>The options: the toggles show their state on their own image.</summary>
         private static void Options()
         {
-            Buttons(Screen<MenuOptionsScreenView>("SCR_MenuOptions"), "_toggleSound", "_toggleMusic", "_toggleNotifications");
+            Buttons(StartScene.Screen<MenuOptionsScreenView>("SCR_MenuOptions"), "_toggleSound", "_toggleMusic", "_toggleNotifications");
         }
 
         /// <summary>Wires the owner's controls each with the image it is shown and tapped through, as a button's; returns the owner.</summary>
@@ -85,14 +85,6 @@ namespace Game.Start
             StartScene.Wire(effect.GetComponent<FuelEffect>(), "_effectOnScaleDuration", 0.2f);
             StartScene.Wire(effect.GetComponent<FuelEffect>(), "_effectOnAlphaDuration", 0.3f);
             return effect;
-        }
-
-        /// <summary>The scene's root "ScreenObjects" holding the view on a canvas.</summary>
-        private static T Screen<T>(string name) where T : Component
-        {
-            var view = new GameObject(name, typeof(T), typeof(Canvas));
-            view.transform.SetParent(new GameObject("ScreenObjects").transform, false);
-            return view.GetComponent<T>();
         }
 
         /// <summary>A new object under the parent with the components; the first is returned.</summary>

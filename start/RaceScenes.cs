@@ -55,22 +55,18 @@ namespace Game.Start
         /// <summary>The HUD, with the six nitro conversion flip-books and the uber-nitro combo effect it animates.</summary>
         private static void GameHUD()
         {
-            var root = new GameObject("ScreenObjects");
-            var view = new GameObject("SCR_GameHUD", typeof(GameHUDScreenView), typeof(Canvas));
-            view.transform.SetParent(root.transform, false);
+            var view = StartScene.Screen<GameHUDScreenView>("SCR_GameHUD");
             var conversion = new ImageLooper[6];
             for (int i = 0; i < conversion.Length; i++)
                 conversion[i] = Child<ImageLooper>(view.transform, "NitroConversionFX" + i, Vector3.zero);
-            StartScene.Wire(view.GetComponent<GameHUDScreenView>(), "_nitroConversionFX", conversion);
-            StartScene.Wire(view.GetComponent<GameHUDScreenView>(), "_uberNitroComboFX", new Graphic[] { Child<Image>(view.transform, "UberNitroComboFX", Vector3.zero) });
+            StartScene.Wire(view, "_nitroConversionFX", conversion);
+            StartScene.Wire(view, "_uberNitroComboFX", new Graphic[] { Child<Image>(view.transform, "UberNitroComboFX", Vector3.zero) });
         }
 
         /// <summary>The end result, with the buttons the tutorial points at.</summary>
         private static void EndResult()
         {
-            var view = new GameObject("SCR_GameEndResult", typeof(GameEndResultScreenView), typeof(Canvas));
-            view.transform.SetParent(new GameObject("ScreenObjects").transform, false);
-            MenuScenes.Buttons(view.GetComponent<GameEndResultScreenView>(), "_buttonOK", "_buttonRetryFuel");
+            MenuScenes.Buttons(StartScene.Screen<GameEndResultScreenView>("SCR_GameEndResult"), "_buttonOK", "_buttonRetryFuel");
         }
 
         /// <summary>A car: root, drift pivot, chassis; the wheels on the pivot; the front point and chase camera anchor on the root.</summary>

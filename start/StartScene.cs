@@ -58,6 +58,14 @@ namespace Game.Start
             return new GameObject(typeof(T).Name).AddComponent<T>();
         }
 
+        /// <summary>In a screen's scene being built: the root "ScreenObjects" holding the view on a canvas.</summary>
+        public static T Screen<T>(string name) where T : Component
+        {
+            var view = new GameObject(name, typeof(T), typeof(Canvas));
+            view.transform.SetParent(new GameObject("ScreenObjects").transform, false);
+            return view.GetComponent<T>();
+        }
+
         /// <summary>Sets a serialized field as the editor would have.</summary>
         public static void Wire(object component, string field, object value)
         {

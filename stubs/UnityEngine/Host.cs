@@ -31,7 +31,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
         private static readonly Queue<KeyValuePair<string, AsyncOperation>> s_sceneLoads = new Queue<KeyValuePair<string, AsyncOperation>>();
         private static readonly Dictionary<string, List<GameObject>> s_sceneRoots = new Dictionary<string, List<GameObject>>();
-        private static readonly Dictionary<string, MethodInfo> s_messages = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string, int), MethodInfo> s_messages = new Dictionary<(Type, string, int), MethodInfo>();
         private static int s_assetBuildDepth;
 
         internal static bool InFixedUpdate;
@@ -255,7 +255,7 @@ namespace UnityEngine
         /// <summary>Finds the method a message calls: declared on the class or a base class, public or not.</summary>
         internal static MethodInfo FindMessage(Type type, string message, int parameterCount)
         {
-            string key = type.FullName + "|" + message + "|" + parameterCount;
+            var key = (type, message, parameterCount);
             MethodInfo method;
             if (s_messages.TryGetValue(key, out method))
                 return method;
@@ -366,12 +366,11 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public float Due;
-            public float Repeat;
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
         {
-            s_invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.time + delay, Repeat = repeat });
+            s_invokes.Add(new InvokeEntry { Owner = owner, Method = method, Due = Time.time + delay });
         }
 
         internal static void CancelInvokes(MonoBehaviour owner, string method)
@@ -383,12 +382,8 @@ namespace UnityEngine
         {
             foreach (InvokeEntry entry in s_invokes.ToArray())
             {
-                if (entry.Due > Time.time || !s_invokes.Contains(entry))
+                if (entry.Due > Time.time || !s_invokes.Remove(entry))
                     continue;
-                if (entry.Repeat >= 0f)
-                    entry.Due += Mathf.Max(entry.Repeat, 0.0001f);
-                else
-                    s_invokes.Remove(entry);
                 if (Object.IsNull(entry.Owner))
                     continue;
                 if (FindMessage(entry.Owner.GetType(), entry.Method, 0) == null)
@@ -636,7 +631,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Root;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal object Wait;
         internal int YieldFrame;
@@ -646,7 +640,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator root)
         {
             Owner = owner;
-            Root = root;
             Stack.Push(root);
         }
     }

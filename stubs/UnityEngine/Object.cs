@@ -250,7 +250,7 @@ namespace UnityEngine
 
         public void StopAllCoroutines() { Host.StopCoroutines(this, c => true); }
 
-        public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1f); }
+        public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
 
         public void CancelInvoke() { Host.CancelInvokes(this, null); }
 

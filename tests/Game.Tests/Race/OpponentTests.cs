@@ -33,7 +33,7 @@ namespace Game.Tests.Race
         public void AnOpponentWithoutParametersPlaysByTheRaceDifficulty(int difficulty, string parameter)
         {
             foreach (string name in new[] { "AITokenSuccesPercentEasy", "AITokenSuccesPercentMedium", "AITokenSuccesPercentHard" })
-                SetField(Parameters, name, name == parameter ? 100f : 0f);
+                Start.StartScene.Wire(Parameters, name, name == parameter ? 100f : 0f);
             TournamentRace race = TournamentRace(0);
             race.OpponentCarAIParameters = null;
             race.Race.Difficulty = difficulty;

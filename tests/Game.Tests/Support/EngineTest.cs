@@ -42,21 +42,7 @@ namespace Game.Tests
         private void OnLog(string condition, string stackTrace, LogType type) { Log.Add(type + ": " + condition); }
 
         /// <summary>A new object with one component, as the start scene would hold it.</summary>
-        protected static T Create<T>() where T : Component { return new GameObject(typeof(T).Name).AddComponent<T>(); }
-
-        protected static void SetField(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        protected static T Create<T>() where T : Component { return Start.StartScene.Create<T>(); }
 
         protected static T GetField<T>(object target, string field)
         {
