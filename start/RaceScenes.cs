@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Behaviours;
 using Game.Documents;
 using Game.Managers;
@@ -8,11 +9,19 @@ using UnityEngine.UI;
 namespace Game.Start
 {
     /// <summary>
-    /// The race's screens and prefabs, as blank placeholders. The circuits are levels that are not written: none is
-    /// registered, so a race's circuit scene is reported as not in the build.
+    /// The race's screens and prefabs, as blank placeholders; and the circuits' levels, which are not written: each
+    /// level the game's races name is a placeholder holding one circuit per name its races give, all on the plainest
+    /// track that lets a race run: 150 m straight along +z, a 90-degree right turn of radius 60 m (its Begin box where
+    /// it starts, its End box where it ends), then 525 m straight along +x, with the finish FinishMeters from the
+    /// start. The first tutorial's circuits are loops: the spline closes back to the start and the race has no finish,
+    /// as that tutorial ends its race itself.
     /// </summary>
     public static class RaceScenes
     {
+        public const float FinishMeters = 600f;
+        public const float ReferenceSpeedKmh = 90f;
+        public const float ReferenceDriftAngle = 30f;
+
         private const string PrefabFinishLine = "Circuit/FinishLine";
         private const string PrefabSkidParticles = "Particles/SkidSmoke";
         private const string PrefabSkidMark = "Particles/SkidMark";
@@ -50,6 +59,67 @@ namespace Game.Start
             foreach (CarClass carClass in DocumentManager.Instance.CarClassesList)
                 Host.RegisterPrefab("Cars/" + carClass.ClassId, Car);
             Host.RegisterPrefab("Cars/" + DocumentManager.GlobalParameters.TutorialCarClassId, Car);
+
+            GlobalParameters parameters = DocumentManager.GlobalParameters;
+            string[] loops = new[] { parameters.Tutorial1Race01, parameters.Tutorial1Race02, parameters.Tutorial1Race03 }
+                .Select(id => DocumentManager.Instance.GetRace(id).Circuit).ToArray();
+            foreach (IGrouping<string, Race> level in DocumentManager.Instance.RacesList.GroupBy(race => race.Scene))
+            {
+                string[] circuits = level.Select(race => race.Circuit).Distinct().ToArray();
+                Host.RegisterScene(level.Key, () => Level(circuits, loops));
+            }
+        }
+
+        /// <summary>A circuit level: the circuit's view, and each circuit under its own name.</summary>
+        private static void Level(string[] circuits, string[] loops)
+        {
+            var root = new GameObject("ScreenObjects");
+            Child<GameCircuitScreenView>(root.transform, "View", Vector3.zero);
+            foreach (string name in circuits)
+                Circuit(Part(root.transform, name, Vector3.zero).transform, name, loops.Contains(name));
+        }
+
+        /// <summary>A circuit with its spline, its race camera and its turn.</summary>
+        private static void Circuit(Transform parent, string name, bool loop)
+        {
+            var spline = new MegaSpline();
+            foreach (Vector3 knot in new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 75), new Vector3(0, 0, 150),
+                         new Vector3(60 - 60 * Mathf.Cos(Mathf.PI / 4), 0, 150 + 60 * Mathf.Sin(Mathf.PI / 4)), new Vector3(60, 0, 210) })
+                spline.knots.Add(new MegaKnot(knot));
+            for (int x = 135; x <= 585; x += 75)
+                spline.knots.Add(new MegaKnot(new Vector3(x, 0, 210)));
+            spline.closed = loop;
+            float length = spline.CalcLength(10000);
+            MegaShapeArc shape = Child<MegaShapeArc>(parent, "Shape", Vector3.zero);
+            shape.splines.Add(spline);
+
+            RaceCameraBehaviour camera = Child<RaceCameraBehaviour>(parent, "RaceCamera", Vector3.zero);
+            StartScene.Wire(camera, "_camera", camera.gameObject.AddComponent<Camera>());
+
+            TurnBehaviour turn = Child<TurnBehaviour>(parent, "Turn", Vector3.zero);
+            StartScene.Wire(turn, "_begin", Box(turn, new Vector3(0, 0, 150), 0f));
+            StartScene.Wire(turn, "_end", Box(turn, new Vector3(60, 0, 210), 90f));
+            StartScene.Wire(turn, "_referenceSpeedKmh", ReferenceSpeedKmh);
+            StartScene.Wire(turn, "_referenceDriftAngle", ReferenceDriftAngle);
+
+            CircuitBehaviour circuit = Child<CircuitBehaviour>(parent, "Circuit", Vector3.zero);
+            StartScene.Wire(circuit, "_name", name);
+            StartScene.Wire(circuit, "_camera", camera);
+            StartScene.Wire(circuit, "_shape", shape);
+            StartScene.Wire(circuit, "_splineFinishPercentage", 100f * FinishMeters / length);
+            StartScene.Wire(circuit, "_isLoop", loop);
+            StartScene.Wire(circuit, "_turns", new[] { turn });
+        }
+
+        /// <summary>A box across the track at a point of it, turned to the track's heading.</summary>
+        private static BoxCollider Box(TurnBehaviour turn, Vector3 position, float heading)
+        {
+            BoxCollider box = Child<BoxCollider>(turn.transform, "Box", Vector3.zero);
+            box.transform.position = position;
+            box.transform.rotation = Quaternion.Euler(0, heading, 0);
+            box.center = Vector3.up;
+            box.size = new Vector3(20, 6, 4);
+            return box;
         }
 
         /// <summary>The HUD, with the six nitro conversion flip-books and the uber-nitro combo effect it animates.</summary>

@@ -11,8 +11,8 @@ namespace Game.Start
 {
     /// <summary>
     /// The game's first scene, which the Unity editor would have built: the managers, in the order their Awake needs
-    /// (DocumentManager, then UserManager, then AnalyticsManager), and Startup; with the placeholder scenes and prefabs
-    /// of the screens registered first.
+    /// (DocumentManager, then UserManager, then AnalyticsManager), the ad mediation's test button, and Startup; with the
+    /// placeholder scenes and prefabs of the screens registered first, and the circuits' levels once the data is loaded.
     /// </summary>
     public static class StartScene
     {
@@ -48,6 +48,10 @@ namespace Game.Start
             Create<AnalyticsManager>();
             Wire(Create<AdsManager>(), "_appId", "drift-racing");
             Create<BecomeActiveAdDisplayer>();
+            TestMediation mediation = Create<TestMediation>();
+            mediation.test = new GameObject("Test", typeof(UnityEngine.UI.Image)).AddComponent<UnityEngine.UI.Button>();
+            mediation.test.transform.SetParent(mediation.transform, false);
+            mediation.test.onClick.AddListener(mediation.MostrarTest);
             Create<LocalNotificationsManager>();
             Create<AppEventHandlerData>();
             RaceScenes.Wire(Create<RaceManager>());

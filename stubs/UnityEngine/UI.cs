@@ -37,6 +37,8 @@ namespace UnityEngine.Events
     {
         [NonSerialized] private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
+        public void AddListener(UnityAction call) { _listeners.Add(call); }
+
         public void Invoke()
         {
             foreach (UnityAction listener in _listeners.ToArray())

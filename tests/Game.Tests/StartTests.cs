@@ -10,14 +10,18 @@ namespace Game.Tests
     public class StartTests : EngineTest
     {
         [Fact]
-        public void TheFirstRunStartsTheTutorialAndTheNextRunPastItShowsTheMenus()
+        public void TheFirstRunRacesInTheTutorialAndTheNextRunPastItShowsTheMenus()
         {
             Start.Program.Main();
 
             Assert.Equal(Documents.User.TutorialStep.INGAME1, UserManager.Instance.CurrentTutorial);
             Assert.Equal(DocumentManager.GlobalParameters.StartCoins, UserManager.Instance.UserCoins);
-            Assert.NotNull(ScreenManager.Instance.GetScreen<TutorialScreenController>());
-            Assert.Contains(Log, l => l.StartsWith("Error: Scene 'LVL_Circuit01' couldn't be loaded"));
+            Assert.DoesNotContain(Log, l => l.StartsWith("Error") || l.StartsWith("Exception"));
+            ScreenManager first = ScreenManager.Instance;
+            Assert.Equal(5, first.GetScreenChannel(GameCircuitScreenController.ScreenController));
+            Assert.Equal(10, first.GetScreenChannel(GameHUDScreenController.ScreenController));
+            Assert.Equal(20, first.GetScreenChannel(TutorialScreenController.ScreenController));
+            Assert.False(first.IsInTransitionOrLoadingState());
             Assert.Contains("Log: Analytics: screen LoadScreen [1000, 5, CarA, T1_0_0, 0]", Log);
             Assert.Contains(Log, l => l.StartsWith("Log: Local notification scheduled"));
             Assert.Equal("Log: Local notifications cancelled", Log.Last(l => l.Contains("Local notification")));

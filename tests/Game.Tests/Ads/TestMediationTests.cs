@@ -1,22 +1,20 @@
 using Game.Managers;
 using Game.Start;
 using UnityEngine;
-using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests.Ads
 {
     public class TestMediationTests : EngineTest
     {
-        private TestMediation CreateTestMediation(bool testMode)
+        /// <summary>The first scene's test button, after its first frame, with the ads in test mode or not.</summary>
+        private static TestMediation StartTestMediation(bool testMode)
         {
             StartScene.CreateManagers();
             AdsManager.Instance.test = testMode;
-            TestMediation mediation = Create<TestMediation>();
-            mediation.test = new GameObject("Test").AddComponent<Button>();
-            mediation.test.gameObject.SetActive(!testMode);
             Host.RunFrame();
-            return mediation;
+            return Object.FindObjectOfType<TestMediation>();
         }
 
         [Theory]
@@ -24,16 +22,16 @@ namespace Game.Tests.Ads
         [InlineData(false)]
         public void TheTestButtonShowsOnlyInTestMode(bool testMode)
         {
-            Assert.Equal(testMode, CreateTestMediation(testMode).test.gameObject.activeSelf);
+            Assert.Equal(testMode, StartTestMediation(testMode).test.gameObject.activeSelf);
         }
 
         [Fact]
         public void TheTestButtonStartsTheMediationTest()
         {
-            TestMediation mediation = CreateTestMediation(true);
+            TestMediation mediation = StartTestMediation(true);
             Log.Clear();
 
-            mediation.MostrarTest();
+            ExecuteEvents.Execute(mediation.test.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
 
             Assert.Equal(new[] { "Log: InitTest" }, Log);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Game.Behaviours;
+using Game.Start;
 using Game.UI;
 using UnityEngine;
 using Xunit;
@@ -47,11 +48,11 @@ namespace Game.Tests.Race
             Assert.True(car.BrakeLightsEnabled);
 
             RunUntil(() => Race.UserRaceState == State.Turn);
-            float turnSpeed = TestCircuit.ReferenceSpeedKmh * Mathf.Lerp(Parameters.MaxTurnSpeedPercentageMin, Parameters.MaxTurnSpeedPercentageMax, UserCar.SpeedInCurve / 100f) / 100f;
+            float turnSpeed = RaceScenes.ReferenceSpeedKmh * Mathf.Lerp(Parameters.MaxTurnSpeedPercentageMin, Parameters.MaxTurnSpeedPercentageMax, UserCar.SpeedInCurve / 100f) / 100f;
             Assert.InRange(speeds[State.Turn], turnSpeed - 2f, turnSpeed + 1f);
 
             Host.RunSeconds(2f);
-            Assert.InRange(car.DriftAngle, TestCircuit.ReferenceDriftAngle - 5f, TestCircuit.ReferenceDriftAngle);
+            Assert.InRange(car.DriftAngle, RaceScenes.ReferenceDriftAngle - 5f, RaceScenes.ReferenceDriftAngle);
             Assert.True(car.SkidVisualFXEnabled);
             Assert.True(Sounds.AudioSkidLoop.AudioSource.isPlaying);
 

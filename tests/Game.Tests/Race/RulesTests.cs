@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Behaviours;
+using Game.Start;
 using UnityEngine;
 using Xunit;
 using State = Game.RaceManager.RaceState;
@@ -60,8 +61,8 @@ namespace Game.Tests.Race
             Race.OnStateChange += (player, isUser, state) => scaleAtLine = state == State.Finished ? Time.timeScale : scaleAtLine;
 
             RunUntil(() => Race.UserRaceState == State.Finished);
-            Assert.InRange(takeAt - (TestCircuit.FinishMeters - Parameters.CameraFinishLineDistanceStart), 0f, 1f);
-            Assert.InRange(slowAt - (TestCircuit.FinishMeters - Parameters.CameraFinishSlomoMetersIn), 0f, 1f);
+            Assert.InRange(takeAt - (RaceScenes.FinishMeters - Parameters.CameraFinishLineDistanceStart), 0f, 1f);
+            Assert.InRange(slowAt - (RaceScenes.FinishMeters - Parameters.CameraFinishSlomoMetersIn), 0f, 1f);
             Assert.Equal(0.1f, scaleAtLine);
             Assert.False(Race.UserCarBehaviour.GetComponentInChildren<PatternCursorBehaviour>(true).gameObject.activeSelf);
 
@@ -95,6 +96,6 @@ namespace Game.Tests.Race
         }
 
         /// <summary>How far the player has come along the test circuit.</summary>
-        private static float Meters() { return Race.UserProgressPercentage * TestCircuit.FinishMeters / 100f; }
+        private static float Meters() { return Race.UserProgressPercentage * RaceScenes.FinishMeters / 100f; }
     }
 }

@@ -11,7 +11,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The game started as the engine starts it, for a player past the tutorials, in the menus; a race is then
-    /// entered as the versus menu enters it, on the test circuit built for the race's scene.
+    /// entered as the versus menu enters it, on the start's circuit of the race's scene.
     /// </summary>
     public abstract class RaceTest : EngineTest
     {
@@ -47,13 +47,13 @@ namespace Game.Tests
             return race;
         }
 
-        /// <summary>A race alone, as only the first in-game tutorial has it: on the tournament's track, or on the test circuit with that pattern.</summary>
+        /// <summary>A race alone, as only the first in-game tutorial has it: the tournament's race, or on its circuit with that pattern.</summary>
         protected static TournamentRace SoloRace(string pattern = null)
         {
             UserManager.Instance.CurrentTutorial = User.TutorialStep.INGAME1;
             Documents.Race track = UserManager.Instance.GetCurrentTournamentRace().Race;
             if (pattern != null)
-                track = new Documents.Race { RaceId = "TEST", Scene = "LVL_Test", Circuit = "Test", Pattern = pattern, InitSpeed = 80 };
+                track = new Documents.Race { RaceId = "TEST", Scene = track.Scene, Circuit = track.Circuit, Pattern = pattern, InitSpeed = 80 };
             return new TournamentRace(track, 100, 1);
         }
 
@@ -63,7 +63,6 @@ namespace Game.Tests
         /// </summary>
         protected void GoToGame(TournamentRace race)
         {
-            TestCircuit.Register(race.Race);
             Race.CurrentRace = race;
             ScreenManager screens = ScreenManager.Instance;
             GameCircuitScreenController circuit = screens.LoadAsyncOrGetScreen<GameCircuitScreenController>(true);

@@ -11,9 +11,8 @@ using Step = Game.Documents.User.TutorialStep;
 namespace Game.Tests
 {
     /// <summary>
-    /// The first scene for a player at a step of the tutorial, with the tutorial's circuit (a loop for the first race,
-    /// which the tutorial ends itself; the second race's otherwise) registered under their scene; the player's touches
-    /// on the race's touch panel and clicks on what the tutorial's overlay masks.
+    /// The first scene for a player at a step of the tutorial; the player's touches on the race's touch panel and clicks
+    /// on what the tutorial's overlay masks.
     /// </summary>
     public abstract class TutorialTest : MenuFixture
     {
@@ -43,8 +42,6 @@ namespace Game.Tests
             Start.StartScene.CreateManagers();
             User.CurrentTutorial = step;
             profile?.Invoke(User);
-            bool first = step == Step.INGAME1;
-            TestCircuit.Register(DocumentManager.Instance.GetRace(first ? Parameters.Tutorial1Race01 : Parameters.Tutorial2Race), first);
             Start.StartScene.Create<Startup>();
             Host.RunFrame();
         }
