@@ -1,20 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
+using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Game.Documents;
 using Game.Managers;
+using SpreadsheetService;
 using UnityEngine;
 
 namespace Game.Tests.Data
 {
     /// <summary>
     /// The managers of the start scene on a fresh persistentDataPath, woken in the game's order; a restart on the
-    /// same device; the temp sheets a past online fetch would have saved.
+    /// same device; the temp sheets a past online fetch would have saved; the spreadsheet service that serves them.
     /// </summary>
     public abstract class DataTest : EngineTest
     {
@@ -64,40 +62,17 @@ namespace Game.Tests.Data
             Directory.CreateDirectory(Path.GetDirectoryName(TempSheetPath(sheet)));
             File.WriteAllText(TempSheetPath(sheet), json);
         }
-    }
 
-    /// <summary>The spreadsheet web service on 127.0.0.1: the sheet named by the "sheet" query, or 404.</summary>
-    public sealed class SheetServer : IDisposable
-    {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public readonly string Url;
-
-        public SheetServer(Dictionary<string, string> sheets)
+        /// <summary>The spreadsheet service's stand-in serving those sheets (no file for a null text), the game's setting pointed at it.</summary>
+        protected SheetService Serve(Dictionary<string, string> sheets)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
-            Task.Run(async () =>
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await _listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    string sheet;
-                    sheets.TryGetValue(context.Request.QueryString["sheet"] ?? "", out sheet);
-                    context.Response.StatusCode = sheet == null ? 404 : 200;
-                    byte[] body = Encoding.UTF8.GetBytes(sheet ?? "");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
+            string folder = Path.Combine(DataPath, "Served");
+            Directory.CreateDirectory(folder);
+            foreach (KeyValuePair<string, string> sheet in sheets.Where(s => s.Value != null))
+                File.WriteAllText(Path.Combine(folder, sheet.Key + ".json"), sheet.Value);
+            var service = new SheetService(folder);
+            Environment.SetEnvironmentVariable("SPREADSHEET_SERVICE_URL", service.Url);
+            return service;
         }
-
-        public void Dispose() { _listener.Close(); }
     }
 }

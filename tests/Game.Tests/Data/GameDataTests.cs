@@ -7,6 +7,7 @@ using Game.Documents;
 using Game.Managers;
 using LabCave;
 using NiceJson;
+using SpreadsheetService;
 using TaldeNor.Utils;
 using UnityEngine;
 using Xunit;
@@ -75,31 +76,34 @@ namespace Game.Tests.Data
         }
 
         [Fact]
-        public void AnOnlineFetchSavesTheSheetThatTheNextStartLoads()
+        public void AnOnlineRefreshOfTheShippedVersionSavesEverySheetThatTheNextStartLoads()
         {
-            StartGame();
-            var sheets = new Dictionary<string, string>
+            Dictionary<string, string> sheets = new[] { "Version", "GlobalParameters", "Races", "Tournaments", "TournamentRaces", "Cars", "CarA", "CarB" }.ToDictionary(s => s, ShippedSheet);
+            sheets["Races"] = sheets["Races"].Replace("\"InitSpeed\": 80", "\"InitSpeed\": 123");
+            using (Serve(sheets))
             {
-                { "Version", ShippedSheet("Version") },
-                { "Races", ShippedSheet("Races").Replace("\"InitSpeed\": 80", "\"InitSpeed\": 123") },
-            };
-            var fetched = new List<int>();
-            using (var server = new SheetServer(sheets))
-            {
-                GoogleSpreadsheet spreadsheet = Documents.GetComponent<GoogleSpreadsheet>();
-                spreadsheet.webServiceUrl = server.Url;
-                foreach (string sheet in sheets.Keys)
-                {
-                    spreadsheet.worksheetName = sheet;
-                    spreadsheet.GetOnlineData(data => fetched.Add(data.Count));
-                }
-                Assert.True(RunUntilAnswered(() => File.Exists(TempSheetPath("Version")) && File.Exists(TempSheetPath("Races"))));
+                StartGame();
+                Assert.Equal(80f, Documents.GetRace("C01_A").InitSpeed);
+                Assert.True(RunUntilAnswered(() => sheets.Keys.All(s => File.Exists(TempSheetPath(s)))));
             }
 
             RestartGame();
 
-            Assert.Equal(new[] { 1, 8 }, fetched.OrderBy(n => n));
             Assert.Equal(123f, Documents.GetRace("C01_A").InitSpeed);
+        }
+
+        [Fact]
+        public void AServedVersionOtherThanTheShippedOneSavesNoSheetAndAsksForAnUpdate()
+        {
+            bool asked = false;
+            using (Serve(new Dictionary<string, string> { { "Version", "[{\"Value\": 2}]" }, { "Races", ShippedSheet("Races") } }))
+            {
+                StartGame();
+                Documents.OnShouldUpdateGame += () => asked = true;
+                Assert.True(RunUntilAnswered(() => asked));
+            }
+
+            Assert.False(File.Exists(TempSheetPath("Races")));
         }
 
         [Theory]
@@ -109,7 +113,7 @@ namespace Game.Tests.Data
         {
             StartGame();
             bool calledBack = false;
-            using (var server = new SheetServer(new Dictionary<string, string> { { "Races", answer } }))
+            using (SheetService server = Serve(new Dictionary<string, string> { { "Races", answer } }))
             {
                 GoogleSpreadsheet spreadsheet = Documents.GetComponent<GoogleSpreadsheet>();
                 spreadsheet.webServiceUrl = server.Url;

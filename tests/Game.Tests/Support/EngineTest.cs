@@ -27,6 +27,7 @@ namespace Game.Tests
             ForgetSingletons();
             ForgetStaticEvents();
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable("SPREADSHEET_SERVICE_URL", null);
             Application.logMessageReceived += OnLog;
         }
 

@@ -52,7 +52,7 @@ namespace Game.Managers
         public void LoadDocuments(bool refreshCacheForDevelopment = false, Action callback = null)
         {
             GoogleSpreadsheet gss = gameObject.AddComponent<GoogleSpreadsheet>();
-            gss.webServiceUrl = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
+            gss.webServiceUrl = Environment.GetEnvironmentVariable("SPREADSHEET_SERVICE_URL") ?? "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
             gss.spreadsheetId = "YOUR_SPREADSHEET_ID";
 
             gss.cache = true; // Local Temp Cache
