@@ -47,7 +47,8 @@ namespace Game.Start
 
         /// <summary>
         /// RaceManager's serialized fields, as the first scene has them; and the cars of the game's data (read by
-        /// DocumentManager, which the first scene creates before RaceManager), each a prefab "Cars/ClassId".
+        /// DocumentManager, which the first scene creates before RaceManager), each a prefab "Cars/ClassId", and the
+        /// levels its races name.
         /// </summary>
         public static void Wire(RaceManager raceManager)
         {
