@@ -77,7 +77,7 @@ namespace Game.Start
             var root = new GameObject("ScreenObjects");
             Child<GameCircuitScreenView>(root.transform, "View", Vector3.zero);
             foreach (string name in circuits)
-                Circuit(Part(root.transform, name, Vector3.zero).transform, name, loops.Contains(name));
+                Circuit(Point(root.transform, name, Vector3.zero), name, loops.Contains(name));
         }
 
         /// <summary>A circuit with its spline, its race camera and its turn.</summary>

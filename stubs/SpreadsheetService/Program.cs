@@ -21,9 +21,10 @@ namespace SpreadsheetService
                 else
                     folder = arg;
             }
-            using (var service = new SheetService(Path.GetFullPath(folder), port))
+            folder = Path.GetFullPath(folder);
+            using (var service = new SheetService(folder, port))
             {
-                Console.WriteLine("Serving the sheets of " + Path.GetFullPath(folder) + " at " + service.Url);
+                Console.WriteLine("Serving the sheets of " + folder + " at " + service.Url);
                 Thread.Sleep(Timeout.Infinite);
             }
         }

@@ -38,8 +38,9 @@ namespace SpreadsheetService
                 try { context = await _listener.GetContextAsync(); }
                 catch (Exception) { return; }
                 string path = Path.Combine(_folder, (context.Request.QueryString["sheet"] ?? "") + ".json");
-                byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : Encoding.UTF8.GetBytes("no such sheet");
-                context.Response.StatusCode = File.Exists(path) ? 200 : 404;
+                bool found = File.Exists(path);
+                byte[] body = found ? File.ReadAllBytes(path) : Encoding.UTF8.GetBytes("no such sheet");
+                context.Response.StatusCode = found ? 200 : 404;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }
