@@ -162,6 +162,19 @@ namespace Game.Tests.Data
             Assert.Equal("2017-06-01T10:00:00Z", (string)row["Value"]);
         }
 
+        [Fact]
+        public void LoadingTheDocumentsAgainCallsBackOnceTheyAreLoaded()
+        {
+            StartGame();
+            WriteTempSheet("Version", ShippedSheet("Version"));
+            WriteTempSheet("Races", ShippedSheet("Races").Replace("\"InitSpeed\": 80", "\"InitSpeed\": 123"));
+            float initSpeed = 0f;
+
+            Documents.LoadDocuments(false, () => initSpeed = Documents.GetRace("C01_A").InitSpeed);
+
+            Assert.Equal(123f, initSpeed);
+        }
+
         private static string LoadedData()
         {
             return JSON.Serialize(new object[] { DocumentManager.GlobalParameters, Documents.RacesList, Documents.TournamentsList, Documents.CarClassesList }, false, false);

@@ -143,5 +143,18 @@ namespace Game.Tests.Data
             Assert.Equal(new[] { User.TutorialStep.INGAME1, User.TutorialStep.MENUS1, User.TutorialStep.INGAME2, User.TutorialStep.MENUS2 }, finished);
             Assert.Equal(User.TutorialStep.NONE, Users.CurrentTutorial);
         }
+
+        [Fact]
+        public void ARaceClearedFromATournamentStaysClearedOnTheNextStart()
+        {
+            StartGame();
+            Users.CompleteTournamentRace(0);
+            Users.CompleteTournamentRace(0);
+
+            Users.ClearLastTournamentRace(0);
+            RestartGame();
+
+            Assert.Equal(1, Users.GetTournamentHighestCompletedRace(0));
+        }
     }
 }

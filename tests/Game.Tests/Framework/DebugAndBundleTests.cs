@@ -16,6 +16,7 @@ namespace Game.Tests.Framework
         public void TheDebugLogKeepsAnEntryPerMessageOnItsChannelAndTheEnginesLinesOnTheDefaultOne()
         {
             AlleTroDebug.Init();
+            UnityEngine.Debug.Log("before any channel");
             AlleTroDebug.RegisterChannel(AlleTroDebug.ChnScreen, Color.cyan);
 
             AlleTroDebug.Log("menu shown", AlleTroDebug.ChnScreen);
@@ -25,6 +26,7 @@ namespace Game.Tests.Framework
             Assert.Equal(new[] { "SCREEN: menu shown", "SCREEN: slow load", "DEFAULT: from the engine" }, Texts(AlleTroDebug.Entries));
             Assert.Equal(LogType.Warning, AlleTroDebug.GetLogEntry(1).LogType);
             Assert.Single(Log, line => line.StartsWith("Log: ") && line.Contains("[SCREEN]") && line.EndsWith("menu shown"));
+            Assert.Single(Log, line => line.StartsWith("Error: AlleTroDebug no inicializado"));
             var channels = new Dictionary<string, Color>();
             List<LogEntry> normal = AlleTroDebug.GetLogEntries(0, 10, true, false, false, false, false, ref channels);
             Assert.Equal(new[] { "SCREEN: menu shown", "DEFAULT: from the engine" }, Texts(normal));
@@ -79,6 +81,37 @@ namespace Game.Tests.Framework
             Assert.Equal(0, bundles.DownloadCount);
             Assert.Null(bundles.LoadAsset<TextAsset>("cars", "carC"));
             Assert.Null(bundles.LoadAssetAsync<TextAsset>("cars", "carC", null));
+        }
+
+        [Fact]
+        public void ABundleNotDownloadedYetCanBeUnloadedAndRemoved()
+        {
+            string url = "file://" + Directory.CreateDirectory(Path.Combine(DataPath, "bundles", "cars")).FullName;
+            AssetBundleManager bundles = Create<AssetBundleManager>();
+            bundles.AddAssetBundle("cars", url, new Hash128("1"), false);
+            bundles.AddAssetBundle("boats", url, new Hash128("1"), true);
+
+            bundles.UnloadAssetBundle("cars", true);
+            bundles.RemoveAssetBundle("boats", true);
+            Assert.True(bundles.DownloadAssetBundle("cars"));
+
+            Assert.True(Host.RunUntil(() => bundles.HasAssetBundle("cars"), 10));
+            Assert.False(bundles.DownloadAssetBundle("boats"));
+        }
+
+        [Fact]
+        public void TheBundleManagerOfASceneLoadedAgainGivesItsAssets()
+        {
+            Object.DestroyImmediate(Create<AssetBundleManager>().gameObject);
+            AssetBundleManager old = Create<AssetBundleManager>();
+            AssetBundleManager bundles = Create<AssetBundleManager>();
+            Object.DestroyImmediate(old.gameObject);
+            string folder = Directory.CreateDirectory(Path.Combine(DataPath, "boats")).FullName;
+            File.WriteAllText(Path.Combine(folder, "boatA.json"), "{}");
+            bundles.AddAssetBundle("boats", "file://" + folder, new Hash128("1"), true);
+
+            Assert.True(Host.RunUntil(() => bundles.HasAssetBundle("boats"), 10));
+            Assert.Equal("{}", bundles.LoadAsset<TextAsset>("boats", "boatA").text);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// A new player for each test: the engine stand-in reset, a fresh persistentDataPath, the singletons forgotten
-    /// (the game never destroys them, so their "destroyed" flag is never cleared), the static events emptied (a
-    /// destroyed behaviour's handlers would otherwise still run), and the log kept for checks.
+    /// (the reset destroys them, which leaves their "destroyed" flag set until another awakes), the static events
+    /// emptied (a destroyed behaviour's handlers would otherwise still run), and the log kept for checks.
     /// </summary>
     public abstract class EngineTest : IDisposable
     {

@@ -77,6 +77,8 @@ namespace Game.Managers
 
                 // Then Update It For The Next Time, If Possible
                 UpdateAllCaches(gss);
+
+                callback?.Invoke();
             }
         }
 

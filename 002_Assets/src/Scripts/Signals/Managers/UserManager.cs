@@ -393,7 +393,6 @@ namespace Game.Managers
             if (_userData.TournamentsCompletedSteps[tournamentNumber] > 0)
             {
                 _userData.TournamentsCompletedSteps[tournamentNumber]--;
-                return;
             }
             else if(tournamentNumber > 0)
             {

@@ -359,7 +359,10 @@ namespace TaldeNor.Debug
 		{
 			if (s_channels.Count <= 0)
 			{
+				// El error llega de vuelta a este callback: se reporta sin escucharlo
+				Application.logMessageReceived -= OnNewUnityLog;
 				UnityEngine.Debug.LogError("AlleTroDebug no inicializado. Llame a Init() al comienzo del programa.");
+				Application.logMessageReceived += OnNewUnityLog;
 				return;
 			}
 

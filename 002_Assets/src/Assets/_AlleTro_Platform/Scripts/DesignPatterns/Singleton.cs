@@ -49,6 +49,7 @@ namespace TaldeNor.DesignPatterns
 				Debug.LogError("Existe más de una instancia de " + this.GetType().Name);
 
 			s_instance = this as T; 
+			s_isDestroyed = false;
 		}
 
 		/// <summary>
@@ -56,6 +57,9 @@ namespace TaldeNor.DesignPatterns
 		/// </summary>
 		private void OnDestroy()
 		{
+			if (s_instance != this)
+				return;
+
 			s_instance = null;
 			s_isDestroyed = true;
 		}

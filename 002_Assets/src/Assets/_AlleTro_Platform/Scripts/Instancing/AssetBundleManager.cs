@@ -245,7 +245,7 @@ namespace TaldeNor.Instancing
 		public void UnloadAssetBundle(string assetBundleName, bool allObjects)
 		{
 			AssetBundleRef val;
-			if (_assetsBundlesRef.TryGetValue(assetBundleName, out val))
+			if (_assetsBundlesRef.TryGetValue(assetBundleName, out val) && val.AssetBundle != null)
 			{
 				val.AssetBundle.Unload(allObjects);
 				val.AssetBundle = null;
@@ -262,9 +262,11 @@ namespace TaldeNor.Instancing
 			AssetBundleRef val;
 			if (_assetsBundlesRef.TryGetValue(assetBundleName, out val))
 			{
-				val.AssetBundle.Unload(unloadAllObjects);
+				if (val.AssetBundle != null)
+					val.AssetBundle.Unload(unloadAllObjects);
 				val.AssetBundle = null;
 				_assetsBundlesRef.Remove(assetBundleName);
+				_downloads.RemoveAll(d => d.Key == assetBundleName);
 			}
 		}
 
