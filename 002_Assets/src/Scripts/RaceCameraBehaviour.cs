@@ -155,7 +155,7 @@ namespace Game.Behaviours
             _camera.transform.rotation *= _camShakeRotAdd;
 
 
-            if (Mathf.Approximately(Time.timeScale, 1f))
+            if (_car != null && Mathf.Approximately(Time.timeScale, 1f))
             {
                 _cameraPosLocalCar = _car.transform.InverseTransformPoint(_camera.transform.position);
                 _cameraRotLocalCar = Quaternion.Inverse(_car.transform.rotation) * _camera.transform.rotation;

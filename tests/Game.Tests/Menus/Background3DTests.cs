@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Game.Behaviours;
+using Game.Documents;
 using Game.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -59,6 +61,12 @@ namespace Game.Tests.Menus
             Assert.Equal(rear.position, camera.position);
             Assert.Equal(rear.rotation, camera.rotation);
             Assert.Equal(Quaternion.identity, platform.rotation);
+
+            Background.EnableCarRotationDragInput(true, 90f);
+            Host.RunSeconds(1f);
+            Quaternion turned = platform.rotation;
+            Background.SwitchCameraAngle(CameraAngle.Default, false, false);
+            Assert.Equal(turned, platform.rotation);
         }
 
         [Fact]
@@ -75,6 +83,27 @@ namespace Game.Tests.Menus
             Assert.Equal(new[] { 0.30f, 0f, 0.356f }, Bar(0));
             Assert.Equal(new[] { 0.30f, 0f, 0.314f }, Bar(1));
             Assert.Equal(new[] { 0.30f, 0.30f, 0f }, Bar(2));
+        }
+
+        [Fact]
+        public void AVersusCarShownAfterARemovedOneDrivesInAlone()
+        {
+            StartMenus();
+            TournamentRace race = User.GetCurrentTournamentRace();
+            race.GenerateTournamentOpponent(User.UserSelectedCarInstance);
+            RaceManager.Instance.CurrentRace = race;
+            CarBehaviour removed = Background.CarBehaviours[1];
+            Background.ShowCarVersus(Background.CarInstances[1].CarClass);
+            Host.RunSeconds(2.1f);
+
+            Background.RemoveCarVersus();
+            Background.ShowCarVersus(Background.CarInstances[0].CarClass);
+            Host.RunSeconds(2.1f);
+
+            Assert.False(removed.gameObject.activeSelf);
+            Component shown = GetField<Component>(View, "_currentCarVS");
+            Assert.True(shown.gameObject.activeSelf);
+            Assert.Equal(GetField<Transform>(View, "_carInstancePositionVS").position, shown.transform.position);
         }
     }
 }

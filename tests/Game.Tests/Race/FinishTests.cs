@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Game.Documents;
 using Game.Managers;
+using Game.Start;
 using Game.UI;
 using TaldeNor.UI;
 using UnityEngine;
@@ -81,6 +82,9 @@ namespace Game.Tests.Race
             Host.RunSeconds(0.5f);
             Tap();
             InGameCursorTextEffect miss = UnityEngine.Object.FindObjectOfType<InGameCursorTextEffect>();
+            RectTransform missText = GetField<Text>(miss, "_text").rectTransform;
+            Vector2 start = missText.anchoredPosition;
+            StartScene.Wire(miss, "_slideEffectPositionD", new Vector3(0f, 40f, 0f)); // where the text slides out to
 
             Assert.True(combo.gameObject.activeSelf);
             Assert.Equal(GlobalConstants.Text_InGame_Miss, GetField<Text>(miss, "_text").text);
@@ -92,12 +96,23 @@ namespace Game.Tests.Race
 
             Tap();
             Assert.True(miss.gameObject.activeSelf);
+            Assert.Equal(start, missText.anchoredPosition);
         }
 
-        [Fact]
-        public void ReplayPlaysBackTheRecordedRace()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReplayPlaysBackTheRecordedRace(bool retried)
         {
             GoToGame(SoloRace());
+            if (retried)
+            {
+                RunUntil(() => Race.UserIsRacing);
+                Tap(); // a miss: this attempt slows down, the next one does not
+                Host.RunSeconds(1f);
+                Click(HUD.ButtonPause);
+                Click(HUD.ButtonPauseRetry);
+            }
             var path = new List<Vector3>();
             while (Race.UserRaceState != State.Finished)
             {

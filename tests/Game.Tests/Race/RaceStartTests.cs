@@ -22,6 +22,8 @@ namespace Game.Tests.Race
 
             Assert.Equal(versus ? 2 : 1, cars.Length);
             Assert.All(cars, car => Assert.InRange(car.transform.position.z, 0f, 1f));
+            PatternCursorBehaviour cursor = Race.UserCarBehaviour.GetComponentInChildren<PatternCursorBehaviour>();
+            Assert.Equal(cursor.Thickness, GetField<GameObject>(cursor, "_Quad").transform.localScale.y); // the bar shows the span the rays test
             if (versus)
                 Assert.Equal(6f, Vector3.Distance(cars[0].transform.position, cars[1].transform.position), 3);
             Host.RunSeconds(0.5f);
@@ -62,6 +64,33 @@ namespace Game.Tests.Race
             Assert.InRange(car.DriftAngle, -1f, 1f);
             Assert.False(Sounds.AudioSkidLoop.AudioSource.isPlaying);
             Assert.True(Race.UserSpeedKmh > speeds[State.Straight]);
+        }
+
+        [Fact]
+        public void ASkidMarkResetWhileDriftingStartsAfresh()
+        {
+            GoToGame(SoloRace());
+            RunUntil(() => Race.UserRaceState == State.Turn);
+            Host.RunSeconds(1f);
+            SkidMarkBehaviour mark = Object.FindObjectOfType<SkidMarkBehaviour>();
+            Assert.True(mark.Emitting);
+
+            mark.Reset();
+            Host.RunFrames(10);
+
+            Assert.InRange(mark.GetComponent<MeshFilter>().sharedMesh.triangles.Length, 4, 4 * 10); // at most a quad a frame since the reset
+        }
+
+        [Fact]
+        public void TheRaceCameraUpdatesBeforeACarIsLinked()
+        {
+            GoToGame(SoloRace());
+            RaceCameraBehaviour camera = Object.Instantiate(Race.RaceCamera);
+            Vector3 position = camera.Camera.transform.position;
+
+            camera.UpdateCamera(Time.fixedDeltaTime, State.None);
+
+            Assert.Equal(position, camera.Camera.transform.position);
         }
 
         private static bool CameraIsAheadOfTheCar()

@@ -29,6 +29,13 @@ public class InGameCursorTextEffect : MonoBehaviour
     [SerializeField]
     private Vector3 _slideEffectPositionD;
 
+    private Vector2 _initialPositionText;
+
+    private void Awake()
+    {
+        _initialPositionText = _text.rectTransform.anchoredPosition;
+    }
+
     public static GameObject CreateAndStartEffect(GameObject sceneRoot, Transform position, string text, bool alignRight, float startDelay, Color color)
     {
         GameObject instance  = InstanceManager.Instance.Instantiate(sceneRoot, null, string.Format("UI/" + PrefabName));
@@ -49,6 +56,7 @@ public class InGameCursorTextEffect : MonoBehaviour
         _text.text = text;
         _text.color = color;
         _text.alignment = alignRight ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft;
+        _text.rectTransform.anchoredPosition = _initialPositionText;
 
         gameObject.transform.localScale = new Vector3(1f, 0f, 1f);
         CancelInvoke();

@@ -61,7 +61,7 @@ namespace Game.Behaviours
                 _thickNess = value;
 
                 Vector3 v = _Quad.transform.localScale;
-                v.y = 0.2f;
+                v.y = value;
                 _Quad.transform.localScale = v;
             }
         }

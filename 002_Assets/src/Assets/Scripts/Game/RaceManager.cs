@@ -838,6 +838,7 @@ namespace Game {
                     _players[i].InputTouch = false;
                     _players[i].InputTouchDown = false;
                     _players[i].DriftEventsResult = new PatternBehaviour.DriftEventsResult();
+                    _players[i].ReplaySamples.Clear();
                     _players[i].NextTurnIndex = 0;
                     _players[i].CurrentTurn = null;
                     _players[i].NitroAmount = 0;

@@ -152,6 +152,7 @@ namespace Game.Behaviours
 			}
 			_currentSegmentIndex = 0;
 			_currentSegmentIndexStart = 0;
+			_isFirst = true;
 		}
 
 		private int LoopedSegmentPos(int pos)

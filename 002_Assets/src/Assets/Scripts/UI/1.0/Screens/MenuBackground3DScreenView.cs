@@ -561,7 +561,7 @@ namespace Game.UI
 			_cameraSwitchTransitionTimer = -1f;
 			_camera.transform.position = _cameraAngles[(int)_currentCameraAngle].position;
 			_camera.transform.rotation = _cameraAngles[(int)_currentCameraAngle].rotation;
-			if (_resetCarPlatform)
+			if (resetPlatformRotation)
 			{
 				_carPlatformRoot.transform.rotation = _initialCarPlatformRotation;
 			}
@@ -635,6 +635,8 @@ namespace Game.UI
 				{
 					Singleton<InstanceManager>.Instance.Release(_currentCarVS.gameObject);
 				}
+				_currentCarVS = null;
+				_carVSTransitionTimer = -1f;
 			}
 		}
 
