@@ -105,5 +105,36 @@ namespace Game.Tests.Framework
             Assert.Equal(1f, menuMusic.AudioSource.volume);
             Assert.Equal(0f, rewardMusic.AudioSource.volume);
         }
+
+        [Theory]
+        [InlineData(0.1f, 1)]
+        [InlineData(0f, 0)]
+        public void HoldingAControlRaisesTapAndHoldOnceUnlessItsDurationIsZero(float duration, int raised)
+        {
+            ControlInput control = Create<ControlInput>();
+            control.TapAndHoldDuration = duration;
+            int held = 0;
+            control.OnInputTapAndHoldEvent += (input, data) => held++;
+
+            ExecuteEvents.Execute(control.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            RunSeconds(0.3f);
+
+            Assert.Equal(raised, held);
+        }
+
+        [Fact]
+        public void BlockingAViewsInputKeepsEachControlsStateToRestore()
+        {
+            ScreenA screen = Load<ScreenA>();
+            ControlInput control = new GameObject("Button", typeof(ControlInput)).GetComponent<ControlInput>();
+            control.transform.SetParent(screen.View.transform);
+            screen.View.RecomputeRegisteredControlInputs();
+            screen.View.RegisterControlInput(control.gameObject);
+
+            screen.View.BlockInput();
+            Assert.False(control.Enabled);
+            screen.View.RestoreBlockedInput();
+            Assert.True(control.Enabled);
+        }
     }
 }

@@ -84,18 +84,21 @@ namespace Game.Tests.Framework
         }
 
         [Theory]
-        [InlineData(ScreenManager.ShowMode.Replace, true)]
-        [InlineData(ScreenManager.ShowMode.ReplaceAll, false)]
-        public void TheShowModeDecidesWhatClosingTheNewScreenBringsBack(ScreenManager.ShowMode mode, bool firstComesBack)
+        [InlineData(ScreenManager.ShowMode.Replace, false, true)]
+        [InlineData(ScreenManager.ShowMode.ReplaceAll, false, false)]
+        [InlineData(ScreenManager.ShowMode.Replace, true, true)]
+        [InlineData(ScreenManager.ShowMode.ReplaceAll, true, false)]
+        public void TheShowModeDecidesWhatClosingTheNewScreenBringsBack(ScreenManager.ShowMode mode, bool fades, bool firstComesBack)
         {
             var (first, second) = FirstShownSecondLoaded();
             ScreenC third = Load<ScreenC>();
             Show(second, 5);
 
-            Show(third, 5, mode);
+            Show(third, 5, mode, 0.2f, fades ? new ScreenTransitionAlpha() : null, fades ? new ScreenTransitionAlpha() : null);
+            RunSeconds(0.3f);
             Assert.False(second.gameObject.activeSelf);
-            Screens.CloseScreen(third);
-            Host.RunFrame();
+            Assert.True(Screens.CloseScreen(third));
+            RunSeconds(0.3f);
 
             Assert.False(second.gameObject.activeSelf);
             Assert.Equal(firstComesBack, first.gameObject.activeSelf);
@@ -120,6 +123,7 @@ namespace Game.Tests.Framework
         {
 
             ScreenNotBuilt screen = Screens.LoadAsyncOrGetScreen<ScreenNotBuilt>();
+            ScreenA other = Screens.LoadAsyncOrGetScreen<ScreenA>();
             Screens.ShowScreen(screen, new ScreenManager.ShowParameters(5));
             Host.RunFrames(10);
 
@@ -127,6 +131,19 @@ namespace Game.Tests.Framework
             Assert.False(Screens.HasScreenFinishedLoading(screen));
             Assert.Equal(-1, Screens.GetScreenChannel(screen));
             Assert.True(Screens.IsInTransitionOrLoadingState());
+            Assert.True(Screens.HasScreenFinishedLoading(other));
+        }
+
+        [Fact]
+        public void AFailureHandlingALoadedScreenIsLoggedOnceAndTheOtherLoadsGoOn()
+        {
+            Host.RegisterScene("SCR_ScreenC", () => new GameObject("NotTheScreenObjects"));
+            Screens.LoadAsyncOrGetScreen<ScreenC>();
+            ScreenA other = Screens.LoadAsyncOrGetScreen<ScreenA>();
+            Host.RunFrames(10);
+
+            Assert.Single(Log, line => line.StartsWith("Exception: System.NullReferenceException"));
+            Assert.True(Screens.HasScreenFinishedLoading(other));
         }
     }
 }

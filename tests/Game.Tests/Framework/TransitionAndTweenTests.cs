@@ -49,6 +49,19 @@ namespace Game.Tests.Framework
         }
 
         [Fact]
+        public void ClosingAllScreensLetsTheirCloseTransitionsEndAndClosesThem()
+        {
+            ScreenA first = Load<ScreenA>();
+            first.Hint = ScreenManager.PersistenceHint.UnloadAlways;
+            Show(first, 5, ScreenManager.ShowMode.Push, 0.2f, new ScreenTransitionAlpha());
+            RunSeconds(0.3f);
+
+            Assert.True(Screens.CloseAllScreens());
+            RunSeconds(0.3f);
+            Assert.True(first == null);
+        }
+
+        [Fact]
         public void TweensReachTheirEndValuesAfterTheirDurationAndCallBack()
         {
             TweenManager tweens = Create<TweenManager>();

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using Game.UI;
 using TaldeNor.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Menus
@@ -73,6 +75,25 @@ namespace Game.Tests.Menus
             Assert.Equal("CarA", Saved().CarModel);
             Assert.NotNull(Shown<MenuMainScreenController>(5));
             Assert.Same(MenuBackground3DScreenController.ScreenController.CarBehaviours[0], GetField<Component>(MenuBackground3DScreenController.ScreenController.View, "_currentCar"));
+        }
+
+        [Fact]
+        public void AStarsBarKeepsItsStarsWhenHiddenAndShownAgain()
+        {
+            var bar = new GameObject("Stars");
+            bar.SetActive(false);
+            CarStarsBar stars = bar.AddComponent<CarStarsBar>();
+            Image[] images = { Create<Image>(), Create<Image>(), Create<Image>(), Create<Image>(), Create<Image>() };
+            Start.StartScene.Wire(stars, "_stars", images);
+            Start.StartScene.Wire(stars, "_colorActive", Color.yellow);
+            bar.SetActive(true);
+            Host.RunFrame();
+
+            stars.SetStars(2);
+            bar.SetActive(false);
+            bar.SetActive(true);
+
+            Assert.Equal(2, images.Count(image => image.color.Equals(Color.yellow)));
         }
     }
 }

@@ -11,26 +11,27 @@ namespace Game.Tests.Menus
         private static GenericMessageScreenView Box { get { return (GenericMessageScreenView)GenericMessageScreenController.Global.View; } }
 
         [Theory]
-        [InlineData(0, new[] { false, false, true, true })]
-        [InlineData(1, new[] { true, false, false, false })]
-        [InlineData(2, new[] { true, true, false, false })]
+        [InlineData(0, new[] { false, false, true, true, false })]
+        [InlineData(1, new[] { true, false, false, false, true })]
+        [InlineData(2, new[] { true, true, false, false, false })]
         public void ShowsTheTextAndItsButtons(int buttons, bool[] shown)
         {
             StartMenus();
             GenericMessageScreenController box = GenericMessageScreenController.Global;
+            bool character = shown[4];
             if (buttons == 0)
-                box.Configure0Buttons("Well done!", true);
+                box.Configure0Buttons("Well done!", true, null, character);
             else if (buttons == 1)
-                box.Configure1Button("Well done!", "Yes", false, true, null, null);
+                box.Configure1Button("Well done!", "Yes", false, true, null, null, character);
             else
-                box.Configure2Buttons("Well done!", "Yes", "No", false, true, null, null, null);
+                box.Configure2Buttons("Well done!", "Yes", "No", false, true, null, null, null, character);
 
             box.ShowWithAlphaTransition();
             Settle();
 
             Assert.NotNull(Shown<GenericMessageScreenController>(10000));
             Assert.Equal(new[] { "Well done!", buttons > 0 ? "Yes" : "" }, new[] { "_text", "_textButton1" }.Select(f => TextOf(Box, f)));
-            Assert.Equal(shown, new[] { "_button1", "_button2", "_textTapToContinue", "_backgroundButton" }.Select(f => Showing(Box, f)));
+            Assert.Equal(shown, new[] { "_button1", "_button2", "_textTapToContinue", "_backgroundButton", "_characterImage" }.Select(f => Showing(Box, f)));
         }
 
         [Theory]

@@ -22,6 +22,8 @@ namespace Game.UI
         [SerializeField]
         private Color _colorInactive;
 
+        private int _numActiveStars;
+
         public void Start()
         {
             SetStars(0);
@@ -29,11 +31,12 @@ namespace Game.UI
 
         public void OnEnable()
         {
-            SetStars(4);
+            SetStars(_numActiveStars);
         }
 
         public void SetStars(int numActiveStars)
         {
+            _numActiveStars = numActiveStars;
             for (int i = 0; i < _stars.Length; i++ )
             {
                 if (i < numActiveStars)

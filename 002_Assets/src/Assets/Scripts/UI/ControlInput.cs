@@ -444,7 +444,7 @@ namespace TaldeNor.UI
 
         void CheckTapAndHoldEvent()
         {
-            if (OnInputTapAndHoldEvent != null && _isTapAndHold)
+            if (OnInputTapAndHoldEvent != null && _isTapAndHold && _tapAndHoldDuration > 0)
             {
                 _stationaryTime += Time.deltaTime;
 

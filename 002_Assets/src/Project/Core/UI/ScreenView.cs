@@ -110,7 +110,7 @@ namespace TaldeNor.UI
             
             foreach (IControlInput control in _controlInputs)
             {
-                if (control != null)
+                if (control != null && !_controlInputsState.ContainsKey(control))
                 {
                     // Save state
                     _controlInputsState.Add(control, control.Enabled);

@@ -84,7 +84,7 @@ namespace Game.UI
 
 		public override void OnTransitionBegin(bool isTransitionIn)
 		{
-			base.OnTransitionEnd(isTransitionIn);
+			base.OnTransitionBegin(isTransitionIn);
 
 			if(isTransitionIn)
 			{

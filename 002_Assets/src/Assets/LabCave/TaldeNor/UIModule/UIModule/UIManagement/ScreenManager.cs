@@ -614,10 +614,9 @@ namespace TaldeNor.UI
                 }
             }
 
+            // The channels and their transitions stay: the close transitions end there
             _screens.Clear();
             _screensByType.Clear();
-            _channels.Clear();
-            _activeTransitions.Clear();
             _showLoadingScreenCounter = 0;
             _transitionsToRemove.Clear();
 
@@ -756,7 +755,7 @@ namespace TaldeNor.UI
             {
                 foreach (var kvp in _asyncLoadingScenes)
                 {
-                    if (kvp.Value.isDone)
+                    if (kvp.Value != null && kvp.Value.isDone)
                     {
                         if (doneLoadings == null)
                         {
@@ -771,13 +770,14 @@ namespace TaldeNor.UI
                 {
                     for (int i = 0; i < doneLoadings.Count; i++)
                     {
-                        OnScreenLoaded(doneLoadings[i]);
                         _asyncLoadingScenes.Remove(doneLoadings[i]);
+                        OnScreenLoaded(doneLoadings[i]);
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                UnityEngine.Debug.LogException(e);
             }
         }
 
@@ -1018,17 +1018,22 @@ namespace TaldeNor.UI
             }
             else if (mode == ShowMode.Replace)
             {
-                if (channelEntry.ScreenStack.Count > 0)
+                // After an out-transition, the new screen is already above the one that went out
+                int index = channelEntry.ScreenStack.FindLastIndex(entry => entry.Controller == screenController);
+
+                if (index >= 0)
                 {
-                    ScreenController oldController = channelEntry.ScreenStack[channelEntry.ScreenStack.Count - 1].Controller;
-                    channelEntry.ScreenStack.RemoveAt(channelEntry.ScreenStack.Count - 1);
+                    ScreenController oldController = channelEntry.ScreenStack[index].Controller;
+                    channelEntry.ScreenStack.RemoveAt(index);
 
                     CloseScreenInternal(channel, oldController);
                 }
             }
             else if (mode == ShowMode.ReplaceAll)
             {
-                while (channelEntry.ScreenStack.Count > 0)
+                int count = channelEntry.ScreenStack.FindLastIndex(entry => entry.Controller == screenController) + 1;
+
+                while (count-- > 0)
                 {
                     ScreenController oldController = channelEntry.ScreenStack[0].Controller;
                     channelEntry.ScreenStack.RemoveAt(0);

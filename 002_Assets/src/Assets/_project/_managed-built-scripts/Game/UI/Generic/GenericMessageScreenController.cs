@@ -85,7 +85,7 @@ namespace Game.UI
                 _genericMessageScreenView.Configure0Buttons(
                     _text,
                     _hasBlackBackground,
-                    true);
+                    _showCharacter);
             }
             else if (_enabledButtons == 1)
             {
@@ -94,7 +94,7 @@ namespace Game.UI
                     _textButton1,
                     _canBeClosed,
                     _hasBlackBackground,
-                    true);
+                    _showCharacter);
             }
             else if (_enabledButtons == 2)
             {
@@ -104,7 +104,7 @@ namespace Game.UI
                     _textButton2,
                     _canBeClosed,
                     _hasBlackBackground,
-                    true);
+                    _showCharacter);
             }
         }
 
