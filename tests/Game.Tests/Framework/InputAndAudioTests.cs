@@ -97,6 +97,8 @@ namespace Game.Tests.Framework
 
             Screens.ShowScreenPopup(reward, new ScreenManager.ShowParametersPopup(0, 0, 0.2f));
             RunSeconds(0.3f);
+            _audio.VolumeMusic = 0f; // an ad mutes the game, then gives the sound back
+            _audio.VolumeMusic = 1f;
             Assert.Equal(0f, menuMusic.AudioSource.volume);
             Assert.Equal(1f, rewardMusic.AudioSource.volume);
 

@@ -117,5 +117,42 @@ namespace Game.Tests.Framework
             Host.RunFrame();
             Assert.Equal(new[] { "Results!", "hide", "next" }, _trace);
         }
+
+        [Fact]
+        public void AClearedTimelineIsRebuiltWithItsLabelsAnew()
+        {
+            TutorialTimeline timeline = new TutorialTimeline("Rebuilt");
+            timeline.AddTutorialStep(Note("old"));
+            timeline.DefineLabel("end");
+            timeline.Clear();
+            timeline.AddTutorialStep(new TutorialStepGoToLabel("end"));
+            timeline.AddTutorialStep(Note("skipped"));
+            timeline.DefineLabel("end");
+            timeline.AddTutorialStep(Note("end"));
+
+            _tutorials.StartTutorial(timeline);
+            Host.RunFrames(3);
+
+            Assert.Equal(new[] { "end" }, _trace);
+        }
+
+        [Fact]
+        public void AControlStepLeftBeforeItsClickAnswersTheClickOnceWhenEnteredAgain()
+        {
+            ControlInput ok = Create<ControlInput>();
+            TutorialTimeline timeline = new TutorialTimeline("Again");
+            timeline.AddTutorialStep(new TutorialStepShowMessage("ask", ok, (message, data) => _trace.Add(message), (control, data) => _trace.Add("hide")));
+            timeline.AddTutorialStep(new TutorialStepWaitControlInput(ok, null, null, (control, text, data) => _trace.Add("unmask")));
+
+            _tutorials.StartTutorial(timeline);
+            _tutorials.StopAllTutorials();
+            _tutorials.StartTutorial(timeline);
+            Click(ok);
+            Host.RunFrame();
+            _tutorials.GoToLabel(timeline, 1);
+            Click(ok);
+
+            Assert.Equal(new[] { "ask", "ask", "hide", "unmask" }, _trace);
+        }
     }
 }

@@ -88,5 +88,18 @@ namespace Game.Tests.Tutorial
             Assert.Equal(fuel, User.UserFuel);
             Assert.Equal(new[] { "Step15", "Step16.1" }, TutorialEvents());
         }
+
+        [Fact]
+        public void AMaskRemovedBeforeItsTextHasRunLeavesNoPointerBehind()
+        {
+            StartAt(Step.MENUS1, BuyFirstCar);
+            Settle();
+            RunUntil(() => Masked != null);
+
+            Overlay.DisableMask(); // as a tap on the masked button does
+            Host.RunSeconds(0.5f);
+
+            Assert.False(Showing(Overlay, "_pointerCenter"));
+        }
     }
 }

@@ -9,6 +9,9 @@ namespace TaldeNor.Audio
         private string _audioName;
 
         public float MaxVolume { get; set; }
+
+        // Volume of the audio itself, before the global volume of its kind scales it
+        public float OwnVolume { get; set; } = 1.0f;
         
         public AudioController(AudioSource audioSource, string audioName, float maxVolume)
         {

@@ -43,7 +43,11 @@ namespace TaldeNor.UI
 
         public override void BeforeNextStep()
         {
-            // Nothing
+            // Left before the click: stop listening to the control
+            if (_controlInput != null)
+            {
+                _controlInput.OnInputClickEvent -= OnRegisteredControlClick;
+            }
         }
 
         private void OnRegisteredControlClick(IControlInput controlInputInterface, PointerEventData eventData)

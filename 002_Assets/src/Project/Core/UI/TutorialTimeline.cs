@@ -34,6 +34,7 @@ namespace TaldeNor.UI
         public void Clear()
         {
             _steps.Clear();
+            _labels.Clear();
         }
 
         public void AddTutorialStep(TutorialStep newStep)

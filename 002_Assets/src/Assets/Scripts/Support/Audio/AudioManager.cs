@@ -66,7 +66,7 @@ namespace TaldeNor.Audio
 
                 foreach (KeyValuePair<AudioController, AudioSource> keyValue in _dictionaryMusic)
                 {
-                    keyValue.Value.volume = keyValue.Key.MaxVolume * value;
+                    keyValue.Value.volume = keyValue.Key.MaxVolume * keyValue.Key.OwnVolume * value;
                 }
             }
         }
@@ -223,6 +223,8 @@ namespace TaldeNor.Audio
         /// <param name="delay">The delay time in seconds to wait before play the audio, start on 0.0f</param>
         public void PlayAudio(AudioController audioController, bool loop = false, float volume = 1.0f, float delay = 0.0f)
         {
+            audioController.OwnVolume = volume;
+
             if (_dictionarySoundFX.ContainsKey(audioController))
             {
                 audioController.AudioSource.volume = volume * audioController.MaxVolume * VolumeSoundFX;
@@ -394,6 +396,8 @@ namespace TaldeNor.Audio
         /// <param name="volume">the new volume (between 0.0f and 1.0f).</param>
         public void SetAudioVolume(AudioController audioController, float volume)
         {
+            audioController.OwnVolume = volume;
+
             // To SoundFX the volume is multiplied by global SoundFX volume
             if (_dictionarySoundFX.ContainsKey(audioController))
             {
@@ -428,6 +432,7 @@ namespace TaldeNor.Audio
             if (Mathf.Approximately(duration, 0) || duration < 0)
             {
                 // Instant effect
+                audioController.OwnVolume = targetVolume;
                 audioController.AudioSource.volume = audioController.MaxVolume * targetVolume * volumeControl;
             }
             else

@@ -252,6 +252,7 @@ namespace Game.UI
         {
             _currentMaskedButton = null;
             _maskObject.SetActive(false);
+            CancelInvoke(nameof(ShowPointer));
             DisablePointer();
         }
 
