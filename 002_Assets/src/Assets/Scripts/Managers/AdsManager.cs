@@ -207,6 +207,7 @@ namespace Game.Managers
 				_showingAd = false;
 				UnpauseAllSounds();
 				Time.timeScale = 1f;
+				IncentivizedAdDisplayListener("incentivized_result_incomplete", tag);
 			}
 			else if (state.Equals("audio_starting"))
 			{

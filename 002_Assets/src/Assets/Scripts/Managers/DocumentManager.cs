@@ -217,7 +217,7 @@ namespace Game.Managers
                 }
                 catch (Exception e)
                 {
-
+                    Debug.LogError("DocumentManager: could not load the sheet " + sheetName + " (" + e.Message + ")");
                 }
             }
             else
@@ -255,6 +255,10 @@ namespace Game.Managers
                 {
                     finishedUpdatingCarsCacheCallback();
                 }
+            }
+            else
+            {
+                finishedUpdatingCarsCacheCallback();
             }
         }
 

@@ -62,12 +62,12 @@ namespace TaldeNor.Debug
 		/// <summary>
 		///   Canal de mensajes de entrada por red
 		/// </summary>
-		public const string ChnNetworkIn = "NETWORKOUT";
+		public const string ChnNetworkIn = "NETWORKIN";
 
 		/// <summary>
 		///   Canal de mensajes de salida por red
 		/// </summary>
-		public const string ChnNetworkOut = "NETWORKIN";
+		public const string ChnNetworkOut = "NETWORKOUT";
 
 		/// <summary>
 		///   Canal para mensajes sobre el manejo de pantallas (efectos, cambios de escenas, etc)
@@ -344,9 +344,8 @@ namespace TaldeNor.Debug
 		/// </summary>
 		public static Color GetChannelColor(string channel)
 		{
-			Color ret = Color.white;
-			s_channels.TryGetValue(channel, out ret);
-			return ret;
+			Color ret;
+			return s_channels.TryGetValue(channel, out ret) ? ret : Color.white;
 		}
 		#endregion
 

@@ -28,9 +28,11 @@ namespace TaldeNor.Utils
 		/// <summary>
 		///   Crea un objeto T a partir de su texto JSON
 		/// </summary>
-		public static T Deserialize<T>(string json)
+		/// <param name="json">Texto JSON</param>
+		/// <param name="typeNames">Leer los nombres de los tipos que incluyo Serialize (solo en texto propio: deciden que tipos se crean)</param>
+		public static T Deserialize<T>(string json, bool typeNames = false)
 		{
-			return JsonConvert.DeserializeObject<T>(json);
+			return JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { TypeNameHandling = typeNames ? TypeNameHandling.Auto : TypeNameHandling.None });
 		}
 
 		#endregion
