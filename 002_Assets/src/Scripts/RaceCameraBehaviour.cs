@@ -246,6 +246,7 @@ namespace Game.Behaviours
             _driftEffectIntensity = 0f;
             _uberNitroEffectIntensity = 0f;
             _camera.transform.position = DesiredCameraPos;
+            _cameraPos = _camera.transform.position;
             _camera.transform.rotation = DesiredCameraRot;
             _camShakePosAdd = Vector3.zero;
             _camShakeRotAdd = Quaternion.identity;

@@ -1026,11 +1026,11 @@ namespace Game {
                         }
                         
                         _players[playerIndex].Car.DriftAngle = 0;
-                    }
 
-                    //  Notify End Skid
-                    if (OnSkid != null && Mathf.Abs(prevDriftAngle) >= Managers.DocumentManager.GlobalParameters.SkidAngleThreshold) {
-                        OnSkid(playerIndex, playerIndex == UserPlayerIndex, false, false, true);
+                        //  Notify End Skid
+                        if (OnSkid != null && Mathf.Abs(prevDriftAngle) >= Managers.DocumentManager.GlobalParameters.SkidAngleThreshold) {
+                            OnSkid(playerIndex, playerIndex == UserPlayerIndex, false, false, true);
+                        }
                     }
                 }
             }

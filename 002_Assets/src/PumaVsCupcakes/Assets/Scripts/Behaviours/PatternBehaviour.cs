@@ -526,6 +526,11 @@ namespace Game.Behaviours
             }
         }
 
+        void OnDestroy()
+        {
+            Destroy(_mesh);
+        }
+
         public void Restore()
         {
             if (_listNitroTokens != null)

@@ -66,6 +66,11 @@ namespace Game.Behaviours
 			_meshFilter.sharedMesh = _mesh;
 		}
 
+		private void OnDestroy()
+		{
+			Destroy(_mesh);
+		}
+
 		private void Update()
 		{
 

@@ -448,8 +448,8 @@ namespace Game.UI
 
         public void ShowUI(bool show)
         {
-            _rootTopUIUberNitro.gameObject.SetActive(show);
-            _rootTopUI.gameObject.SetActive(show);
+            _rootTopUIUberNitro.gameObject.SetActive(show && Singleton<RaceManager>.Instance.UserInUberMode);
+            _rootTopUI.gameObject.SetActive(show && !Singleton<RaceManager>.Instance.UserInUberMode);
             _rootConstantUI.gameObject.SetActive(show);
         }
     }
