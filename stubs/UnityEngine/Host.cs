@@ -541,6 +541,12 @@ namespace UnityEngine
             load.Value.Complete();
         }
 
+        internal static GameObject[] SceneRoots(string name)
+        {
+            List<GameObject> roots;
+            return s_sceneRoots.TryGetValue(name, out roots) ? roots.Where(r => !r._destroyed && r.transform.parent == null).ToArray() : new GameObject[0];
+        }
+
         internal static bool UnloadScene(string name)
         {
             List<GameObject> roots;

@@ -421,6 +421,18 @@ namespace UnityEngine.SceneManagement
 
         [Obsolete("Use SceneManager.UnloadSceneAsync.")]
         public static bool UnloadScene(string sceneName) { return Host.UnloadScene(sceneName); }
+
+        public static Scene GetSceneByName(string name) { return new Scene(name); }
+    }
+
+    /// <summary>A loaded scene, by its name: its root objects are the ones its building made that still stand as roots.</summary>
+    public struct Scene
+    {
+        private readonly string _name;
+
+        internal Scene(string name) { _name = name; }
+
+        public GameObject[] GetRootGameObjects() { return Host.SceneRoots(_name); }
     }
 }
 

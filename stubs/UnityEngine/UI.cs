@@ -186,6 +186,15 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
+
+        /// <summary>Fills the mesh the graphic draws: nothing is drawn here, so nothing is filled.</summary>
+        protected virtual void OnPopulateMesh(VertexHelper vh) { }
+    }
+
+    /// <summary>The vertices of a graphic's mesh; nothing is drawn here, so it holds none.</summary>
+    public class VertexHelper
+    {
+        public void Clear() { }
     }
 
     public abstract class MaskableGraphic : Graphic { }

@@ -145,5 +145,16 @@ namespace Game.Tests.Framework
             Assert.Single(Log, line => line.StartsWith("Exception: System.NullReferenceException"));
             Assert.True(Screens.HasScreenFinishedLoading(other));
         }
+
+        [Fact]
+        public void AScreenStillLoadingWhenAllScreensCloseIsUnloadedOnceLoaded()
+        {
+            ScreenA loading = Screens.LoadAsyncOrGetScreen<ScreenA>();
+            Assert.True(Screens.CloseAllScreens());
+            Host.RunFrames(3);
+
+            Assert.True(loading == null);
+            Assert.False(Screens.IsInTransitionOrLoadingState());
+        }
     }
 }

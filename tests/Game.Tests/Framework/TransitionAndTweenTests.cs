@@ -42,6 +42,7 @@ namespace Game.Tests.Framework
             Show(second, 5);
             Assert.False(second.gameObject.activeSelf);
             Assert.False(Screens.CloseScreen(5));
+            Assert.False(Screens.CloseAllScreens(5));
 
             RunSeconds(0.6f);
             Assert.True(second.gameObject.activeSelf);

@@ -7,5 +7,9 @@ namespace TaldeNor.UI
     /// </summary>
     public class NonDrawingGraphic : Graphic
     {
+        protected override void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+        }
     }
 }

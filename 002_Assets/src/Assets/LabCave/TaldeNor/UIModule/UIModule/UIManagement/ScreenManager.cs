@@ -551,6 +551,11 @@ namespace TaldeNor.UI
         {
             if (_channels.ContainsKey(channel))
             {
+                if (_channels[channel].IsBusy)
+                {
+                    return false;
+                }
+
                 while (_channels[channel].ScreenStack.Count > 0)
                 {
                     int resultsCount = _channels[channel].ScreenStack.Count;
@@ -669,7 +674,7 @@ namespace TaldeNor.UI
 
         private void OnScreenLoaded(ScreenController screenController)
         {
-            GameObject screenObjects = GameObject.Find("ScreenObjects");
+            GameObject screenObjects = SceneManager.GetSceneByName(screenController.SceneName).GetRootGameObjects().FirstOrDefault(go => go.name == "ScreenObjects");
 
             while (screenObjects.transform.childCount > 0)
             {
@@ -678,7 +683,14 @@ namespace TaldeNor.UI
 
             GameObject.DestroyImmediate(screenObjects);
 
-            ScreenEntry screenEntry = _screens[screenController];
+            ScreenEntry screenEntry;
+
+            if (_screens.TryGetValue(screenController, out screenEntry) == false)
+            {
+                // All screens were closed while this one loaded
+                OnScreenUnload(screenController);
+                return;
+            }
 
             screenController.View = TaldeNor.Utils.Scene.SearchForFirstComponentInHierarchy<ScreenView>(screenController.gameObject);
 
