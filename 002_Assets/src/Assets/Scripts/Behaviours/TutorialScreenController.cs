@@ -138,6 +138,7 @@ namespace Game.UI
 
         public override void OnScreenDestroy()
         {
+            Singleton<TutorialManager>.Instance.OnTutorialStart -= OnTutorialStart;
             Singleton<TutorialManager>.Instance.OnTutorialFinished -= OnTutorialFinished;
 
             Singleton<ScreenManager>.Instance.OnScreenTransitionEnd -= OnScreenTransitionEnd;
@@ -1258,6 +1259,7 @@ namespace Game.UI
                 {
                     ExecuteBlinkDriftZone(false);
 
+                    _tutorial1DriftDistance = 0f;
                     _tutorial1DriftOldTrackPos = trackPos;
                 }
                 else

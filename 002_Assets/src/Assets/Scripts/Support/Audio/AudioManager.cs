@@ -48,7 +48,7 @@ namespace TaldeNor.Audio
 
                 foreach (KeyValuePair<AudioController, AudioSource> keyValue in _dictionarySoundFX)
                 {
-                    keyValue.Value.volume = keyValue.Key.MaxVolume * value;
+                    keyValue.Value.volume = keyValue.Key.MaxVolume * keyValue.Key.OwnVolume * value;
                 }
             }
         }
@@ -166,14 +166,14 @@ namespace TaldeNor.Audio
             // The audio belongs to SoundFX?
             if (_dictionarySoundFX.ContainsKey(audioController))
             {
-                Object.Destroy(audioController.AudioSource);
+                Object.Destroy(audioController.AudioSource.gameObject);
                 _dictionarySoundFX.Remove(audioController);
             }
 
             // The audio belongs to Music?
             else if (_dictionaryMusic.ContainsKey(audioController))
             {
-                Object.Destroy(audioController.AudioSource);
+                Object.Destroy(audioController.AudioSource.gameObject);
                 _dictionaryMusic.Remove(audioController);
             }
 
@@ -351,7 +351,7 @@ namespace TaldeNor.Audio
                 // This audio on override was already playing and needs to be stopped
                 if (Mathf.Approximately(audioController.Value, 0))
                 {
-                    StartFade(audioController.Key, 0.0f, fadeDuration, false);
+                    StartFade(audioController.Key, 0.0f, fadeDuration, true);
                 }
 
                 // This audio was playing before and need to return
@@ -434,6 +434,11 @@ namespace TaldeNor.Audio
                 // Instant effect
                 audioController.OwnVolume = targetVolume;
                 audioController.AudioSource.volume = audioController.MaxVolume * targetVolume * volumeControl;
+
+                if (stopWhenFinished)
+                {
+                    StopAudio(audioController);
+                }
             }
             else
             {

@@ -152,7 +152,7 @@ namespace Game.UI
             _objectMessageInGame.SetActive(true);
             _objectBackgroundInGame.SetActive(showBackground);
 
-            if (useTween == false)
+            if (useTween == false || textToShow == null)
             {
                 if (textToShow != null)
                 {
@@ -306,6 +306,10 @@ namespace Game.UI
         public void EnableInGameDriftPointer(bool enable, bool isDrift = true)
         {
             _pointerDriftInGame.gameObject.SetActive(enable);
+            if (_pointerAnimationCoroutine != null)
+            {
+                StopCoroutine(_pointerAnimationCoroutine);
+            }
             if (enable)
             {
                 if (isDrift)
@@ -318,10 +322,6 @@ namespace Game.UI
                     float[] timeIntervals = {0.15f, 0.075f, 0.15f, 0.5f};
                     _pointerAnimationCoroutine = StartCoroutine(InGameDriftPointerAnimation(timeIntervals));
                 }
-            }
-            else if (_pointerAnimationCoroutine != null)
-            {
-                StopCoroutine(_pointerAnimationCoroutine);
             }
         }
 
