@@ -175,6 +175,7 @@ namespace Game.Start
             mesh.vertices = new[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(-0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, -0.5f) };
             mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
             token.GetComponent<MeshFilter>().sharedMesh = mesh;
+            token.GetComponent<MeshCollider>().sharedMesh = mesh;
             NitroTokenBehaviour behaviour = token.AddComponent<NitroTokenBehaviour>();
             StartScene.Wire(behaviour, "_meshRenderer", token.GetComponent<MeshRenderer>());
             StartScene.Wire(behaviour, "_arrowLeft", Part(token.transform, "ArrowLeft", Vector3.left, typeof(MeshFilter), typeof(MeshRenderer)));
