@@ -35,7 +35,9 @@ namespace Game.Start
         public static void CreateManagers()
         {
             var loadingRoot = new GameObject("Loading", typeof(Canvas));
-            Wire(loadingRoot.AddComponent<Loading>(), "_loadingBarImage", new GameObject("Bar").AddComponent<UnityEngine.UI.Image>());
+            var bar = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
+            bar.transform.SetParent(loadingRoot.transform, false);
+            Wire(loadingRoot.AddComponent<Loading>(), "_loadingBarImage", bar);
             Wire(Create<ScreenManager>(), "_loadingScreenRoot", loadingRoot);
             Create<TweenManager>();
             Create<TutorialManager>();

@@ -51,7 +51,9 @@ namespace Game.Managers
 
         public void LoadDocuments(bool refreshCacheForDevelopment = false, Action callback = null)
         {
-            GoogleSpreadsheet gss = gameObject.AddComponent<GoogleSpreadsheet>();
+            GoogleSpreadsheet gss = gameObject.GetComponent<GoogleSpreadsheet>();
+            if (gss == null)
+                gss = gameObject.AddComponent<GoogleSpreadsheet>();
             gss.webServiceUrl = Environment.GetEnvironmentVariable("SPREADSHEET_SERVICE_URL") ?? "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
             gss.spreadsheetId = "YOUR_SPREADSHEET_ID";
 
@@ -63,8 +65,12 @@ namespace Game.Managers
                     UpdateCache(gss, "Races", (d) => {
                         UpdateCache(gss, "Tournaments", (c) => {
                             UpdateCache(gss, "TournamentRaces", (b) => {
-                                LoadAllDocumentsFromCache(gss);
-                                callback?.Invoke();
+                                UpdateCache(gss, "Cars", (e) => {
+                                    UpdateCarsCaches(gss, 0, () => {
+                                        LoadAllDocumentsFromCache(gss);
+                                        callback?.Invoke();
+                                    });
+                                });
                             });
                         });
                     });

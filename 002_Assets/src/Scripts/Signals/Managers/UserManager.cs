@@ -200,6 +200,7 @@ namespace Game.Managers
                 if (TryRefillFuel(DocumentManager.GlobalParameters.NumFuelPerRefill))
                 {
                     ResetLastRefillDate();
+                    SavePlayerData();
                 }
             }
         }
@@ -360,7 +361,10 @@ namespace Game.Managers
                 // Ended, go to next tournament or finish the game
                 if (tournamentNumber < (DocumentManager.Instance.TournamentsList.Count - 1))
                 {
-                    _userData.TournamentsCompletedSteps.Add(0);
+                    if (_userData.TournamentsCompletedSteps.Count == tournamentNumber + 1)
+                    {
+                        _userData.TournamentsCompletedSteps.Add(0);
+                    }
 
                     if (OnTournamentCompleted != null)
                     {

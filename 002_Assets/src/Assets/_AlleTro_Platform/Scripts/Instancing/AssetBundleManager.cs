@@ -74,6 +74,10 @@ namespace TaldeNor.Instancing
 		{
 			get
 			{
+				// Sin bundles no queda nada por bajar
+				if (_assetsBundlesRef.Count == 0)
+					return 1.0f;
+
 				float bundleVal = 1.0f / _assetsBundlesRef.Count;
 				float result = (_assetsBundlesRef.Count - GetActiveDownloads(true)) * bundleVal;
 				result += DownloadProgress * bundleVal;
@@ -167,7 +171,7 @@ namespace TaldeNor.Instancing
 				_assetsBundlesRef.Add(assetBundleName, val);
 			}
 
-			if (download && _assetsBundlesRef[assetBundleName].AssetBundle == null)
+			if (download && _assetsBundlesRef[assetBundleName].AssetBundle == null && !_downloads.Any(d => d.Key == assetBundleName))
 			{
 				_downloads.Add(new KeyValuePair<string, WWW>(assetBundleName, null));
 			}
@@ -216,7 +220,8 @@ namespace TaldeNor.Instancing
 			if (_assetsBundlesRef.TryGetValue(assetBundleName, out val) && 
 					val.AssetBundle == null)
 			{
-				_downloads.Add(new KeyValuePair<string, WWW>(assetBundleName, null));
+				if (!_downloads.Any(d => d.Key == assetBundleName))
+					_downloads.Add(new KeyValuePair<string, WWW>(assetBundleName, null));
 				return true;
 			}
 
@@ -230,7 +235,7 @@ namespace TaldeNor.Instancing
 		{
 			foreach (var val in _assetsBundlesRef)
 			{
-				if (val.Value.AssetBundle == null)
+				if (val.Value.AssetBundle == null && !_downloads.Any(d => d.Key == val.Key))
 				{
 					_downloads.Add(new KeyValuePair<string, WWW>(val.Key, null));
 				}
@@ -430,6 +435,8 @@ namespace TaldeNor.Instancing
 				{
 					if (!String.IsNullOrEmpty(val.Value.error))
 					{
+						UnityEngine.Debug.LogError("AssetBundleManager: no se pudo bajar el bundle " + val.Key + " (" + val.Value.error + ")");
+						val.Value.Dispose();
 						_downloads.RemoveAt(i);
 					}
 					else if (val.Value.isDone)
@@ -437,6 +444,7 @@ namespace TaldeNor.Instancing
 						// Marcar como descargado el asset bundle
 						var assetRef = _assetsBundlesRef[val.Key];
 						assetRef.AssetBundle = val.Value.assetBundle;
+						val.Value.Dispose();
 						_downloads.RemoveAt(i);
 					}
 				}
