@@ -132,7 +132,7 @@ namespace Game.Behaviours
         }
         public float DriftLaneLengthSuccessPercent
         {
-            get { return Mathf.Clamp((_driftLaneLengthSuccess / _totalDriftLaneLength) * 100f, 0f, 100f); }
+            get { return _totalDriftLaneLength > 0f ? Mathf.Clamp((_driftLaneLengthSuccess / _totalDriftLaneLength) * 100f, 0f, 100f) : 0f; }
         }
         public float TotalDriftLaneLength
         {
