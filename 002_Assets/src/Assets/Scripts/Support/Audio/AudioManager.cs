@@ -163,6 +163,9 @@ namespace TaldeNor.Audio
         /// <param name="audioController">The audio controller that was published when the audio was loaded.</param>
         public void FreeAudio(AudioController audioController)
         {
+            // Its pending fades go with it
+            _activeAudioFades.RemoveAll(fade => fade.AudioController == audioController);
+
             // The audio belongs to SoundFX?
             if (_dictionarySoundFX.ContainsKey(audioController))
             {
@@ -272,7 +275,7 @@ namespace TaldeNor.Audio
                 // Play as the normal audioSource
                 newAudioSourceInstance.clip = audioController.AudioSource.clip;
                 newAudioSourceInstance.loop = audioController.AudioSource.loop;
-                newAudioSourceInstance.volume = audioController.MaxVolume * volume * VolumeSoundFX;
+                newAudioSourceInstance.volume = audioController.MaxVolume * volume * (_dictionaryMusic.ContainsKey(audioController) ? VolumeMusic : VolumeSoundFX);
 
                 // Audio with delay?
                 if (delay > 0)
@@ -428,6 +431,9 @@ namespace TaldeNor.Audio
 
             if (_dictionarySoundFX.ContainsKey(audioController))
                 volumeControl = _volumeSoundFX;
+
+            // The new fade replaces any fade still running on this audio
+            _activeAudioFades.RemoveAll(fade => fade.AudioController == audioController);
 
             if (Mathf.Approximately(duration, 0) || duration < 0)
             {
