@@ -310,7 +310,7 @@ namespace Game.Behaviours
                     float scale = laneWidth;
                     for (int i = 0; i < tokenCount; i++)
                     {
-                        GameObject newNitroToken = Singleton<InstanceManager>.Instance.Instantiate(gameObject: screenController.gameObject, original: null, assetID: nitroTokenPrefab, cachePrefab: false);
+                        GameObject newNitroToken = Singleton<InstanceManager>.Instance.Instantiate(sceneRoot: screenController.gameObject, original: null, assetID: nitroTokenPrefab, cachePrefab: false);
                         NitroTokenBehaviour nitroTokenBehaviour = Scene.SearchForFirstComponentInHierarchy<NitroTokenBehaviour>(newNitroToken);
                         nitroTokenBehaviour.Index = _listNitroTokens.Count;
                         nitroTokenBehaviour.TrackPos = trackPosIncSpacing + blockSize * 0.5f;

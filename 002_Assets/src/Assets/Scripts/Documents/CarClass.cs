@@ -84,7 +84,7 @@ namespace Game.Documents
 
 		public static CarClass GetOpponent(CarGameValues baseCarGameValues, int difficulty = -1, string carClassId = null) //-1 si es tutorial
 		{
-			float[] mat = { DocumentManager.GlobalParameters.ScoreDifferenceEasy, DocumentManager.GlobalParameters.ScoreDifferenceMedium, DocumentManager.GlobalParameters.ScoreDifferenceHard };
+			float[] scoreDifferences = { DocumentManager.GlobalParameters.ScoreDifferenceEasy, DocumentManager.GlobalParameters.ScoreDifferenceMedium, DocumentManager.GlobalParameters.ScoreDifferenceHard };
 
 			CarGameValues opponentValues;
 
@@ -94,7 +94,7 @@ namespace Game.Documents
 			}
 			else
 			{
-				opponentValues = baseCarGameValues.GetNewCarGameValuesWithOffset(mat[difficulty]);
+				opponentValues = baseCarGameValues.GetNewCarGameValuesWithOffset(scoreDifferences[difficulty]);
 			}
 
 			var opponentClass = new CarClass();

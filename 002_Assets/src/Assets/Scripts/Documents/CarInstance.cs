@@ -96,12 +96,12 @@ namespace Game.Documents
 			return CarClass.GetUpgradePriceAtLevel(upgradeName, nextLevel);
 		}
 
-		public CarGameValues GetCargameValuesWithUpgradeNextLevel(string upgradeName)
+		public CarGameValues GetCarGameValuesWithUpgradeNextLevel(string upgradeName)
 		{
 			int currentLevel = GetUpgradeCurrentLevel(upgradeName);
 			int nextLevel = currentLevel + 1;
-			CarGameValues cdv = GetCarGameValuesWithCurrentUpgrades();
-			return cdv.Add(CarClass.GetUpgradeCarGameValuesAtLevel(upgradeName, nextLevel));
+			CarGameValues carGameValues = GetCarGameValuesWithCurrentUpgrades();
+			return carGameValues.Add(CarClass.GetUpgradeCarGameValuesAtLevel(upgradeName, nextLevel));
 		}
 
 		public bool TryToImproveUpgrade(string upgradeName)

@@ -123,17 +123,13 @@ namespace Game.Documents
             List<Race> availableRaces = GetAvailableRandomRaces();
             int randomIndex = UnityEngine.Random.Range(0, availableRaces.Count);
             Race race = availableRaces[randomIndex];
-            TournamentRace newTRace = new TournamentRace(race, reward, fuelCost, opponentCar, false, randomIndex);
-
-            return newTRace;
+            return new TournamentRace(race, reward, fuelCost, opponentCar, false, randomIndex);
         }
         public static TournamentRace GetRandom(int randomIndex, int reward, int fuelCost, CarClass opponentCar)
         {
             List<Race> availableRaces = GetAvailableRandomRaces();
             Race race = availableRaces[randomIndex];
-            TournamentRace newTRace = new TournamentRace(race, reward, fuelCost, opponentCar, false, randomIndex);
-
-            return newTRace;
+            return new TournamentRace(race, reward, fuelCost, opponentCar, false, randomIndex);
 
         }
         #endregion

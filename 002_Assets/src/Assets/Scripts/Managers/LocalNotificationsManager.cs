@@ -127,9 +127,9 @@ namespace Game.Managers
             ScheduleAllLocalNotifications();
         }
 
-        public void ScheduleLocalNotification(int notificationTime, string notificationText)
+        public void ScheduleLocalNotification(int seconds, string notificationText)
         {
-            LocalNotifications.Schedule(notificationTime, notificationText);
+            LocalNotifications.Schedule(seconds, notificationText);
         }
 
         public void CancelAllScheduledLocalNotifications()

@@ -78,7 +78,7 @@ namespace Game.UI
         public void TransitionToUpgrade(CarInstance carInstance, string upgradeName)
         {
             _carBarsValues = (CarBarsValues)carInstance.GetCarGameValuesWithCurrentUpgrades();
-            CarBarsValues carBarsValuesWithUpgradeNextLevel = (CarBarsValues)carInstance.GetCargameValuesWithUpgradeNextLevel(upgradeName);
+            CarBarsValues carBarsValuesWithUpgradeNextLevel = (CarBarsValues)carInstance.GetCarGameValuesWithUpgradeNextLevel(upgradeName);
             MakePanelTransition(_carBarsValues, carBarsValuesWithUpgradeNextLevel);
         }
 

@@ -84,7 +84,7 @@ namespace TaldeNor.CodeTemplates
                 int entry2 = entry + 3;
             }
 
-            //End with empty lines before closing bracked of method.
+            //End with empty lines before closing bracket of method.
 
             return 0;
         }

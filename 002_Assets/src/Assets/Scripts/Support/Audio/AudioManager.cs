@@ -82,7 +82,7 @@ namespace TaldeNor.Audio
 
         #endregion
 
-        #region Basic methods methods
+        #region Basic methods
 
         /// <summary>
         /// Called on Awake.
@@ -349,18 +349,18 @@ namespace TaldeNor.Audio
 
             Dictionary<AudioController, float> dictionaryFromStack = _stackAudioOverrides.Pop();
 
-            foreach (KeyValuePair<AudioController, float> audioController in dictionaryFromStack)
+            foreach (KeyValuePair<AudioController, float> keyValue in dictionaryFromStack)
             {
                 // This audio on override was already playing and needs to be stopped
-                if (Mathf.Approximately(audioController.Value, 0))
+                if (Mathf.Approximately(keyValue.Value, 0))
                 {
-                    StartFade(audioController.Key, 0.0f, fadeDuration, true);
+                    StartFade(keyValue.Key, 0.0f, fadeDuration, true);
                 }
 
                 // This audio was playing before and need to return
                 else
                 {
-                    StartFade(audioController.Key, audioController.Value, fadeDuration, false);
+                    StartFade(keyValue.Key, keyValue.Value, fadeDuration, false);
                 }
             }
         }

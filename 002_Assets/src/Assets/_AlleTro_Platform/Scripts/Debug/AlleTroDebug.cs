@@ -231,12 +231,12 @@ namespace TaldeNor.Debug
 		/// <summary>
 		///   Da acceso a una entrada del log
 		/// </summary>
-		/// <param name="logEntry">Entrada a retornar</param>
+		/// <param name="index">Entrada a retornar</param>
 		/// <returns>Entrada en el log</returns>
-		public static LogEntry GetLogEntry(int logEntry)
+		public static LogEntry GetLogEntry(int index)
 		{
-			if (logEntry >= 0 && logEntry < s_logEntries.Count)
-				return s_logEntries[logEntry];
+			if (index >= 0 && index < s_logEntries.Count)
+				return s_logEntries[index];
 
 			return null;		
 		}

@@ -53,7 +53,7 @@ namespace TaldeNor.DesignPatterns
 		}
 
 		/// <summary>
-		///   Código final del desctructor
+		///   Código final del destructor
 		/// </summary>
 		private void OnDestroy()
 		{

@@ -98,8 +98,7 @@ namespace TaldeNor.Instancing
 
 			if (_request != null && _request.isDone)
 			{
-				UnityEngine.Object[] tmp = _request.allAssets;                
-				return tmp.OfType<T>().ToArray();
+				return _request.allAssets.OfType<T>().ToArray();
 			}
 
 			return null;

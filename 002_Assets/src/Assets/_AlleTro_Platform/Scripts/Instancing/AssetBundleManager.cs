@@ -17,7 +17,7 @@ namespace TaldeNor.Instancing
 		private List<KeyValuePair<string, WWW>> _downloads = new List<KeyValuePair<string, WWW>>(); 
 		#endregion
 
-		#region Properteis
+		#region Properties
 		/// <summary>
 		///		Número de downloads que están en curso para poder cargar los bundles
 		/// </summary>
@@ -142,7 +142,7 @@ namespace TaldeNor.Instancing
 		}
 
 		/// <summary>
-		///		Obtener el AssetBundle correspondiente a un nombre. Retorna null si todavia no fue cargado la VESRION de este asset
+		///		Obtener el AssetBundle correspondiente a un nombre. Retorna null si todavia no fue cargado la VERSION de este asset
 		/// </summary>
 		/// <param name="assetBundleName">Asset bundle deseado</param>
 		public AssetBundle GetAssetBundle(string assetBundleName)
@@ -179,7 +179,7 @@ namespace TaldeNor.Instancing
 
 
 		/// <summary>
-		///		Comprueba si el bundle pedido está en la chace
+		///		Comprueba si el bundle pedido está en la caché
 		/// </summary>
 		/// <param name="assetBundleName">Nombre del bundle</param>
 		/// <returns>Bandera que indica si el bundle esta en el Caché</returns>
@@ -290,7 +290,7 @@ namespace TaldeNor.Instancing
 			AssetBundle assetBundle = AssetBundleManager.Instance.GetAssetBundle(assetBundleName);
 			if (assetBundle != null)
 			{
-				return (T)assetBundle.LoadAsset<T>(assetName);
+				return assetBundle.LoadAsset<T>(assetName);
 			}
 
 			return null;
@@ -378,7 +378,7 @@ namespace TaldeNor.Instancing
 			{
 				if (_downloads[i].Value != null || !pendingToStart)
 				{
-					// pendieng to start
+					// pending to start
 					if (_downloads[i].Value == null)
 						continue;
 				    

@@ -27,7 +27,7 @@ namespace TaldeNor.Instancing
 
 
 		/// <summary>
-		///   Código final del desctructor
+		///   Código final del destructor
 		/// </summary>
 		private void OnDestroy()
 		{

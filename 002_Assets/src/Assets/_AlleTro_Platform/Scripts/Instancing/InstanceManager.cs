@@ -23,14 +23,14 @@ namespace TaldeNor.Instancing
 		/// <summary>
 		///   Crea (o reutiliza de la escena) una instancia activa del prefab, hija de la raiz de la escena
 		/// </summary>
-		/// <param name="gameObject">Raiz de la escena (pantalla) a la que pertenece la instancia</param>
+		/// <param name="sceneRoot">Raiz de la escena (pantalla) a la que pertenece la instancia</param>
 		/// <param name="original">Prefab a instanciar; si es null se carga de Resources con assetID</param>
 		/// <param name="assetID">Ruta del prefab en Resources</param>
 		/// <param name="cachePrefab">Mantener el prefab cargado para las siguientes instancias</param>
 		/// <param name="debug">Escribir en el log cada instancia creada</param>
-		public GameObject Instantiate(GameObject gameObject, GameObject original, string assetID, bool cachePrefab = false, bool debug = false)
+		public GameObject Instantiate(GameObject sceneRoot, GameObject original, string assetID, bool cachePrefab = false, bool debug = false)
 		{
-			SceneInstances scene = GetScene(gameObject);
+			SceneInstances scene = GetScene(sceneRoot);
 
 			Stack<GameObject> pool;
 			if (scene.Pools.TryGetValue(assetID, out pool) && pool.Count > 0)
@@ -47,16 +47,16 @@ namespace TaldeNor.Instancing
 				return null;
 			}
 
-			GameObject newInstance = Object.Instantiate(prefab, gameObject.transform, false);
+			GameObject newInstance = Object.Instantiate(prefab, sceneRoot.transform, false);
 			newInstance.SetActive(true);
 
 			Instance instance = newInstance.AddComponent<Instance>();
 			instance.OnDestroyInstance += OnDestroyInstance;
-			_instances.Add(instance, new InstanceRef(gameObject, assetID));
+			_instances.Add(instance, new InstanceRef(sceneRoot, assetID));
 			scene.Instances.Add(instance);
 
 			if (debug)
-				UnityEngine.Debug.Log("InstanceManager: " + assetID + " instanciado en " + gameObject.name);
+				UnityEngine.Debug.Log("InstanceManager: " + assetID + " instanciado en " + sceneRoot.name);
 
 			return newInstance;
 		}
