@@ -829,27 +829,27 @@ namespace Game.UI
             _tutorialScreenView.ShowMissionTextInGame(message, (bool)customData);
         }
 
-        private void OnDisableText(ControlInput controlInput, object CustomData)
+        private void OnDisableText(ControlInput controlInput, object customData)
         {
             _tutorialScreenView.DisableText();
         }
 
-        private void OnDisableTextInGame(ControlInput controlInput, object CustomData)
+        private void OnDisableTextInGame(ControlInput controlInput, object customData)
         {
             _tutorialScreenView.DisableTextInGame();
         }
 
-        private void OnDisableMissionTextInGame(ControlInput controlInput, object CustomData)
+        private void OnDisableMissionTextInGame(ControlInput controlInput, object customData)
         {
             _tutorialScreenView.DisableMissionTextInGame();
         }
 
-        private void OnMaskControlInput(ControlInput controlInput, string optionalText, object CustomData)
+        private void OnMaskControlInput(ControlInput controlInput, string optionalText, object customData)
         {
             _tutorialScreenView.MaskControlInputUntilClicked(controlInput, optionalText);
         }
 
-        private void OnMaskDisable(ControlInput controlInput, string optionalText, object CustomData)
+        private void OnMaskDisable(ControlInput controlInput, string optionalText, object customData)
         {
             _tutorialScreenView.DisableMask();
         }

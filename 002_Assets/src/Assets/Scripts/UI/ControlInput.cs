@@ -401,7 +401,7 @@ namespace TaldeNor.UI
         }
 
         /// <summary>
-        /// If using onp of the parents of Scroll rect as the ScrollingButton,
+        /// If using one of the parents of Scroll rect as the ScrollingButton,
         /// we relay the scroll events to the scroll rect so it still
         /// scrolls
         /// </summary>

@@ -9,7 +9,7 @@ namespace TaldeNor.UI
     public class LoadingProgressUpdate : MonoBehaviour
     {
         /// <summary>
-        /// Can also use Unity's Unity's Awake() function, 
+        /// Can also use Unity's Awake() function, 
         /// but Unity binary serialization issue:
         /// Avoid using Awake function to avoid Serialization Depth Limit exceeded.
         /// </summary>

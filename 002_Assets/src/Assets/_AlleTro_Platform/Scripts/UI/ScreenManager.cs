@@ -471,10 +471,7 @@ namespace TaldeNor.UI
             if (channel == -1)
                 return false;
 
-            if (!CloseScreen(channel, transitionOverride, transitionDurationOverride))
-                return false;
-
-            return true;
+            return CloseScreen(channel, transitionOverride, transitionDurationOverride);
         }
 
         public bool CloseScreen(int channel, ScreenTransition transitionOverride = null, float transitionDurationOverride = 0.0f)
@@ -558,10 +555,10 @@ namespace TaldeNor.UI
 
                 while (_channels[channel].ScreenStack.Count > 0)
                 {
-                    int resultsCount = _channels[channel].ScreenStack.Count;
-                    ShowScreenEntry entry = _channels[channel].ScreenStack[resultsCount - 1];
+                    int stackCount = _channels[channel].ScreenStack.Count;
+                    ShowScreenEntry entry = _channels[channel].ScreenStack[stackCount - 1];
 
-                    _channels[channel].ScreenStack.RemoveAt(resultsCount - 1);
+                    _channels[channel].ScreenStack.RemoveAt(stackCount - 1);
 
                     if (entry.Controller.gameObject.activeSelf && useCloseTransitions)
                     {
@@ -612,8 +609,7 @@ namespace TaldeNor.UI
 
             foreach (var channel in channelKeys)
             {
-                bool result = CloseAllScreens(channel, useCloseTransitions, transitionOverride, transitionDurationOverride);
-                if(result == false)
+                if(CloseAllScreens(channel, useCloseTransitions, transitionOverride, transitionDurationOverride) == false)
                 {
                     allScreensClosed = false;
                 }
@@ -715,11 +711,11 @@ namespace TaldeNor.UI
                 screenEntry.HasPendingShowScreen = false;
             }
 
-            var iteratableScreens = new Dictionary<ScreenController, ScreenEntry>(_screens);
+            var iterableScreens = new Dictionary<ScreenController, ScreenEntry>(_screens);
 
             if (isAnyLoadPending == false)
             {
-                foreach (var kvp in iteratableScreens)
+                foreach (var kvp in iterableScreens)
                 {
                     if (kvp.Value.FinishedLoading && kvp.Value.HasPendingShowScreen)
                     {
@@ -844,11 +840,11 @@ namespace TaldeNor.UI
 
             ScreenController lastScreen = null;
 
-            int resultsCount = _channels[parameters.Channel].ScreenStack.Count;
+            int stackCount = _channels[parameters.Channel].ScreenStack.Count;
 
-            if (resultsCount > 0)
+            if (stackCount > 0)
             {
-                lastScreen = _channels[parameters.Channel].ScreenStack[resultsCount - 1].Controller;
+                lastScreen = _channels[parameters.Channel].ScreenStack[stackCount - 1].Controller;
 
                 if (OnScreenTransitionRequest != null)
                 {

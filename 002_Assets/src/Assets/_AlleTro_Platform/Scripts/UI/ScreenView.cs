@@ -8,9 +8,9 @@ namespace TaldeNor.UI
 {
     public abstract class ScreenView : MonoBehaviour
     {
-        private System.Collections.Generic.List<Canvas> _screenCanvases;
-        private System.Collections.Generic.List<ControlInput> _controlInputs;
-        private System.Collections.Generic.List<Toggle> _toggles;
+        private List<Canvas> _screenCanvases;
+        private List<ControlInput> _controlInputs;
+        private List<Toggle> _toggles;
         private Dictionary<Toggle, bool> _togglesState = new Dictionary<Toggle, bool>();
         private Dictionary<IControlInput, bool> _controlInputsState = new Dictionary<IControlInput, bool>();
 

@@ -6,7 +6,7 @@ namespace TaldeNor.UI
     public class TutorialStepShowMessage : TutorialStep
     {
         public delegate void ShowMessageCallback(string message, object customData);
-        public delegate void WaitControlInputClickCallback(ControlInput controlInput, object CustomData);
+        public delegate void WaitControlInputClickCallback(ControlInput controlInput, object customData);
 
         private bool _controlClicked;
         private string _message;

@@ -78,9 +78,9 @@ namespace TaldeNor.UI
 
         private Dictionary<Image, CurveEntry> _activeFillCurves = new Dictionary<Image, CurveEntry>();
         private Dictionary<CanvasGroup, CurveEntry> _activeCanvasGroupAlphaCurves = new Dictionary<CanvasGroup, CurveEntry>();
-        private Dictionary<Text, CurveEntry> _activeTextContenteCurves = new Dictionary<Text, CurveEntry>();
+        private Dictionary<Text, CurveEntry> _activeTextContentCurves = new Dictionary<Text, CurveEntry>();
 
-        public bool HasTweensActive { get { return _activePositionCurves.Count > 0 || _activeRotationCurves.Count > 0 || _activeScaleCurves.Count > 0 || _activeColorCurves.Count > 0 || _activeFillCurves.Count > 0 || _activeCanvasGroupAlphaCurves.Count > 0 || _activeTextContenteCurves.Count > 0; } }
+        public bool HasTweensActive { get { return _activePositionCurves.Count > 0 || _activeRotationCurves.Count > 0 || _activeScaleCurves.Count > 0 || _activeColorCurves.Count > 0 || _activeFillCurves.Count > 0 || _activeCanvasGroupAlphaCurves.Count > 0 || _activeTextContentCurves.Count > 0; } }
         #endregion
 
         #region Monobehaviour logic
@@ -141,7 +141,7 @@ namespace TaldeNor.UI
 
             //TextContent
             List<Text> textContentCurvesToStop = null;
-            foreach (KeyValuePair<Text, CurveEntry> curvePair in _activeTextContenteCurves)
+            foreach (KeyValuePair<Text, CurveEntry> curvePair in _activeTextContentCurves)
             {
                 if (ProcessCurveEntry(curvePair.Key, curvePair.Value, ref textContentCurvesToStop, out Vector4 interpolatedVal))
                     curvePair.Key.text = EvaluateText(interpolatedVal.x, curvePair.Value.textCurveFormat, curvePair.Value.textCurveArgs);
@@ -602,21 +602,21 @@ namespace TaldeNor.UI
             entry.textCurveArgs = args;
             entry.onFinishedCallback = onFinishedCallback;
 
-            if (_activeTextContenteCurves.ContainsKey(textComponent))
+            if (_activeTextContentCurves.ContainsKey(textComponent))
                 return;
 
             if (Mathf.Approximately(delaySeconds, 0.0f))
                 textComponent.text = EvaluateText(0.0f, format, args);
 
-            _activeTextContenteCurves.Add(textComponent, entry);
+            _activeTextContentCurves.Add(textComponent, entry);
         }
                 
         public void StopTextContentCurve(Text textComponent)
         {
-            if (!_activeTextContenteCurves.ContainsKey(textComponent))
+            if (!_activeTextContentCurves.ContainsKey(textComponent))
                 return;
 
-            CurveEntry entry = _activeTextContenteCurves[textComponent];
+            CurveEntry entry = _activeTextContentCurves[textComponent];
 
             // Just making sure this is set
             textComponent.text = EvaluateText(1.0f, entry.textCurveFormat, entry.textCurveArgs);
@@ -629,20 +629,20 @@ namespace TaldeNor.UI
             if (entry.disableWhenFinished)
                 textComponent.gameObject.SetActive(false);
 
-            _activeTextContenteCurves.Remove(textComponent);
+            _activeTextContentCurves.Remove(textComponent);
             if (entry.onFinishedCallback != null)
                 entry.onFinishedCallback();
         }
 
         public void TryStopTextContentCurve(Text textComponent)
         {
-            if (_activeTextContenteCurves.ContainsKey(textComponent))
+            if (_activeTextContentCurves.ContainsKey(textComponent))
                 StopTextContentCurve(textComponent);
         }
 
         public bool HasTextContentCurve(Text textComponent)
         {
-            return _activeTextContenteCurves.ContainsKey(textComponent);
+            return _activeTextContentCurves.ContainsKey(textComponent);
         }
 
         #endregion
@@ -946,7 +946,7 @@ namespace TaldeNor.UI
                 fillImagesToStop.Add(curvePair.Key);
             foreach (KeyValuePair<CanvasGroup, CurveEntry> curvePair in _activeCanvasGroupAlphaCurves)
                 alphaCanvasGroupsToStop.Add(curvePair.Key);
-            foreach (KeyValuePair<Text, CurveEntry> curvePair in _activeTextContenteCurves)
+            foreach (KeyValuePair<Text, CurveEntry> curvePair in _activeTextContentCurves)
                 textComponentsToStop.Add(curvePair.Key);
 
             for (int i = 0; i < positionGraphicsToStop.Count; i++)
