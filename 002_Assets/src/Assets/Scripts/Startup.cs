@@ -24,13 +24,13 @@ namespace Game {
 				TutorialScreenController.RunTutorial(UserManager.Instance.CurrentTutorial);
 			}
 			else {
-				MenuBackground3DScreenController MenuBackground3DScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuBackground3DScreenController>(false);
-				MenuMainScreenController MenuMainScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuMainScreenController>(false);
-				MenuHUDScreenController MenuHUDScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuHUDScreenController>(false);
+				MenuBackground3DScreenController menuBackground3DScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuBackground3DScreenController>(false);
+				MenuMainScreenController menuMainScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuMainScreenController>(false);
+				MenuHUDScreenController menuHUDScreenController = ScreenManager.Instance.LoadAsyncOrGetScreen<MenuHUDScreenController>(false);
 
-				ScreenManager.Instance.ShowScreen(MenuBackground3DScreenController);
-				ScreenManager.Instance.ShowScreen(MenuMainScreenController, 5);
-				ScreenManager.Instance.ShowScreen(MenuHUDScreenController, 10);
+				ScreenManager.Instance.ShowScreen(menuBackground3DScreenController);
+				ScreenManager.Instance.ShowScreen(menuMainScreenController, 5);
+				ScreenManager.Instance.ShowScreen(menuHUDScreenController, 10);
 			}
 
 			AnalyticsManager.Instance.SendScreen("LoadScreen");

@@ -94,7 +94,7 @@ namespace Game.Behaviours
 			const int SubBoxCount = 10;
 			for (int i = 0; i < SubBoxCount; i++)
 			{
-				float tCork = 1f - (float)i / (float)(SubBoxCount - 1);
+				float tCork = 1f - (float)i / (SubBoxCount - 1);
 				Vector3 point = EvaluateSplineNormalized(
 					(carTrackPos + distance * tCork) / _length, 0f, 0f);
 

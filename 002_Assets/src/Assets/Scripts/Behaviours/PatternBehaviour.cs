@@ -167,8 +167,6 @@ namespace Game.Behaviours
             _lastTrackPosProcessed = 0f;
             _trackPosLastRefill = 0f;
         }
-        #endregion // MonoBehaviour Methods
-        #region MonoBehaviour Methods
 
         void Update()
         {
@@ -223,7 +221,7 @@ namespace Game.Behaviours
             _totalDriftLaneLength = 0f;
             _vertexSpacing = vertexSpacing;
 
-            // MeshRendered & Filter
+            // MeshRenderer & Filter
             MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
             MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
             meshRenderer.receiveShadows = false;
@@ -344,7 +342,7 @@ namespace Game.Behaviours
                     verts.Add(posR);
                     verts.Add(posL);
 
-                    // initsize seg colors
+                    // init seg colors
                     colors.Add(color);    // 1 per point (vertice)
                     colors.Add(color);    // 1 per point (vertice)
 

@@ -46,19 +46,19 @@ namespace Game.Behaviours
             set;
         }
 
-        private float _thickNess = -1f;
+        private float _thickness = -1f;
         public float Thickness
         {
             get
             {
-                if (_thickNess < 0)
+                if (_thickness < 0)
                     return _Quad.transform.localScale.y;
                 else
-                    return _thickNess;
+                    return _thickness;
             }
             set
             {
-                _thickNess = value;
+                _thickness = value;
 
                 Vector3 v = _Quad.transform.localScale;
                 v.y = value;

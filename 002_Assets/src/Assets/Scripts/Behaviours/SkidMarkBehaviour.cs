@@ -88,7 +88,7 @@ namespace Game.Behaviours
 				Vector3 rightPoint = _source.position + _source.right * _width * 0.5f + (_source.TransformPoint(_localOffset) - _source.position);
 
 
-				_vertices[_currentSegmentIndex * 2] = gameObject.transform.InverseTransformPoint(leftPoint); ;
+				_vertices[_currentSegmentIndex * 2] = gameObject.transform.InverseTransformPoint(leftPoint);
 				_vertices[_currentSegmentIndex * 2 + 1] = gameObject.transform.InverseTransformPoint(rightPoint);
 
 				_mapping[_currentSegmentIndex * 2].x = 0f;

@@ -703,7 +703,7 @@ namespace Game {
 
                     _players[i].Car.EnableSkidVisualFX(GameCircuitScreenController.ScreenController, _prefabSkidParticles, _prefabSkidMark, Managers.DocumentManager.GlobalParameters.SkidAngleThreshold);
 
-                    _players[i].PatternCursor = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, "Pattern/Cursor", false).GetComponent<PatternCursorBehaviour>();
+                    _players[i].PatternCursor = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, GlobalConstants.PatternCursorPrefab, false).GetComponent<PatternCursorBehaviour>();
                     _players[i].PatternCursor.PlayerIndex = i;
                     _players[i].PatternCursor.gameObject.SetActive(true);
                     _players[i].PatternCursor.transform.parent = _players[i].Car.transform;
@@ -711,7 +711,7 @@ namespace Game {
                     _players[i].PatternCursor.DriftParticlesEnabled = false;
                     _players[i].PatternCursor.Thickness = Mathf.Lerp(Managers.DocumentManager.GlobalParameters.PatternCursorThicknessMin, Managers.DocumentManager.GlobalParameters.PatternCursorThicknessMax, Mathf.Clamp01(_players[i].GameValues.BarWidth / 100));
 
-                    _players[i].CarFX = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, "Particles/CarFX", false).GetComponent<CarFXBehaviour>();
+                    _players[i].CarFX = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, GlobalConstants.ParticlesCarFXPrefab, false).GetComponent<CarFXBehaviour>();
                     _players[i].CarFX.PlayerIndex = i;
                     _players[i].CarFX.gameObject.SetActive(true);
                     _players[i].CarFX.transform.parent = _players[i].Car.DriftPivot.transform;
@@ -943,8 +943,8 @@ namespace Game {
                         float brakeKmhPerSec = Mathf.Lerp(Managers.DocumentManager.GlobalParameters.BrakeKmhPerSecMin, Managers.DocumentManager.GlobalParameters.BrakeKmhPerSecMax, Mathf.Clamp01(_players[playerIndex].GameValues.Brake / 100));
                         float maxTurnSpeedPercentage = Mathf.Lerp(Managers.DocumentManager.GlobalParameters.MaxTurnSpeedPercentageMin, Managers.DocumentManager.GlobalParameters.MaxTurnSpeedPercentageMax, Mathf.Clamp01(_players[playerIndex].GameValues.SpeedInCurve / 100));
                         float targetSpeed = _circuitBehaviour.Turns[_players[playerIndex].NextTurnIndex].ReferenceSpeedKmh * (maxTurnSpeedPercentage/100.0f);
-                        float distance = _players[playerIndex].Car.SpeedKmhNoBoost - targetSpeed;
-                        float secondsToBrake = distance / brakeKmhPerSec;
+                        float speedToLoseKmh = _players[playerIndex].Car.SpeedKmhNoBoost - targetSpeed;
+                        float secondsToBrake = speedToLoseKmh / brakeKmhPerSec;
                         float meterToBrake = _players[playerIndex].Car.SpeedKmhNoBoost / 3.6f * secondsToBrake;
                         if (meterToBrake < 0) {
                             meterToBrake = 0;
@@ -988,7 +988,7 @@ namespace Game {
                     UpdateRaceCommon(playerIndex, incSeconds);
         
                     if (Math.PointInsideBox(_players[playerIndex].Car.PointFront.transform.position, _players[playerIndex].CurrentTurn.End)) {
-                        _players[playerIndex].Car.StartDriftFishTail(1.0f, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.SpeedKmh, 0.8f);
+                        _players[playerIndex].Car.StartDriftFishTail(1.0f, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.SpeedKmh, GlobalConstants.FishTailFrequencyTurnExit);
                         _players[playerIndex].RaceState = RaceState.Straight;
                         _players[playerIndex].NextTurnIndex++;
                         _players[playerIndex].CurrentTurn = null;
@@ -1017,7 +1017,7 @@ namespace Game {
                     UpdateRaceCommon(playerIndex, incSeconds);
                     
                     if (_players[playerIndex].CurrentTurn != null && Math.PointInsideBox(_players[playerIndex].Car.PointFront.transform.position, _players[playerIndex].CurrentTurn.End)) {
-                        _players[playerIndex].Car.StartDriftFishTail(1.0f, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.SpeedKmh, 0.8f);
+                        _players[playerIndex].Car.StartDriftFishTail(1.0f, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.DriftAngle, _players[playerIndex].Car.SpeedKmh, GlobalConstants.FishTailFrequencyTurnExit);
                         _players[playerIndex].NextTurnIndex++;
                         _players[playerIndex].CurrentTurn = null;
                         
@@ -1080,7 +1080,7 @@ namespace Game {
                     Quaternion carRot;
                     float trackPosDirection;
                     
-                    _circuitBehaviour.EvaluateSplineNormalized(_players[playerIndex].TrackPos / _circuitBehaviour.Length, 30.0f, _players[playerIndex].OffsetX, Managers.DocumentManager.GlobalParameters.SafeYFromGround, out carPos, out carRot, out trackPosDirection);
+                    _circuitBehaviour.EvaluateSplineNormalized(_players[playerIndex].TrackPos / _circuitBehaviour.Length, GlobalConstants.DriftEvaluationDistance, _players[playerIndex].OffsetX, Managers.DocumentManager.GlobalParameters.SafeYFromGround, out carPos, out carRot, out trackPosDirection);
 
                     if (trackPosDirection != _players[playerIndex].DriftDirection) {
                         _players[playerIndex].DriftSideTimer -= incSeconds;
@@ -1100,24 +1100,24 @@ namespace Game {
                         if (_players[playerIndex].RaceState == RaceState.Turn || (_players[playerIndex].RaceState == RaceState.Finished && !_players[playerIndex].InputBrakePedal)) {
                             float maxTurnSpeedPercentage = Mathf.Lerp(Managers.DocumentManager.GlobalParameters.MaxTurnSpeedPercentageMin, Managers.DocumentManager.GlobalParameters.MaxTurnSpeedPercentageMax, Mathf.Clamp01(_players[playerIndex].GameValues.SpeedInCurve / 100));
                             float referenceSpeedKmh = float.PositiveInfinity;
-                            float maxDriftAngle = 0;
-                            float minDriftAngle = 0;
+                            float minDriftSpeedKmh = 0;
+                            float referenceDriftAngle = 0;
                             if (_players[playerIndex].CurrentTurn != null) {
                                 referenceSpeedKmh = _players[playerIndex].CurrentTurn.ReferenceSpeedKmh * (maxTurnSpeedPercentage/100.0f);
                                 
                                 if (_players[playerIndex].CurrentTurn.IsPointInsideSlowZone(_players[playerIndex].Car.PointFront.transform.position)) {
                                     referenceSpeedKmh = _players[playerIndex].CurrentTurn.SlowReferenceSpeedKmh * (maxTurnSpeedPercentage/100.0f);
-                                    minDriftAngle = _players[playerIndex].CurrentTurn.SlowReferenceDriftAngle;
+                                    referenceDriftAngle = _players[playerIndex].CurrentTurn.SlowReferenceDriftAngle;
                                 }
                                 else {
-                                    minDriftAngle = _players[playerIndex].CurrentTurn.ReferenceDriftAngle;
+                                    referenceDriftAngle = _players[playerIndex].CurrentTurn.ReferenceDriftAngle;
                                 }
                                 
-                                maxDriftAngle = referenceSpeedKmh - 20;
+                                minDriftSpeedKmh = referenceSpeedKmh - 20;
                             }
                     
-                            if (car.SpeedKmh > maxDriftAngle && _players[playerIndex].CurrentTurn != null && !_players[playerIndex].CurrentTurn.IsPointInsideNoDriftZone(car.PointFront.transform.position)) {
-                                car.DriftAngle = Mathf.Lerp(car.DriftAngle, minDriftAngle * trackPosDirection, lengthIncMeters * 0.06f);
+                            if (car.SpeedKmh > minDriftSpeedKmh && _players[playerIndex].CurrentTurn != null && !_players[playerIndex].CurrentTurn.IsPointInsideNoDriftZone(car.PointFront.transform.position)) {
+                                car.DriftAngle = Mathf.Lerp(car.DriftAngle, referenceDriftAngle * trackPosDirection, lengthIncMeters * 0.06f);
                                 car.DriftAngleNoise = (Mathf.PerlinNoise(Time.realtimeSinceStartup, playerIndex * 0.5f) - 0.5f) * 5.0f;
                             }
                             else {
@@ -1164,9 +1164,9 @@ namespace Game {
             
                     _players[playerIndex].DriftForceRoll = car.DriftAngle * 0.03f;
 
-                    float noise = car.DriftAngle + car.DriftAngleNoise;
-                    Quaternion driftRot = Quaternion.Euler(0, noise * 0.5f, 0);
-                    Quaternion outOfControlRotation = Quaternion.Euler(0, noise * 0.5f, 0);
+                    float noisyDriftAngle = car.DriftAngle + car.DriftAngleNoise;
+                    Quaternion driftRot = Quaternion.Euler(0, noisyDriftAngle * 0.5f, 0);
+                    Quaternion outOfControlRotation = Quaternion.Euler(0, noisyDriftAngle * 0.5f, 0);
                     car.MoveTo(carPos, carRot, driftRot, outOfControlRotation, lengthIncMeters / 1.0f);
                     car.SetChassisForces(_players[playerIndex].DriftForceTilt, _players[playerIndex].DriftForceRoll);
 
@@ -1236,14 +1236,14 @@ namespace Game {
         }
 
         public PatternBehaviour CreatePattern(string name, int playerIndex, string patternData) {
-            PatternBehaviour pattern = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, "Pattern/Pattern", true).GetComponent<PatternBehaviour>();
+            PatternBehaviour pattern = Singleton<InstanceManager>.Instance.Instantiate(GameCircuitScreenController.ScreenController.gameObject, null, GlobalConstants.PatternPrefab, true).GetComponent<PatternBehaviour>();
             pattern.name = name;
 
-            string lockArrowFilePath = (UserPlayerIndex == playerIndex) ? "Pattern/DriftLaneLock" : null;
+            string lockArrowFilePath = (UserPlayerIndex == playerIndex) ? GlobalConstants.PatternDriftLaneLockPrefab : null;
             pattern.CreatePattern(screenController: GameCircuitScreenController.ScreenController, 
                 circuit: _circuitBehaviour, 
                 trackElements: patternData, 
-                nitroTokenPrefab: "Pattern/NitroToken", 
+                nitroTokenPrefab: GlobalConstants.PatternNitroTokenPrefab, 
                 driftLaneLockPrefab: lockArrowFilePath,
                 yPos: Managers.DocumentManager.GlobalParameters.PatternHeightOverRoad,
                 laneWidth: Managers.DocumentManager.GlobalParameters.PatternLaneWidth, 
@@ -1335,7 +1335,7 @@ namespace Game {
                 break;
             }
 
-            //  Break lights
+            //  Brake lights
             if (!player.Car.BrakeLightsEnabled && player.InputBrakePedal && player.AllowBrakeLightChange) {
                 player.Car.BrakeLightsEnabled = true;
                 player.AllowBrakeLightChange = false;
@@ -1433,11 +1433,11 @@ namespace Game {
                 
                 if (hitPattern) {
                     NitroTokenBehaviour hitNitroToken = hit.collider.gameObject.GetComponent<NitroTokenBehaviour>();
-                    int previousDriftZoneEventFound = _players[playerIndex].DriftEventsResult.DriftZoneIndex;
+                    int previousDriftZoneIndex = _players[playerIndex].DriftEventsResult.DriftZoneIndex;
                     
                     if (hitNitroToken != null) {
-                        float currentDriftZoneMaxZ = new Plane(hitNitroToken.transform.parent.forward, hitNitroToken.transform.parent.position).GetDistanceToPoint(_players[playerIndex].PatternCursor.transform.position);
-                        bool firstHalfPassed = (currentDriftZoneMaxZ >= -(Managers.DocumentManager.GlobalParameters.PatternNitroTokenSize*0.5f));
+                        float cursorDistanceFromToken = new Plane(hitNitroToken.transform.parent.forward, hitNitroToken.transform.parent.position).GetDistanceToPoint(_players[playerIndex].PatternCursor.transform.position);
+                        bool firstHalfPassed = (cursorDistanceFromToken >= -(Managers.DocumentManager.GlobalParameters.PatternNitroTokenSize*0.5f));
 
                         if (OnHoverNitroToken != null) {
                             OnHoverNitroToken(playerIndex, playerIndex == UserPlayerIndex, hitNitroToken.Index, _players[playerIndex].Pattern.TotalNitroTokens, 
@@ -1447,7 +1447,7 @@ namespace Game {
                         }
                         _players[playerIndex].DriftEventsResult.NitroTokenIndex = hitNitroToken.Index;
 
-                        if (previousDriftZoneEventFound != -1) {
+                        if (previousDriftZoneIndex != -1) {
                             if (OnHoverDriftZone != null) {
                                 OnHoverDriftZone(playerIndex, playerIndex == UserPlayerIndex, 1.0f, _players[playerIndex].DriftEventsResult.DriftZoneIndex, _players[playerIndex].Pattern.TotalDriftZones, false, false, true);
                             }
@@ -1467,12 +1467,12 @@ namespace Game {
 
                     bool resetCurrentDriftPercentOut = false;
                     if (hitNitroToken == null) {
-                        if ((previousDriftZoneEventFound != -1) || (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1)) {
+                        if ((previousDriftZoneIndex != -1) || (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1)) {
                             if (OnHoverDriftZone != null) {
                                 OnHoverDriftZone(playerIndex, playerIndex == UserPlayerIndex, _players[playerIndex].DriftEventsResult.DriftZoneT, 
                                     _players[playerIndex].DriftEventsResult.DriftZoneIndex, _players[playerIndex].Pattern.TotalDriftZones, 
-                                    (previousDriftZoneEventFound != _players[playerIndex].DriftEventsResult.DriftZoneIndex) && (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1), 
-                                    (previousDriftZoneEventFound == _players[playerIndex].DriftEventsResult.DriftZoneIndex) && (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1),
+                                    (previousDriftZoneIndex != _players[playerIndex].DriftEventsResult.DriftZoneIndex) && (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1), 
+                                    (previousDriftZoneIndex == _players[playerIndex].DriftEventsResult.DriftZoneIndex) && (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1),
                                     (_players[playerIndex].DriftEventsResult.DriftZoneIndex == -1)
                                 );
                             }
@@ -1483,7 +1483,7 @@ namespace Game {
                         }
                     }
                     else {
-                        if ((previousDriftZoneEventFound != -1) || (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1)) {
+                        if ((previousDriftZoneIndex != -1) || (_players[playerIndex].DriftEventsResult.DriftZoneIndex != -1)) {
                             if (OnHoverDriftZone != null) {
                                 OnHoverDriftZone(playerIndex, playerIndex == UserPlayerIndex, _players[playerIndex].DriftEventsResult.DriftZoneT, _players[playerIndex].DriftEventsResult.DriftZoneIndex, _players[playerIndex].Pattern.TotalDriftZones, false, false, true);
                             }

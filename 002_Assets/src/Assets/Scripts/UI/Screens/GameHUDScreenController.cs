@@ -247,7 +247,7 @@ namespace Game.UI
                 {
                     Singleton<AudioManager>.Instance.PlayAudio(Sounds.AudioUberNitroEnter, false, 1, 0);
                     Singleton<AudioManager>.Instance.PlayAudio(Sounds.AudioUberNitroLoop, true, 1, 0);
-                    GameObject textEffect = InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.NITRO, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_EffectNitro);
+                    InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.NITRO, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_EffectNitro);
                 }
                 else
                 {
@@ -270,7 +270,7 @@ namespace Game.UI
                     Singleton<AudioManager>.Instance.PlayAudioNewInstance(Sounds.AudioNitroButtonSuccess, 1, 0);
                     if (newValue % 5 == 0 && !Singleton<RaceManager>.Instance.UserInUberMode)
                     {
-                        GameObject textEffect = InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.COMBO, gameObject, _gameHUDScreenView.InGameTextPositionCombo, string.Empty);
+                        InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.COMBO, gameObject, _gameHUDScreenView.InGameTextPositionCombo, string.Empty);
                         Singleton<AudioManager>.Instance.PlayAudio(Sounds.AudioCombo, false, 1, 0);
                     }
                 }
@@ -342,11 +342,11 @@ namespace Game.UI
                 _gameHUDScreenView.ShowUI(false);
                 if (Singleton<RaceManager>.Instance.UserResult.Won)
                 {
-                    GameObject textEffect = InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.FINISH_WIN, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_YouWon);
+                    InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.FINISH_WIN, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_YouWon);
                 }
                 else
                 {
-                    GameObject textEffect = InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.FINISH_LOSE, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_YouLost);
+                    InGameTextEffect.CreateAndStartEffect(InGameTextEffect.EffectType.FINISH_LOSE, gameObject, _gameHUDScreenView.InGameTextPositionTop, GlobalConstants.Text_InGame_YouLost);
                 }
             }
         }

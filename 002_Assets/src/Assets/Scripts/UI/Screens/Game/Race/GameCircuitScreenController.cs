@@ -109,7 +109,7 @@ namespace Game.UI
 		
 		private void OnStateChange(int playerIndex, bool isUser, RaceManager.RaceState newState)
 		{
-			if(newState == RaceManager.RaceState.Finished && isUser == true)
+			if(newState == RaceManager.RaceState.Finished && isUser)
 			{
 				Invoke("EndRace",DocumentManager.GlobalParameters.CameraFinishOutroDuration);
 			}
