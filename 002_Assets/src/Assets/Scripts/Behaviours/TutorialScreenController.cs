@@ -541,7 +541,7 @@ namespace Game.UI
             }));
 
             _tutorialInGame1.DefineLabel(LabelTutorial1NitroStart);
-            _tutorialInGame1.AddTutorialStep(new TutorialStepCustomEvent(SuscribeCustomEventOnNitroTokenTutorial1));
+            _tutorialInGame1.AddTutorialStep(new TutorialStepCustomEvent(SubscribeCustomEventOnNitroTokenTutorial1));
             _tutorialInGame1.AddTutorialStep(new TutorialStepGoToLabelConditional(NitroAlreadyTakenCondition, LabelTutorialNitroAlreadyTaken, LabelTutorialNitroNotTaken, null, null, DocumentManager.GlobalParameters.TutorialInGame01NitrosToTake));
 
             _tutorialInGame1.DefineLabel(LabelTutorialNitroNotTaken);
@@ -1081,7 +1081,7 @@ namespace Game.UI
             }
         }
 
-        private void SuscribeCustomEventOnNitroTokenTutorial1(bool subscribe, object customData)
+        private void SubscribeCustomEventOnNitroTokenTutorial1(bool subscribe, object customData)
         {
             if (subscribe)
             {

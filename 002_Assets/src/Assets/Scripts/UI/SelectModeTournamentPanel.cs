@@ -69,7 +69,7 @@ namespace Game.UI
             this._rewardNumberText.text = reward.ToString();
 					
 		
-            this._progressBar.fillAmount = (float)highestCompletedStage / (float)totalOfStages;
+            this._progressBar.fillAmount = (float)highestCompletedStage / totalOfStages;
         }
     }	
 }

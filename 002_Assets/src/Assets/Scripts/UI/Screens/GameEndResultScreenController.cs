@@ -160,8 +160,7 @@ namespace Game.UI
             if (ScreenManager.Instance.IsInTransitionOrLoadingState() || _exitRequested || _retryRequested)
                 return;
 
-            bool isFinished = UserManager.Instance.TryModifyFuel(-RaceManager.Instance.CurrentRace.FuelCost);
-            if (isFinished)
+            if (UserManager.Instance.TryModifyFuel(-RaceManager.Instance.CurrentRace.FuelCost))
             {
                 if (TweenManager.Instance.HasTweensActive)
                     TweenManager.Instance.StopAll();

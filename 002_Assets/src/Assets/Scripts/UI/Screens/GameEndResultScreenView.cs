@@ -269,24 +269,24 @@ namespace Game.UI
 
             startTime = startTime + 0.3f;
 
-            float screensTall = 0.1f;
+            float boxTweenDuration = 0.1f;
 
             for (int i = 0; i < _resultBoxes.Length; ++i)
             {
-                Singleton<TweenManager>.Instance.NewPositionCurve(_resultBoxes[i], _resultBoxPositions[i] + Vector3.right * 960.0f, _resultBoxPositions[i], screensTall,
-                    TweenManager.Easing.EaseOutQuad, startTime + screensTall * i);
+                Singleton<TweenManager>.Instance.NewPositionCurve(_resultBoxes[i], _resultBoxPositions[i] + Vector3.right * 960.0f, _resultBoxPositions[i], boxTweenDuration,
+                    TweenManager.Easing.EaseOutQuad, startTime + boxTweenDuration * i);
 
                 Singleton<TweenManager>.Instance.NewColorCurveAlpha(_resultBoxes[i], 0.0f, 1.0f, 0.1f,
-                    TweenManager.Easing.EaseInQuad, screensTall * i);
+                    TweenManager.Easing.EaseInQuad, boxTweenDuration * i);
 
-                Singleton<AudioManager>.Instance.PlayAudioNewInstance(Sounds.AudioPanel2, 1.0f, startTime + screensTall * i);
+                Singleton<AudioManager>.Instance.PlayAudioNewInstance(Sounds.AudioPanel2, 1.0f, startTime + boxTweenDuration * i);
             }
 
-            Singleton<TweenManager>.Instance.NewPositionCurve(_carModelBox, _carModelBoxPosition + -Vector3.right * 960.0f, _carModelBoxPosition, screensTall * 2.0f,
-                TweenManager.Easing.EaseOutQuad, startTime + screensTall);
+            Singleton<TweenManager>.Instance.NewPositionCurve(_carModelBox, _carModelBoxPosition + -Vector3.right * 960.0f, _carModelBoxPosition, boxTweenDuration * 2.0f,
+                TweenManager.Easing.EaseOutQuad, startTime + boxTweenDuration);
 
             float tweenTime = 0.3f;
-            startTime = startTime + _resultBoxes.Length * screensTall;
+            startTime = startTime + _resultBoxes.Length * boxTweenDuration;
 
             if (verbose)
             {
@@ -350,19 +350,19 @@ namespace Game.UI
             Singleton<TweenManager>.Instance.NewPositionCurve(_bottomButtonsRoot, _bottomButtonsRootPos, _bottomButtonsRootPos + -Vector3.up * _bottomButtonsRoot.rectTransform.rect.height, 0.2f,
                 TweenManager.Easing.EaseOutQuad, 0.0f);
 
-            float screensTall = 0.05f;
+            float boxTweenDuration = 0.05f;
 
             for (int i = 0; i < _resultBoxes.Length; ++i)
             {
-                Singleton<TweenManager>.Instance.NewPositionCurve(_resultBoxes[i], _resultBoxPositions[i], _resultBoxPositions[i] + Vector3.right * 960.0f, screensTall,
-                    TweenManager.Easing.EaseOutQuad, i * screensTall);
+                Singleton<TweenManager>.Instance.NewPositionCurve(_resultBoxes[i], _resultBoxPositions[i], _resultBoxPositions[i] + Vector3.right * 960.0f, boxTweenDuration,
+                    TweenManager.Easing.EaseOutQuad, i * boxTweenDuration);
 
                 Singleton<TweenManager>.Instance.NewColorCurveAlpha(_resultBoxes[i], 1.0f, 0.0f, 0.1f,
                     TweenManager.Easing.EaseInQuad, i * 0.1f);
             }
 
-            Singleton<TweenManager>.Instance.NewPositionCurve(_carModelBox, _carModelBoxPosition, _carModelBoxPosition + -Vector3.right * 960.0f, screensTall * 2.0f,
-                TweenManager.Easing.EaseOutQuad, screensTall);
+            Singleton<TweenManager>.Instance.NewPositionCurve(_carModelBox, _carModelBoxPosition, _carModelBoxPosition + -Vector3.right * 960.0f, boxTweenDuration * 2.0f,
+                TweenManager.Easing.EaseOutQuad, boxTweenDuration);
         }
     }
 }

@@ -214,13 +214,13 @@ namespace Game.UI
 			switch(_currentRegularRaceDifficulty)
 			{
 			case 0:
-                _currentRegularRaceReward = (int)((float)DocumentManager.GlobalParameters.RewardDifficultyEasy * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
+                _currentRegularRaceReward = (int)(DocumentManager.GlobalParameters.RewardDifficultyEasy * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
 				break;
 			case 1:
-                _currentRegularRaceReward = (int)((float)DocumentManager.GlobalParameters.RewardDifficultyNormal * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
+                _currentRegularRaceReward = (int)(DocumentManager.GlobalParameters.RewardDifficultyNormal * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
 				break;
 			case 2:
-                _currentRegularRaceReward = (int)((float)DocumentManager.GlobalParameters.RewardDifficultyHard * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
+                _currentRegularRaceReward = (int)(DocumentManager.GlobalParameters.RewardDifficultyHard * (userCurrentTournamentRace != null ? userCurrentTournamentRace.Reward : tournamentLastRace.Reward));
 				break;
 			}
 		}

@@ -55,7 +55,7 @@ namespace Game.UI
 
             for (int i = 0; i < DocumentManager.Instance.TournamentsList.Count; i++)
 			{
-				SelectModeTournamentPanel tournamentPanel = (SelectModeTournamentPanel)Instantiate(_tournamentPanelPrefab);
+				SelectModeTournamentPanel tournamentPanel = Instantiate(_tournamentPanelPrefab);
 				tournamentPanel.transform.SetParent(_rectTransformPanelModesContent.gameObject.transform);
 				tournamentPanel.transform.localScale = Vector3.one;
 

@@ -138,7 +138,7 @@ namespace Game.UI
             _objectMessage.SetActive(true);
 
             TweenManager.Instance.TryStopTextContentCurve(_textMessage);
-            TweenManager.Instance.NewTextContentCurve(_textMessage, 0.01f * textToShow.Length,
+            TweenManager.Instance.NewTextContentCurve(_textMessage, GlobalConstants.TutorialTextCharDuration * textToShow.Length,
                 TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}",
                 string.Empty, textToShow);
         }
@@ -162,7 +162,7 @@ namespace Game.UI
             }
             
             TweenManager.Instance.TryStopTextContentCurve(_textMessageInGame);
-            TweenManager.Instance.NewTextContentCurve(_textMessageInGame, 0.01f * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
+            TweenManager.Instance.NewTextContentCurve(_textMessageInGame, GlobalConstants.TutorialTextCharDuration * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
         }
 
         /// <summary>
@@ -181,10 +181,10 @@ namespace Game.UI
             }
             
             TweenManager.Instance.TryStopTextContentCurve(_textMissionInGame);
-            TweenManager.Instance.NewTextContentCurve(_textMissionInGame, 0.01f * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
+            TweenManager.Instance.NewTextContentCurve(_textMissionInGame, GlobalConstants.TutorialTextCharDuration * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
 
             TweenManager.Instance.TryStopTextContentCurve(_textMissionInGameShadow);
-            TweenManager.Instance.NewTextContentCurve(_textMissionInGameShadow, 0.01f * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
+            TweenManager.Instance.NewTextContentCurve(_textMissionInGameShadow, GlobalConstants.TutorialTextCharDuration * textToShow.Length, TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}", string.Empty, textToShow);
         }
 
         public void DisableText()
@@ -213,10 +213,10 @@ namespace Game.UI
             {
                 _maskMessageBoxObject.SetActive(true);
                 TweenManager.Instance.TryStopTextContentCurve(_maskMessageText);
-                TweenManager.Instance.NewTextContentCurve(_maskMessageText, 0.01f * optionalText.Length,
+                TweenManager.Instance.NewTextContentCurve(_maskMessageText, GlobalConstants.TutorialTextCharDuration * optionalText.Length,
                     TweenManager.Easing.Linear, 0, TweenManager.LoopMode.None, 0, false, false, null, "{0}",
                     string.Empty, optionalText);
-                Invoke(nameof(ShowPointer), 0.01f * optionalText.Length);
+                Invoke(nameof(ShowPointer), GlobalConstants.TutorialTextCharDuration * optionalText.Length);
             }
             else
             {
