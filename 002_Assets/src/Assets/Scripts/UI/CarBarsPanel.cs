@@ -155,12 +155,12 @@ namespace Game.UI
         private void SetCompareIcon(int barIndex, float v1, float v2)
         {
             float precision = 0.001f;
-            float differece = v1 - v2;
-            if (System.Math.Abs(differece) < precision)
+            float difference = v1 - v2;
+            if (System.Math.Abs(difference) < precision)
             {
                 SetCompareIconEqual(barIndex);
             }
-            else if (differece > 0)
+            else if (difference > 0)
             {
                 SetCompareIconUp(barIndex);
             }

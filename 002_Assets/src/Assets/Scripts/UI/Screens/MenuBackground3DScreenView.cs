@@ -217,18 +217,18 @@ namespace Game.UI
 				}
 				else
 				{
-					float num = 1f - _carSwitchTransitionTimer / 0.2f;
-					num = 1f - (1f - num) * (1f - num);
-					Vector3 vector = Vector3.right * _carSwitchDistance * num;
-					Vector3 vector2 = vector - Vector3.right * _carSwitchDistance;
+					float switchProgress = 1f - _carSwitchTransitionTimer / 0.2f;
+					switchProgress = 1f - (1f - switchProgress) * (1f - switchProgress);
+					Vector3 currentCarOffset = Vector3.right * _carSwitchDistance * switchProgress;
+					Vector3 switchCarOffset = currentCarOffset - Vector3.right * _carSwitchDistance;
 					if (_switchForward)
 					{
-						vector = -vector;
-						vector2 = vector + Vector3.right * _carSwitchDistance;
+						currentCarOffset = -currentCarOffset;
+						switchCarOffset = currentCarOffset + Vector3.right * _carSwitchDistance;
 					}
-					_switchCar.transform.position = _carInstancePosition.position + vector2;
+					_switchCar.transform.position = _carInstancePosition.position + switchCarOffset;
 					_switchCar.transform.rotation = _carInstancePosition.rotation;
-					_currentCar.transform.position = _carInstancePosition.position + vector;
+					_currentCar.transform.position = _carInstancePosition.position + currentCarOffset;
 					_currentCar.transform.rotation = _carInstancePosition.rotation;
 				}
 			}
@@ -251,25 +251,25 @@ namespace Game.UI
 				}
 				else
 				{
-					float num2 = 1f - _carTransitionTimer / 2f;
-					num2 = ((!_carTransitionIn) ? TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, num2, TweenManager.Easing.EaseInQuad).x : TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, num2, TweenManager.Easing.EaseOutQuart).x);
-					Vector3 vector3 = Vector3.forward * _carVersusDistance * num2;
-					float z = _currentCar.transform.position.z;
+					float carProgress = 1f - _carTransitionTimer / 2f;
+					carProgress = ((!_carTransitionIn) ? TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, carProgress, TweenManager.Easing.EaseInQuad).x : TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, carProgress, TweenManager.Easing.EaseOutQuart).x);
+					Vector3 carOffset = Vector3.forward * _carVersusDistance * carProgress;
+					float previousZ = _currentCar.transform.position.z;
 					if (_carTransitionIn)
 					{
-						_currentCar.transform.localPosition = _carInstancePosition.localPosition - Vector3.forward * _carVersusDistance + vector3;
-						float num3 = 0.96f;
-						if (num2 > num3)
+						_currentCar.transform.localPosition = _carInstancePosition.localPosition - Vector3.forward * _carVersusDistance + carOffset;
+						float chassisForceStart = 0.96f;
+						if (carProgress > chassisForceStart)
 						{
-							float value = (num2 - num3) / (1f - num3);
-							_currentCar.SetChassisForces(Mathf.Pow(value, 4f) * 0.8f, 0f);
+							float chassisForceProgress = (carProgress - chassisForceStart) / (1f - chassisForceStart);
+							_currentCar.SetChassisForces(Mathf.Pow(chassisForceProgress, 4f) * 0.8f, 0f);
 						}
 					}
 					else
 					{
-						_currentCar.transform.localPosition = _carInstancePosition.localPosition + vector3;
+						_currentCar.transform.localPosition = _carInstancePosition.localPosition + carOffset;
 					}
-					_currentCar.SpinWheels(z - _currentCar.transform.position.z, 1f, 1f);
+					_currentCar.SpinWheels(previousZ - _currentCar.transform.position.z, 1f, 1f);
 				}
 			}
 			if (_carVSTransitionTimer > 0f)
@@ -296,25 +296,25 @@ namespace Game.UI
 				}
 				else
 				{
-					float num4 = 1f - _carVSTransitionTimer / 2f;
-					num4 = ((!_carVSTransitionIn) ? TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, num4, TweenManager.Easing.EaseInQuad).x : TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, num4, TweenManager.Easing.EaseOutQuart).x);
-					Vector3 vector4 = -Vector3.forward * _carVersusDistance * num4;
-					float z2 = _currentCarVS.transform.position.z;
+					float versusProgress = 1f - _carVSTransitionTimer / 2f;
+					versusProgress = ((!_carVSTransitionIn) ? TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, versusProgress, TweenManager.Easing.EaseInQuad).x : TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, versusProgress, TweenManager.Easing.EaseOutQuart).x);
+					Vector3 versusCarOffset = -Vector3.forward * _carVersusDistance * versusProgress;
+					float previousVersusZ = _currentCarVS.transform.position.z;
 					if (_carVSTransitionIn)
 					{
-						_currentCarVS.transform.position = _carInstancePositionVS.position + Vector3.forward * _carVersusDistance + vector4;
-						float num5 = 0.96f;
-						if (num4 > num5)
+						_currentCarVS.transform.position = _carInstancePositionVS.position + Vector3.forward * _carVersusDistance + versusCarOffset;
+						float versusChassisForceStart = 0.96f;
+						if (versusProgress > versusChassisForceStart)
 						{
-							float value2 = (num4 - num5) / (1f - num5);
-							_currentCarVS.SetChassisForces(Mathf.Pow(value2, 4f) * 0.8f, 0f);
+							float versusChassisForceProgress = (versusProgress - versusChassisForceStart) / (1f - versusChassisForceStart);
+							_currentCarVS.SetChassisForces(Mathf.Pow(versusChassisForceProgress, 4f) * 0.8f, 0f);
 						}
 					}
 					else
 					{
-						_currentCarVS.transform.position = _carInstancePositionVS.position + vector4;
+						_currentCarVS.transform.position = _carInstancePositionVS.position + versusCarOffset;
 					}
-					_currentCarVS.SpinWheels(z2 - _currentCarVS.transform.position.z, 1f, 1f);
+					_currentCarVS.SpinWheels(previousVersusZ - _currentCarVS.transform.position.z, 1f, 1f);
 				}
 			}
 			if (_cameraSwitchTransitionTimer > 0f)
@@ -331,13 +331,13 @@ namespace Game.UI
 				}
 				else
 				{
-					float num6 = 1f - _cameraSwitchTransitionTimer / 0.6f;
-					num6 = TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, num6, TweenManager.Easing.EaseInOutCubic).x;
-					_camera.transform.position = Vector3.Lerp(_cameraSwitchPosFrom, _cameraAngles[(int)_currentCameraAngle].position, num6);
-					_camera.transform.rotation = Quaternion.Slerp(_cameraSwitchRotFrom, _cameraAngles[(int)_currentCameraAngle].rotation, num6);
+					float cameraProgress = 1f - _cameraSwitchTransitionTimer / 0.6f;
+					cameraProgress = TweenManager.GetPositionCurve(Vector4.zero, Vector4.one, cameraProgress, TweenManager.Easing.EaseInOutCubic).x;
+					_camera.transform.position = Vector3.Lerp(_cameraSwitchPosFrom, _cameraAngles[(int)_currentCameraAngle].position, cameraProgress);
+					_camera.transform.rotation = Quaternion.Slerp(_cameraSwitchRotFrom, _cameraAngles[(int)_currentCameraAngle].rotation, cameraProgress);
 					if (_resetCarPlatform)
 					{
-						_carPlatformRoot.transform.rotation = Quaternion.Slerp(_carPlatformRotFrom, _initialCarPlatformRotation, num6);
+						_carPlatformRoot.transform.rotation = Quaternion.Slerp(_carPlatformRotFrom, _initialCarPlatformRotation, cameraProgress);
 					}
 				}
 			}
@@ -359,8 +359,8 @@ namespace Game.UI
 				}
 				else
 				{
-					float num7 = Mathf.Clamp01(_background2DShowTimer / _background2DShowDuration);
-					_canvasGroupBackGround2D.alpha = (_background2DShow ? (1f - num7) : num7);
+					float fadeRemaining = Mathf.Clamp01(_background2DShowTimer / _background2DShowDuration);
+					_canvasGroupBackGround2D.alpha = (_background2DShow ? (1f - fadeRemaining) : fadeRemaining);
 				}
 			}
 		}
@@ -375,12 +375,12 @@ namespace Game.UI
 			{
 				CarClass carClass = Singleton<DocumentManager>.Instance.CarClassesList[i];
 				carBehaviour = InstantiateCarBehaviour(carClass.ClassId);
-				if (!Singleton<UserManager>.Instance.UserBoughtCars.TryGetValue(carClass.ClassId, out var value))
+				if (!Singleton<UserManager>.Instance.UserBoughtCars.TryGetValue(carClass.ClassId, out var carInstance))
 				{
-					value = new CarInstance(carClass, System.Guid.Empty);
+					carInstance = new CarInstance(carClass, System.Guid.Empty);
 				}
 				_carBehaviours.Add(carBehaviour);
-				_carInstances.Add(value);
+				_carInstances.Add(carInstance);
 			}
 			if (_currentCar == null)
 			{
@@ -391,8 +391,7 @@ namespace Game.UI
 
 		private CarBehaviour InstantiateCarBehaviour(string carClassId)
 		{
-			CarBehaviour carBehaviour = null;
-			carBehaviour = Singleton<InstanceManager>.Instance.Instantiate(MenuBackground3DScreenController.ScreenController.gameObject, null, "Cars/" + carClassId, debug: false).GetComponent<CarBehaviour>();
+			CarBehaviour carBehaviour = Singleton<InstanceManager>.Instance.Instantiate(MenuBackground3DScreenController.ScreenController.gameObject, null, "Cars/" + carClassId, debug: false).GetComponent<CarBehaviour>();
 			carBehaviour.name = carClassId;
 			if (carClassId == Singleton<UserManager>.Instance.UserCarModel && _currentCar == null)
 			{
@@ -481,8 +480,8 @@ namespace Game.UI
 			if (show)
 			{
 				_objectRaceInfoBox.SetActive(Singleton<RaceManager>.Instance.CurrentRace.IsTournament);
-				int num = Singleton<UserManager>.Instance.GetTournamentHighestCompletedRace(Singleton<UserManager>.Instance.GetCurrentTournamentIndex()) + 1;
-				_textTournamentRaceNumber.text = "#" + num;
+				int tournamentRaceNumber = Singleton<UserManager>.Instance.GetTournamentHighestCompletedRace(Singleton<UserManager>.Instance.GetCurrentTournamentIndex()) + 1;
+				_textTournamentRaceNumber.text = "#" + tournamentRaceNumber;
 				object typeOfLastScreenClosed = Singleton<ScreenManager>.Instance.GetTypeOfLastScreenClosed(5);
 				if (typeOfLastScreenClosed == typeof(MenuCarUpgradeScreenController) && Singleton<RaceManager>.Instance.CurrentRace.IsTournament)
 				{

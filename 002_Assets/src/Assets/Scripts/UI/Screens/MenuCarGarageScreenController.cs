@@ -88,8 +88,8 @@ namespace Game.UI
                 _menuCarGarageScreenView.OnButtonBuyCarClick -= new MenuCarGarageScreenView.ButtonBuyCarClickEventHandler(OnButtonBuyCarClick);
                 _menuCarGarageScreenView.OnButtonBuyCarClick += new MenuCarGarageScreenView.ButtonBuyCarClickEventHandler(OnButtonBuyCarClick);
 
-                _menuCarGarageScreenView.OnButtonSelectCarClick -= new MenuCarGarageScreenView.ButtonSelecCarClickEventHandler(OnButtonSelectCarClick);
-                _menuCarGarageScreenView.OnButtonSelectCarClick += new MenuCarGarageScreenView.ButtonSelecCarClickEventHandler(OnButtonSelectCarClick);
+                _menuCarGarageScreenView.OnButtonSelectCarClick -= new MenuCarGarageScreenView.ButtonSelectCarClickEventHandler(OnButtonSelectCarClick);
+                _menuCarGarageScreenView.OnButtonSelectCarClick += new MenuCarGarageScreenView.ButtonSelectCarClickEventHandler(OnButtonSelectCarClick);
 
                 _menuCarGarageScreenView.OnButtonCarThumbnailClick -= new MenuCarGarageScreenView.ButtonCarThumbnailClickEventHandler(OnButtonCarThumbnailClick);
                 _menuCarGarageScreenView.OnButtonCarThumbnailClick += new MenuCarGarageScreenView.ButtonCarThumbnailClickEventHandler(OnButtonCarThumbnailClick);
@@ -98,7 +98,7 @@ namespace Game.UI
             {
                 _menuCarGarageScreenView.OnButtonBackClick -= new MenuCarGarageScreenView.ButtonBackClickEventHandler(OnButtonCloseClick);
                 _menuCarGarageScreenView.OnButtonBuyCarClick -= new MenuCarGarageScreenView.ButtonBuyCarClickEventHandler(OnButtonBuyCarClick);
-                _menuCarGarageScreenView.OnButtonSelectCarClick -= new MenuCarGarageScreenView.ButtonSelecCarClickEventHandler(OnButtonSelectCarClick);
+                _menuCarGarageScreenView.OnButtonSelectCarClick -= new MenuCarGarageScreenView.ButtonSelectCarClickEventHandler(OnButtonSelectCarClick);
                 _menuCarGarageScreenView.OnButtonCarThumbnailClick -= new MenuCarGarageScreenView.ButtonCarThumbnailClickEventHandler(OnButtonCarThumbnailClick);
             }
         }

@@ -18,7 +18,7 @@ namespace Game.UI
 
         public delegate void ButtonBuyCarClickEventHandler(CarInstance carInstance);
 
-        public delegate void ButtonSelecCarClickEventHandler(CarInstance carInstance);
+        public delegate void ButtonSelectCarClickEventHandler(CarInstance carInstance);
 
         public delegate void ButtonCarThumbnailClickEventHandler(CarBehaviour carBehaviour, CarInstance carInstance, bool forward);
 
@@ -100,7 +100,7 @@ namespace Game.UI
 
         public event ButtonBuyCarClickEventHandler OnButtonBuyCarClick;
 
-        public event ButtonSelecCarClickEventHandler OnButtonSelectCarClick;
+        public event ButtonSelectCarClickEventHandler OnButtonSelectCarClick;
 
         public event ButtonCarThumbnailClickEventHandler OnButtonCarThumbnailClick;
 

@@ -220,7 +220,7 @@ namespace Game.UI
 				{
 					_currentThumbnail.Activate ();
 
-					_targetScrollRectPosition = (float)upgradeClicked / (float)(_listThumbnails.Count - 1);
+					_targetScrollRectPosition = (float)upgradeClicked / (_listThumbnails.Count - 1);
 					this.StopAllCoroutines ();
 					this.StartCoroutine (ScrollRectPositionCoroutine ());
 				}

@@ -211,9 +211,9 @@ namespace Game.UI
 					// review car level for this tournament
 					else
 					{
-						int totalUpgradesen = Singleton<UserManager>.Instance.UserSelectedCarInstance.GetTotalUpgradesLevel();
+						int totalUpgradesLevel = Singleton<UserManager>.Instance.UserSelectedCarInstance.GetTotalUpgradesLevel();
 						int totalUpgradesRequired = Singleton<RaceManager>.Instance.CurrentRace.UpgradesLimitHard;
-						int requiredPointsUpgrade = totalUpgradesRequired - totalUpgradesen;
+						int requiredPointsUpgrade = totalUpgradesRequired - totalUpgradesLevel;
 
 						string messageDifficulty = string.Format(GlobalConstants.Text_Menu_RequiredUpgrades, requiredPointsUpgrade);
 						GenericMessageScreenController.Global.Configure0Buttons(messageDifficulty, true, null, true);
